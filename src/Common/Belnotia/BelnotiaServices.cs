@@ -1,0 +1,415 @@
+using Assets.Scripts.Common;
+using Assets.Scripts.Language;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using UnityEngine;
+
+namespace Common.Belnotia
+{
+	public class BelnotiaServices : SingletonMonoBehaviour<BelnotiaServices>
+	{
+		public enum ErrorType
+		{
+			NoError = 0,
+			ErrorUnknown = 1,
+			ErrorWaitForBelnotiaReady = 2,
+			ErrorUnknownApplication = 100,
+			ErrorWrongLoginCredentials = 1001,
+			ErrorUserExist = 1002,
+			ErrorUserNotExist = 1003,
+			ErrorUserDefended = 1004,
+			ErrorInvalidSessionKey = 1005
+		}
+
+		public enum State
+		{
+			Ready,
+			NotReady,
+			NeverReady
+		}
+
+		public delegate void OnTimeGottenDelegate(DateTimeOffset time);
+
+		public const int ShortRequestRepeatTimer = 5;
+
+		public const int RequestRepeatTimer = 30;
+
+		public const int LongRequestRepeatTimer = 90;
+
+		public TextAsset JsomConfig;
+
+		public static OnTimeGottenDelegate OnTimeGotten = delegate
+		{
+		};
+
+		private State _readyState = State.NotReady;
+
+		public State ReadyState
+		{
+			get
+			{
+				if (_readyState == State.NeverReady)
+				{
+					return _readyState;
+				}
+				if (_readyState != State.Ready)
+				{
+					bool flag = SettingsGotten && !string.IsNullOrEmpty(SessionId);
+					bool flag2 = Application.internetReachability != NetworkReachability.NotReachable;
+					if (flag && flag2)
+					{
+						_readyState = State.Ready;
+					}
+				}
+				else if (!SettingsGotten || string.IsNullOrEmpty(SessionId) || Application.internetReachability == NetworkReachability.NotReachable)
+				{
+					_readyState = State.NotReady;
+				}
+				return _readyState;
+			}
+			private set
+			{
+				_readyState = value;
+			}
+		}
+
+		private string SessionId
+		{
+			get;
+			set;
+		}
+
+		private bool SettingsGotten
+		{
+			get;
+			set;
+		}
+
+		public Dictionary<string, string> Settings
+		{
+			get;
+			private set;
+		}
+
+		protected override void Awake()
+		{
+			Settings = new Dictionary<string, string>();
+			base.Awake();
+			if ((bool)JsomConfig)
+			{
+				OnePF.JSON jSON = new OnePF.JSON(JsomConfig.text);
+				Configure(jSON);
+				OnePF.JSON jSON2 = jSON.ToJSON("platformSpecific");
+				string key = SingletonMonoBehaviour<BuildVersions>.Instance.CurrentType.ToString();
+				if (jSON2.fields.ContainsKey(key))
+				{
+					Configure(jSON2.ToJSON(key));
+				}
+			}
+		}
+
+		private void Configure(OnePF.JSON config)
+		{
+			foreach (KeyValuePair<string, object> field in config.fields)
+			{
+				if (field.Key != "platformSpecific")
+				{
+					Settings[field.Key] = config.ToString(field.Key);
+				}
+			}
+		}
+
+		private void Start()
+		{
+			StartCoroutine(GetSessionId());
+		}
+
+		private IEnumerator GetSettings()
+		{
+			if (ReadyState == State.NeverReady || SettingsGotten)
+			{
+				yield break;
+			}
+			yield return StartCoroutine(WaitForInternetConnection());
+			Debug.Log("belnotia UpdateSettings request");
+			bool isDebugServer = SingletonMonoBehaviour<BuildVersions>.Instance.IsDebug || SingletonMonoBehaviour<BuildVersions>.Instance.IsCheatsEnabled;
+			WWW getXml = new WWW((!isDebugServer) ? Settings["servicesConfigUrl"] : Settings["servicesDebugConfigUrl"]);
+			yield return getXml;
+			if (!string.IsNullOrEmpty(getXml.error))
+			{
+				Debug.LogWarning("can't download belnotia services xml. " + getXml.error);
+				yield break;
+			}
+			Debug.Log("belnotia UpdateSettings done. " + getXml.text);
+			XmlDocument xml = new XmlDocument();
+			xml.LoadXml(getXml.text);
+			XmlNode root = xml.GetElementsByTagName("Services")[0];
+			if (root == null)
+			{
+				Debug.LogError("wrong services.xml from belnotia");
+				ReadyState = State.NeverReady;
+				yield break;
+			}
+			foreach (XmlNode node in root)
+			{
+				Settings[node.Name] = node.InnerText;
+			}
+			SettingsGotten = true;
+		}
+
+		private WWW SignOrLogInRequest()
+		{
+			Debug.Log("belnotia SignOrLogIn request");
+			string text = Settings["loginService"] + Settings["applicationSlug"];
+			Dictionary<string, string> @params = new Dictionary<string, string>
+			{
+				{
+					"device_id",
+					SystemInfo.deviceUniqueIdentifier
+				},
+				{
+					"platform",
+					Settings["platform"]
+				}
+			};
+			string belnotiaUserId = ProfileService.instance.commonData.belnotiaUserId;
+			if (!string.IsNullOrEmpty(belnotiaUserId))
+			{
+				text += "/login/simple";
+				@params["user_id"] = belnotiaUserId;
+			}
+			else
+			{
+				text += "/register/simple";
+			}
+			return new WWW(text, PrepareParams(@params));
+		}
+
+		private IEnumerator GetSessionId()
+		{
+			while (!SettingsGotten)
+			{
+				yield return StartCoroutine(GetSettings());
+			}
+			if (ReadyState == State.NeverReady || !string.IsNullOrEmpty(SessionId))
+			{
+				yield break;
+			}
+			yield return StartCoroutine(WaitForInternetConnection());
+			WWW sessionRequest = SignOrLogInRequest();
+			yield return sessionRequest;
+			ErrorType error = CheckErrors(sessionRequest);
+			if (error == ErrorType.ErrorWaitForBelnotiaReady)
+			{
+				yield break;
+			}
+			if (error != ErrorType.NoError)
+			{
+				ReadyState = State.NeverReady;
+				yield break;
+			}
+			OnePF.JSON json = new OnePF.JSON(sessionRequest.text);
+			if (string.IsNullOrEmpty(ProfileService.instance.commonData.belnotiaUserId))
+			{
+				string text = json.ToString("user_id");
+				if (string.IsNullOrEmpty(text))
+				{
+					Debug.LogError("can't get user id from belnotia");
+					ReadyState = State.NeverReady;
+					yield break;
+				}
+				Debug.Log("belnotia user id gotten. " + text);
+				ProfileService.instance.commonData.belnotiaUserId = text;
+				SaveLoader.Save(true);
+			}
+			string text2 = json.ToString("session_key");
+			if (string.IsNullOrEmpty(text2))
+			{
+				Debug.LogError("can't get session_key from belnotia");
+				ReadyState = State.NeverReady;
+				yield break;
+			}
+			Debug.Log("belnotia session id gotten.");
+			SessionId = text2;
+			ReadyState = State.Ready;
+		}
+
+		private IEnumerator WaitForReady()
+		{
+			if (ReadyState == State.NotReady)
+			{
+				Debug.Log("waiting for belnotia ready");
+				yield return new WaitForSeconds(5f);
+			}
+			while (ReadyState == State.NotReady)
+			{
+				yield return new WaitForSeconds(30f);
+			}
+		}
+
+		public static IEnumerator WaitForInternetConnection()
+		{
+			if (Application.internetReachability == NetworkReachability.NotReachable)
+			{
+				Debug.Log("WaitForInternetConnection");
+			}
+			while (Application.internetReachability == NetworkReachability.NotReachable)
+			{
+				yield return new WaitForSeconds(30f);
+			}
+		}
+
+		public WWWForm PrepareParams(Dictionary<string, string> requestParams)
+		{
+			if (!string.IsNullOrEmpty(SessionId))
+			{
+				requestParams["sid"] = SessionId;
+			}
+			WWWForm wWWForm = new WWWForm();
+			List<string> list = requestParams.Keys.ToList();
+			list.Sort();
+			string text = string.Empty;
+			foreach (string item in list)
+			{
+				text = text + item + "=" + requestParams[item];
+				wWWForm.AddField(item, requestParams[item]);
+			}
+			text += ((!SingletonMonoBehaviour<BuildVersions>.Instance.IsDebug && !SingletonMonoBehaviour<BuildVersions>.Instance.IsCheatsEnabled) ? Settings["signingKey"] : Settings["debugSigningKey"]);
+			ASCIIEncoding aSCIIEncoding = new ASCIIEncoding();
+			byte[] bytes = aSCIIEncoding.GetBytes(Settings["signingKey"]);
+			byte[] bytes2 = aSCIIEncoding.GetBytes(text);
+			HMACSHA1 hMACSHA = new HMACSHA1(bytes);
+			byte[] inArray = hMACSHA.ComputeHash(bytes2);
+			string value = Convert.ToBase64String(inArray).Replace('/', '_').Replace('+', '-');
+			wWWForm.AddField("sig", value);
+			return wWWForm;
+		}
+
+		public void GetServerTime()
+		{
+			StartCoroutine(ServerTimeCourutine());
+		}
+
+		private IEnumerator ServerTimeCourutine()
+		{
+			yield return StartCoroutine(WaitForReady());
+			if (ReadyState != State.NeverReady)
+			{
+				WWW request = new WWW(Settings["loginService"] + Settings["applicationSlug"] + "/get_server_time");
+				yield return request;
+				ErrorType error = CheckErrors(request);
+				if (error == ErrorType.NoError)
+				{
+					OnePF.JSON json = new OnePF.JSON(request.text);
+					TimeSpan timeOffset = new TimeSpan(json.ToInt("tz_offset"), 0, 0);
+					DateTime dateTime = DateTime.Parse(json.ToString("utc_time"));
+					Debug.Log("belnotia server time gotten " + dateTime + " offset " + timeOffset);
+					OnTimeGotten(new DateTimeOffset(dateTime, timeOffset));
+				}
+				else if (error == ErrorType.ErrorWaitForBelnotiaReady)
+				{
+					StartCoroutine(ServerTimeCourutine());
+				}
+			}
+		}
+
+		public ErrorType CheckErrors(WWW response)
+		{
+			if (!string.IsNullOrEmpty(response.error))
+			{
+				Debug.LogError("mng request www error. " + response.error);
+				ReadyState = State.NotReady;
+				return ErrorType.ErrorWaitForBelnotiaReady;
+			}
+			OnePF.JSON json = new OnePF.JSON(response.text);
+			string text = json.ToString("errorCode");
+			string text2 = json.ToString("errorMessage");
+			if (string.IsNullOrEmpty(text))
+			{
+				return ErrorType.NoError;
+			}
+			Debug.LogError($"belnotia error. Code: {text}, message: {text2}");
+			ErrorType errorType = (ErrorType)int.Parse(text);
+			switch (errorType)
+			{
+			case ErrorType.ErrorUserNotExist:
+				ProfileService.instance.commonData.belnotiaUserId = string.Empty;
+				OnSessionNotValid();
+				return ErrorType.ErrorWaitForBelnotiaReady;
+			case ErrorType.ErrorInvalidSessionKey:
+				OnSessionNotValid();
+				return ErrorType.ErrorWaitForBelnotiaReady;
+			case ErrorType.ErrorWrongLoginCredentials:
+			case ErrorType.ErrorUserExist:
+			case ErrorType.ErrorUserDefended:
+			case ErrorType.ErrorUnknownApplication:
+				ReadyState = State.NeverReady;
+				break;
+			}
+			return (errorType == ErrorType.NoError) ? ErrorType.ErrorUnknown : errorType;
+		}
+
+		private void OnSessionNotValid()
+		{
+			SessionId = null;
+			StartCoroutine(GetSessionId());
+			ReadyState = State.NotReady;
+		}
+
+		public void GetGifts()
+		{
+			Debug.Log("belnotia GetGifts");
+			bool flag = false;
+			string url = (!flag) ? (Settings["giftsUrl"] + "/get_messages") : (Settings["giftsDebugUrl"] + "/get_messages");
+			WWWForm wWWForm = new WWWForm();
+			wWWForm.AddField("device_id", SystemInfo.deviceUniqueIdentifier);
+			wWWForm.AddField("app_id", SingletonMonoBehaviour<BuildVersions>.Instance.GetSetting("bundleId"));
+			wWWForm.AddField("locale", LanguageParser.CurrentLocale());
+			StartCoroutine(GetGiftCourutine(url, wWWForm));
+		}
+
+		private IEnumerator GetGiftCourutine(string url, WWWForm form)
+		{
+			yield return WaitForInternetConnection();
+			WWW giftRequest = null;
+			try
+			{
+				giftRequest = new WWW(url, form);
+			}
+			catch (Exception ex)
+			{
+				Exception ex2 = ex;
+				Debug.LogError($"Exception: {ex2.Message}\n{ex2.StackTrace}");
+			}
+			yield return giftRequest;
+			try
+			{
+				if (giftRequest == null || !string.IsNullOrEmpty(giftRequest.error))
+				{
+					Debug.LogError("mng GetGifts www error. " + giftRequest.error);
+					yield break;
+				}
+				OnePF.JSON json = new OnePF.JSON(giftRequest.text);
+				string value = json.ToString("errorCode");
+				string value2 = json.ToString("errorMessage");
+				if (!string.IsNullOrEmpty(value))
+				{
+					Debug.LogError($"mng GetGifts server send error {value} {value2}");
+					yield break;
+				}
+				Debug.Log("belnotia gift response " + giftRequest.text);
+				RemoteMessagesHandler.HandleMessage(json.ToJSON("messages"));
+			}
+			catch (Exception ex)
+			{
+				Exception ex2 = ex;
+				Debug.LogError($"Exception: {ex2.Message}\n{ex2.StackTrace}");
+			}
+		}
+	}
+}
