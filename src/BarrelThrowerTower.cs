@@ -33,7 +33,7 @@ public class BarrelThrowerTower : BaseTower {
 
     public override void Update() {
         base.Update();
-        if (GameService.instance.mode == GameService.GameMode.LevelRun
+        if (GameService.instance.mode == GameModes.Play
             && state == TowerStates.Live
             && _animation.State == IsometricAnimation.StateType.Attack
             && throwerAnimation != null) {

@@ -524,7 +524,7 @@ public class BaseTower : BaseBehaviour {
 				autoOpenMenuTimer = -1f;
 			}
 		}
-		if (GameService.instance.mode == GameMode.Game && state == TowerStates.Live)
+		if (GameService.instance.mode == GameModes.Play && state == TowerStates.Live)
 		{
 			// The wave's sorting is refreshed before target selection, every frame, while the game
 			// runs.
@@ -578,7 +578,7 @@ public class BaseTower : BaseBehaviour {
 		float sumOfRadii = descriptor.attackRadius + eu.GetSelfRadius;
 		// The enemy's own radius is added to the attack radius, and the ellipse uses the same 0.7
 		// height ratio as the drawn radius.
-		bool canReach = Common.Utils.IsInElips(vecFromThisToEnemy, sumOfRadii, 0.7f);
+		bool canReach = Utils.IsInElips(vecFromThisToEnemy, sumOfRadii, 0.7f);
 		
 		return canReach;
 	}
@@ -1152,9 +1152,9 @@ public class BaseTower : BaseBehaviour {
 		immortal = true;
 		while (time > 0)
 		{
-			// Immortality time runs down only while the game mode is Game, so pauses and menus do
+			// Immortality time runs down only while the game mode is Play, so pauses and menus do
 			// not use it up.
-			if (GameService.instance.mode == GameMode.Game)
+			if (GameService.instance.mode == GameModes.Play)
 				time -= GameService.instance.timeManager.LastDeltaTime;
 			yield return null;
 		}

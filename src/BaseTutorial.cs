@@ -62,6 +62,14 @@ public class BaseTutorial
 	[NonSerialized]
 	protected GameObject tooltip;
 
+	/// <summary>
+	/// Tutorials are no behaviours, so they create their views through the engine's Instantiate.
+	/// </summary>
+	protected static UnityEngine.Object Instantiate(UnityEngine.Object original)
+	{
+		return UnityEngine.Object.Instantiate(original);
+	}
+
 	private bool clickBlockerActive;
 	private GameObject blockedObject;
 	private Vector3 prevPosition;

@@ -152,7 +152,7 @@ internal class BonusController : BaseBehaviour
                 airstrikeDurationTimer = -1f;
             }
         }
-        if (GameService.instance.mode == GameState.CreepSpawning)
+        if (GameService.instance.mode == GameModes.Play)
         {
             // Counts down because cb.BonusUpdate may call CompleteBonus, which removes the entry
             // from currentBonuses.
@@ -366,7 +366,7 @@ internal class BonusController : BaseBehaviour
         float timer = 0;
         while (time > 0)
         {
-            if (GameService.instance.mode == GameState.CreepSpawning)
+            if (GameService.instance.mode == GameModes.Play)
             {
                 time -= GameService.instance.timeManager.LastDeltaTime;
                 if (ProfileService.instance.currentLevelData.lives < 100)
@@ -527,7 +527,7 @@ internal class BonusController : BaseBehaviour
         GameService services = GameService.instance;
         ScreenUIController screenUIController = services.screenUIController;
         // Clicks outside the creep-spawning phase are ignored, and targeting stays active.
-        if (services.mode != GameState.CreepSpawning)
+        if (services.mode != GameModes.Play)
             return;
         // The -2000 y offset turns the UI camera point into world space; RessurectionDownHandler
         // uses the same offset.
@@ -550,7 +550,7 @@ internal class BonusController : BaseBehaviour
         MouseDispatcher.instance.onMouseDown -= SquashingDownHandler;
         EventDispatcher.instance.FireEvent(EventTypes.BombingFire);
         // While creeps are spawning this runs only at time scale 3.
-        if((services.mode != GameState.CreepSpawning) || (services.mode == GameState.CreepSpawning) && services.timeManager.timeScale == 3.0f)
+        if((services.mode != GameModes.Play) || (services.mode == GameModes.Play) && services.timeManager.timeScale == 3.0f)
         {
             screenUIController.PlayButtonClick();
             screenUIController.EmulatePlayButtonClick();
@@ -692,7 +692,7 @@ internal class BonusController : BaseBehaviour
             yield return null;
         }
         buttons[BonusTypes.Freeze].SwitchToNormal();
-        if (GameService.instance.mode == GameState.CreepSpawning)
+        if (GameService.instance.mode == GameModes.Play)
         {
             GameService.instance.timeManager.timeScale = prevTimeScale;
         }
@@ -772,7 +772,7 @@ internal class BonusController : BaseBehaviour
     {
         while (time > 0)
         {
-            if (GameService.instance.mode == GameState.CreepSpawning)
+            if (GameService.instance.mode == GameModes.Play)
             {
                 time -= GameService.instance.timeManager.LastDeltaTime;
                 int attackerCount = GameService.instance.levelManager.waveManager.attackers.Count;

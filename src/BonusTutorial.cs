@@ -43,7 +43,7 @@ public class BonusTutorial : BaseTutorial
 	private void GameModeChangedHandler()
 	{
 		// Shows only when play mode starts after a bonus count change.
-		if (GameService.instance.mode == GameMode.Play && timeToShow)
+		if (GameService.instance.mode == GameModes.Play && timeToShow)
 		{
 			GameService.instance.screenUIController.PlayButtonClick();
 			GameService.instance.screenUIController.EmulatePlayButtonClick();

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Runtime.Serialization;
-using Common.ResourceManager;
 
 
 /// <summary>

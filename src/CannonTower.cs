@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Common.ResourceManagers;
 
 /// <summary>
 /// Tower that fires shells from a per-direction muzzle offset.

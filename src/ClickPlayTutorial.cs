@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Runtime.Serialization;
-using Common.ResourceManager;
 
 
 /// <summary>
@@ -34,7 +33,7 @@ public class ClickPlayTutorial : BaseTutorial
         built = true;
         // If play is already running, no hint is shown. Completion then waits for the next change
         // into Play mode.
-        if (GameService.instance.mode != Mode.Play)
+        if (GameService.instance.mode != GameModes.Play)
         {
             StartTutorial();
         }
@@ -42,7 +41,7 @@ public class ClickPlayTutorial : BaseTutorial
 
     private void GameModeChangedHandler()
     {
-        if (GameService.instance.mode == Mode.Play && built == true)
+        if (GameService.instance.mode == GameModes.Play && built == true)
         {
             Complete();
             // Completes and also turns off the Play button highlight.

@@ -19,8 +19,8 @@ class DissolveItem : BaseBehaviour
 		
 		while (timer >= 0)
 		{
-			// Outside GameMode the timer is frozen, so the fade pauses.
-			if (GameService.instance.mode == GameMode.GameMode)
+			// Outside Play mode the timer is frozen, so the fade pauses.
+			if (GameService.instance.mode == GameModes.Play)
 			{
 				timer -= GameService.GameDeltaTime();
 				

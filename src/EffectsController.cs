@@ -140,7 +140,7 @@ public class EffectsController : MonoBehaviour {
 		}
 
 		private void GameModeChangedHandler() {
-				if (GameService.instance.mode == GameMode.InGame) {
+				if (GameService.instance.mode == GameModes.Play) {
 						foreach (var ps in particleSys) {
 								// Effects flagged IsNotSensitiveToModeChanging keep playing
 								// outside InGame.
@@ -184,11 +184,11 @@ public class EffectsController : MonoBehaviour {
 
 		}
 		/// <summary>
-		/// Counts down only while InGame, so pausing holds the timer.
+		/// Counts down only while in Play mode, so pausing holds the timer.
 		/// </summary>
 		public IEnumerator DestroyDelay(float time) {
 				while(time>0) {
-						if (GameService.instance.mode == GameMode.InGame) {
+						if (GameService.instance.mode == GameModes.Play) {
 								time -= GameService.instance.timeManager.LastDeltaTime;
 						}
 						yield return null;

@@ -59,8 +59,8 @@ internal class EnemyBullet : BaseBehaviour
 
 		private void Update()
 		{
-				// Bullets stand still while the game is not in Playing mode.
-				if (GameService.instance.mode != GameMode.Playing)
+				// Bullets stand still while the game is not in Play mode.
+				if (GameService.instance.mode != GameModes.Play)
 						return;
 				if ((double) distance > 0.0) {
 						float num1 = speed * GameService.GameDeltaTime();

@@ -423,7 +423,7 @@ public class EnemyUnit : BaseBehaviour
             }
         }
 
-		if (GameService.instance.mode == Mode.Battle)
+		if (GameService.instance.mode == GameModes.Play)
 		{
 			if (state == EnemyUnitState.Move || state == EnemyUnitState.MoveAndAttack)
 			{

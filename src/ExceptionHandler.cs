@@ -36,9 +36,9 @@ public class ExceptionHandler : MonoBehaviour
         if (type == LogType.Error || type == LogType.Exception)
         {
             // Errors logged before Flurry is initialized are not reported there.
-            if (Statistic.FlurryReporter.Initialized)
+            if (Common.Statistic.FlurryReporter.Initialized)
             {
-                Statistic.FlurryReporter.LogError(condition, stackTrace, type.ToString());
+                Common.Statistic.FlurryReporter.LogError(condition, stackTrace, type.ToString());
             }
         }
         

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Runtime.Serialization;
 using Common;
-using Common.ResourceManager;
 
 
 /// <summary>

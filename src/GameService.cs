@@ -1,6 +1,6 @@
 using Common;
-using Common.P31Extensions;
 using UnityEngine;
+using Assets.Scripts.GameModeSceneScripts.GameContentScripts;
 using System.Collections.Generic;
 
 /// <summary>

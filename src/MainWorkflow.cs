@@ -1,6 +1,5 @@
 using Common;
 using Common.Marketing;
-using Common.P31Extensions;
 using Common.Statistic;
 using UnityEngine;
 using System.Collections;

@@ -1,5 +1,4 @@
 using Common;
-using Common.Languages;
 using Common.Marketing;
 using Common.Statistic;
 using Common.Social;

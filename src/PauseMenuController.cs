@@ -1,4 +1,3 @@
-using Common.Languages;
 using Common.Marketing;
 using Common.Social;
 using Common.Statistic;

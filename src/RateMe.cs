@@ -2,8 +2,6 @@ using UnityEngine;
 using Common;
 using Common.Marketing;
 using Common.Statistic;
-using Common.TrackingSystems;
-using Common.Languages;
 using Common.Social;
 
 /// <summary>

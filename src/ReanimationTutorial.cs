@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Runtime.Serialization;
-using Common.ResourceManager;
 
 /// <summary>
 /// Revive hint on the first tower death outside mission_01. It pauses, points at the resurrection

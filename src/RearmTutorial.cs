@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Linq;
 using System;
 using System.Runtime.Serialization;
-using Common.ResourceManager;
 
 /// <summary>
 /// Rearm walkthrough, run on map 1_3 only. step goes 0 (message), 1 (tower lit), 2 (tower menu), 3

@@ -56,7 +56,7 @@ internal class TimeManager : MonoBehaviour
 
     private void Update()
     {
-        if (GameService.instance.mode == GameModes.Game)
+        if (GameService.instance.mode == GameModes.Play)
         {
             // Pausing works by setting timeScale to 0, which gives subscribers zero deltas while
             // they still receive ticks.

@@ -260,7 +260,7 @@ internal class TowerBullet : BaseBehaviour {
     }
 
     private void Update() {
-        if (GameService.instance.mode != GameService.GameMode.LevelRun)
+        if (GameService.instance.mode != GameModes.Play)
             return;
 
         // If the owning tower is gone, nothing can take the bullet back into its pool, so it

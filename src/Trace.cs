@@ -1,6 +1,5 @@
 using UnityEngine;
 using Common;
-using Common.ResourceManagers;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Scripts.GameModeSceneScripts.GameContentScripts;
 
 internal class WalkerUnit : EnemyUnit
 {

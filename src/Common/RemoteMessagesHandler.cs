@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Text.RegularExpressions;
-using MyAchievement;
+using static MyAchievement;
 using OnePF;
 using UnityEngine;
 

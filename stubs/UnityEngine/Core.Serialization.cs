@@ -32,6 +32,16 @@ namespace UnityEngine
             return fieldCache[type] = list.ToArray();
         }
 
+        /// <summary>A new object of a serialized class, as Unity makes one (a constructor with arguments is skipped).</summary>
+        internal static object New(Type t)
+        {
+            if (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(t, true);
+            var o = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            FillDefaults(o);
+            return o;
+        }
+
         internal static bool IsSerializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
@@ -102,7 +112,7 @@ namespace UnityEngine
             }
             if (IsPlainClass(v.GetType()))
             {
-                var copy = Activator.CreateInstance(v.GetType(), true);
+                var copy = New(v.GetType());
                 CopyFields(v, copy, map);
                 return copy;
             }

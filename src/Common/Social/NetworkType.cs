@@ -1,0 +1,8 @@
+namespace Common.Social
+{
+    public enum NetworkType
+    {
+        Facebook,
+        Twitter
+    }
+}

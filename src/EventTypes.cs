@@ -1,0 +1,42 @@
+/// <summary>
+/// The game events passed through EventDispatcher.
+/// </summary>
+public enum EventTypes
+{
+    GameModeChanged,
+    SpeedChanged,
+    LevelWasLoaded,
+    UIButtonPressed,
+    BlockingGameExcepting,
+    BuyTowerMenuOpened,
+    BuyTowerButtonPressed,
+    BuyTowerButtonConfirmPressed,
+    BuyTowerTutorialDone,
+    BuildTower,
+    BuiltCountChanged,
+    KilledCountChanged,
+    TowerMenuOpened,
+    TowerMenuClosed,
+    TowerDeath,
+    MaxLevelExper,
+    FewHealth,
+    RepairTutorialDone,
+    NewEnemyAppear,
+    BossesAppear,
+    FirstWaveCompleted,
+    ThirdWave4LevelCompleted,
+    WaveReadyToEnd,
+    SkipWaveButtonPressed,
+    BonusItemCountChanged,
+    MassHealButtonPressed,
+    ReanimationButtonPressed,
+    ReanimationUsed,
+    FreezeTutorStart,
+    FreezeButtonPressed,
+    BombingTutorStart,
+    BombingButtonPressed,
+    BombingFire,
+    BombingCanceled,
+    OpenShopBeetweenLevels,
+    CloseShopBeetweenLevels
+}

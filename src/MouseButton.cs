@@ -1,0 +1,5 @@
+public enum MouseButton
+{
+    Left = 0,
+    Right = 1
+}
