@@ -38,7 +38,7 @@ public class AppearCrowsTutorial : BaseTutorial
 
 	private void NewEnemyAppearHandler(object _object) {
 		// The flag stops a second crow from pausing again.
-		if(!started && ((EnemyType)_object) == EnemyType.Crow) {
+		if(!started && ((EnemyType)_object) == EnemyType.crows) {
 			StartTutorial();
 		}
 	}

@@ -38,7 +38,7 @@ public class AppearDemomanTutorial : BaseTutorial
 	
 	private void NewEnemyAppearHandler(object _object) {
 		// The flag stops a second demoman from pausing again.
-		if(!started && ((EnemyType)_object) == EnemyType.Demoman) {
+		if(!started && ((EnemyType)_object) == EnemyType.demoman) {
 			StartTutorial();
 		}
 	}

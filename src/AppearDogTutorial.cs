@@ -38,7 +38,7 @@ public class AppearDogTutorial : BaseTutorial
 	
 	private void NewEnemyAppearHandler(object _object) {
 		// The flag stops a second dog from pausing again.
-		if(!started && ((EnemyType)_object) == EnemyType.Dog) {
+		if(!started && ((EnemyType)_object) == EnemyType.dog) {
 			StartTutorial();
 		}
 	}

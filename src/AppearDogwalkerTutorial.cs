@@ -38,7 +38,7 @@ public class AppearDogwalkerTutorial : BaseTutorial
 	
 	private void NewEnemyAppearHandler(object _object) {
 		// The flag stops a second dog walker from pausing again.
-		if(!started && ((EnemyType)_object) == EnemyType.DogWalker) {
+		if(!started && ((EnemyType)_object) == EnemyType.dogwalker) {
 			StartTutorial();
 		}
 	}

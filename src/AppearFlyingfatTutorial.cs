@@ -38,7 +38,7 @@ public class AppearFlyingfatTutorial : BaseTutorial
 	
 	private void NewEnemyAppearHandler(object _object) {
 		// The flag stops a second flying fat from pausing again.
-		if(!started && ((EnemyType)_object) == EnemyType.FlyingFat) {
+		if(!started && ((EnemyType)_object) == EnemyType.flyingfat) {
 			StartTutorial();
 		}
 	}

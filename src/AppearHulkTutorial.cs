@@ -115,7 +115,7 @@ public class AppearHulkTutorial : BaseTutorial
     }
 	private void NewEnemyAppearHandler(object _object) {
 		// Step 0 only, so a later Hulk does not restart the tutorial.
-		if(step == 0 && ((EnemyType)_object) == EnemyType.Hulk) {
+		if(step == 0 && ((EnemyType)_object) == EnemyType.hulk) {
 			StartTutorial();
 		}
 	}

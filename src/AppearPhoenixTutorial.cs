@@ -38,7 +38,7 @@ public class AppearPhoenixTutorial : BaseTutorial
 	
 	private void NewEnemyAppearHandler(object _object) {
 		// The flag stops a second phoenix from pausing again.
-		if(!started && ((EnemyType)_object) == EnemyType.Phoenix) {
+		if(!started && ((EnemyType)_object) == EnemyType.phoenix) {
 			StartTutorial();
 		}
 	}

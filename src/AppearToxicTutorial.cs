@@ -38,7 +38,7 @@ public class AppearToxicTutorial : BaseTutorial
 	
 	private void NewEnemyAppearHandler(object _object) {
 		// The flag stops a second toxic enemy from pausing again.
-		if(!started && ((EnemyType)_object) == EnemyType.Toxic) {
+		if(!started && ((EnemyType)_object) == EnemyType.toxic) {
 			StartTutorial();
 		}
 	}

@@ -75,7 +75,7 @@ class SpecialOfferLogic : Common.SingletonMonoBehaviour<SpecialOfferLogic>
 				}
 				else if(PS.MissionsData["mission_03"].levelResult == LevelResult.Gold &&
 				        PS.MissionsData["mission_04"].opened &&
-				        PS.MissionsData["mission_04"].levelResult != LevelResult.Undefined &&
+				        PS.MissionsData["mission_04"].levelResult != LevelResult.None &&
 				        PS.StatData.MoneySpentWithoutSpecialOffer <= 0)
 				{
 					SOC.RequestSpecialOffer(SpecialOfferType.BeginnersPack);
@@ -122,7 +122,7 @@ class SpecialOfferLogic : Common.SingletonMonoBehaviour<SpecialOfferLogic>
 				}
 				else
 				{
-					if(PS.MissionsData["mission_06"].levelResult != LevelResult.Undefined &&
+					if(PS.MissionsData["mission_06"].levelResult != LevelResult.None &&
 					   !mission02Opened &&
 						PS.StatData.MoneySpentWithoutSpecialOffer <= 0f)
 					{

@@ -143,7 +143,7 @@ public class UpgradeDescriptor : IShopDescriptor
         for (int i = 0; i < unlockLevels.Length; i++)
         {
             string levelName = MissionMetods.GetLevelName((LevelTypes)unlockLevels[i], WorldTypes.FirstBlood);
-            if ((ProfileService.instance.MissionsData[levelName].levelResult != LevelResultState.NotPlayed) || ((ProfileService.instance.currentLevelData != null) && (levelName == ProfileService.instance.currentLevelData.MissionName)))
+            if ((ProfileService.instance.MissionsData[levelName].levelResult != LevelResult.None) || ((ProfileService.instance.currentLevelData != null) && (levelName == ProfileService.instance.currentLevelData.MissionName)))
             {
                 result = false;
                 break;

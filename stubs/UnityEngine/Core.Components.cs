@@ -77,9 +77,11 @@ namespace UnityEngine
     }
 
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 
     public class Texture2D : Texture
     {
+        public FilterMode filterMode = FilterMode.Bilinear;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
         public void ReadPixels(Rect source, int destX, int destY) { }

@@ -58,7 +58,9 @@ namespace UnityEngine
             return Cloner.Instantiate(original, position, rotation);
         }
 
-        public static void Destroy(Object obj, float t = 0f)
+        public static void Destroy(Object obj) { Destroy(obj, 0f); }
+
+        public static void Destroy(Object obj, float t)
         {
             if (IsNull(obj)) return;
             PlayerLoop.ScheduleDestroy(obj, t);

@@ -1,0 +1,7 @@
+public enum BuyHealthPackages
+{
+    None,
+    HealthPackage1,
+    HealthPackage2,
+    HealthPackage3
+}

@@ -1,0 +1,8 @@
+public enum CastleUpgrades
+{
+    None,
+    CastleDurability,
+    TowersDurability,
+    TowersDamage,
+    TowersCost
+}

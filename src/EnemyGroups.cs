@@ -1,0 +1,6 @@
+public enum EnemyGroups
+{
+    Infantry,
+    Machine,
+    Aero
+}

@@ -1,0 +1,13 @@
+public enum EnemyGroups2
+{
+    Zombie,
+    Dogwalker,
+    Dog,
+    Demoman,
+    Toxic,
+    Hulk,
+    Phoenix,
+    Crows,
+    Wings,
+    Flyingfat
+}

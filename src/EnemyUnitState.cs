@@ -1,0 +1,9 @@
+public enum EnemyUnitState
+{
+    Idle,
+    Move,
+    MoveAndAttack,
+    Attack,
+    AttackBastion,
+    Lost
+}

@@ -1,0 +1,6 @@
+public enum TowerStates
+{
+    Buy,
+    Live,
+    Died
+}
