@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using Assets.Scripts.GameModeSceneScripts.GameContentScripts;
+using Common;
+using Common.Belnotia;
+using Common.Marketing;
+using Common.Purchases;
+using Common.Social.Facebook;
+using Common.Social.Twitter;
+using Common.Statistic;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// The host's part of loading a scene: the root objects the scene would hold, with their inspector
+/// fields, woken together once all exist; a level's HUD view comes last. Objects kept from an earlier
+/// load (DontDestroyOnLoad) are not made again.
+/// </summary>
+public static class Scenes
+{
+    static readonly List<GameObject> roots = new List<GameObject>();
+
+    public static void Build(string scene)
+    {
+        roots.Clear();
+        if (scene == "StartScene") BuildStartScene();
+        else if (scene == "Level") BuildLevel();
+        else throw new ArgumentException("No scene " + scene);
+        foreach (var root in roots) root.SetActive(true);
+        roots.Clear();
+        if (scene == "Level") Object.Instantiate(Resources.Load("ui.hud"));
+    }
+
+    static GameObject Root(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (var c in components) go.AddComponent(c);
+        roots.Add(go);
+        return go;
+    }
+
+    static bool Kept<T>() where T : Object
+    {
+        return Object.FindObjectOfType<T>() != null;
+    }
+
+    static void Cameras()
+    {
+        var main = Root("Main Camera", typeof(Camera), typeof(ZoomForCamera_Mouse), typeof(ZoomForCamera_TouchScreen), typeof(ZoomMechanicsSwitcher), typeof(CameraInitializator));
+        main.tag = "MainCamera";
+        main.transform.position = new Vector3(0, 0, -1000);
+        main.GetComponent<Camera>().cullingMask = 1;
+        main.GetComponent<CameraInitializator>().camera = main.GetComponent<Camera>();
+        var ui = Root("UI Camera", typeof(Camera), typeof(CameraInitializator));
+        ui.transform.position = new Vector3(0, 2000, -1000);
+        var uiCamera = ui.GetComponent<Camera>();
+        uiCamera.cullingMask = ~1;
+        uiCamera.depth = 1;
+        ui.GetComponent<CameraInitializator>().camera = uiCamera;
+        Root("Input", typeof(CamerasManager), typeof(MouseDispatcher));
+    }
+
+    static void BuildStartScene()
+    {
+        Cameras();
+        Root("EffectManager", typeof(EffectManager));
+        if (Kept<MainWorkflow>()) return;
+
+        Root("BuildVersions", typeof(BuildVersions));
+        Root("ExceptionHandler", typeof(ExceptionHandler));
+        Root("InnAppSystem", typeof(InnAppSystem));
+        Root("PurchaseConsumer", typeof(PurchaseConsumer)).GetComponent<PurchaseConsumer>().JsonConfig = Resources.Load<TextAsset>("config/purchases");
+        Root("BelnotiaServices", typeof(BelnotiaServices)).GetComponent<BelnotiaServices>().JsomConfig = Resources.Load<TextAsset>("config/belnotia");
+        Root("BelnotiaBilling", typeof(BelnotiaBilling));
+        Root("FBManager", typeof(FBManager));
+        Root("TWManager", typeof(TWManager));
+        var report = Root("ReportSystem", typeof(ReportSystem));
+        var reporters = new List<Transform>();
+        foreach (var type in new[] { typeof(FlurryReporter), typeof(ParseStatistic), typeof(ParseDB) })
+        {
+            var r = new GameObject(type.Name, type);
+            r.transform.parent = report.transform;
+            reporters.Add(r.transform);
+        }
+        reporters.Add(Object.FindObjectOfType<FBManager>() != null ? Object.FindObjectOfType<FBManager>().transform : roots.Find(r => r.name == "FBManager").transform);
+        report.GetComponent<ReportSystem>().Reporters = reporters.ToArray();
+        Root("Mopub", typeof(Mopub));
+        Root("ParseInitialize", typeof(ParseInitialize));
+        Root("ParseProfileSaver", typeof(ParseProfileSaver));
+        Root("PlatformAchievements", typeof(PlatformAchievements));
+        Root("MyAchievementSystem", typeof(MyAchievementSystem));
+        Root("RemoteActionsReceiver", typeof(RemoteActionsReceiver));
+        Root("SpecialOffers", typeof(SpecialOfferController), typeof(SpecialOfferLogic));
+
+        var workflow = Root("MainWorkflow", typeof(SoundManager), typeof(MainWorkflow));
+        workflow.GetComponent<MainWorkflow>().FirstLevelSplash = (GameObject)Resources.Load("ui.first.splash");
+    }
+
+    static void BuildLevel()
+    {
+        Cameras();
+        Root("EffectManager", typeof(EffectManager));
+        Root("TimeManager", typeof(TimeManager));
+        Root("Bastion", typeof(Bastion));
+        var level = Root("LevelManager", typeof(NewWaveManager), typeof(NewLevelManager));
+        var levelManager = level.GetComponent<NewLevelManager>();
+        levelManager.waveManager = level.GetComponent<NewWaveManager>();
+        levelManager.towerTargetsParent = Child(level, "TowerPlaces");
+        levelManager.towersParent = Child(level, "Towers");
+        levelManager.waveManager.attackersParent = Child(level, "Attackers");
+    }
+
+    static Transform Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child.transform;
+    }
+}
