@@ -7,8 +7,8 @@ using Common.Belnotia;
 /// </summary>
 class MainMenu : BaseBehaviour
 {
-	Transform playButton;
-	Transform tournButton;
+	[SerializeField] Transform playButton;
+	[SerializeField] Transform tournButton;
 
 	void Awake()
 	{
@@ -17,8 +17,7 @@ class MainMenu : BaseBehaviour
         GameService.instance.effectManager.PlayEffect("main_menu_fire_1");
         GameService.instance.effectManager.PlayEffect("main_menu_fire_2");
 		GameObject effect = GameService.instance.effectManager.PlayEffect("main_menu_button");
-		// playButton and tournButton must be assigned before Awake runs; the effect is placed 0.5
-		// units in front of the button on z.
+		// The effect is placed 0.5 units in front of the button on z.
 		if (effect != null) effect.transform.position = playButton.position + new Vector3(0,0,-0.5f);
 		
 		effect = GameService.instance.effectManager.PlayEffect("main_menu_button");

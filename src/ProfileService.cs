@@ -21,6 +21,7 @@ public class ProfileService
     [DataMember] public EveryDayManager everyDayManager;
     [DataMember] public string ParseId;
     [DataMember] private BeetweenWavesData _beetweenWavesData;
+    [DataMember] public AchievementsData achievements;
 
     /// <summary>
     /// The level being played; not saved, the level between waves is.
@@ -89,6 +90,7 @@ public class ProfileService
         if (options == null) options = new Options();
         if (StatData == null) StatData = new StatData();
         if (everyDayManager == null) everyDayManager = new EveryDayManager();
+        if (achievements == null) achievements = new AchievementsData();
         bool newMissions = MissionsData == null;
         if (newMissions) MissionsData = new Dictionary<string, LevelData>();
         foreach (var world in MissionMetods.ActiveWorlds)

@@ -1,11 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows its language key in the game's language on the text mesh beside it.
+/// Shows its language key in the game's language on the text mesh beside it; a text the code puts
+/// on the mesh later is the new key.
 /// </summary>
 public class TranslatableText : MonoBehaviour
 {
-    public string key;
+    private string key;
+    private string shown;
 
     void Awake()
     {
@@ -15,10 +17,8 @@ public class TranslatableText : MonoBehaviour
     public void TranslateThis()
     {
         var mesh = GetComponent<tk2dTextMesh>();
-        if (mesh == null)
-            return;
-        if (string.IsNullOrEmpty(key))
+        if (mesh.text != shown)
             key = mesh.text;
-        mesh.text = LanguageDispatcher.instance.GetString(key);
+        shown = mesh.text = LanguageDispatcher.instance.GetString(key);
     }
 }
