@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using Common.Statistic;
 
 /// <summary>
 /// The player's history for the statistics and the special offers: play time, levels started and
@@ -31,9 +32,17 @@ public class StatData
         lastLevelStart = DateTime.Now;
     }
 
+    /// <summary>
+    /// Keeps the result of the level just ended and reports it.
+    /// </summary>
     public void LogLevelResult(LevelResult result)
     {
         levelResults.Add(result);
+        var level = ProfileService.instance.currentLevelData;
+        ReportSystem.Instance.ReportEvent("LevelResult", new Dictionary<string, object>
+        {
+            { "mission", level == null ? "" : level.MissionName }, { "result", result.ToString() }
+        });
     }
 
     public void ResetLevelSuccesHistory()
