@@ -93,7 +93,7 @@ public static class Scenes
         Root("RemoteActionsReceiver", typeof(RemoteActionsReceiver));
         Root("SpecialOffers", typeof(SpecialOfferController), typeof(SpecialOfferLogic));
 
-        var workflow = Root("MainWorkflow", typeof(SoundManager), typeof(MainWorkflow));
+        var workflow = Root("MainWorkflow", typeof(SoundManager), typeof(VideoForChiters), typeof(MainWorkflow));
         workflow.GetComponent<MainWorkflow>().FirstLevelSplash = (GameObject)Resources.Load("ui.first.splash");
     }
 
