@@ -106,11 +106,11 @@ public class Cheats : MonoBehaviour
 		lastTime = Time.time;
 
 		// The window is opened only when closing fails, meaning it wasn't open. Instance() runs
-		// first so the buttons exist before it is shown.
+		// after it so that it finds the window WindowManager made.
 		if (!WindowManager.instance.TryClose(WindowTypes.Cheats))
 		{
-			Instance();
 			WindowManager.instance.OpenWindow(WindowTypes.Cheats);
+			Instance();
 		}
 	}
 
