@@ -61,11 +61,12 @@ public class MyAchievementSystem : Common.SingletonMonoBehaviour<MyAchievementSy
     }
 
     /// <summary>
-    /// An item for the achievements window; its claim button is named after the achievement.
+    /// An item for the achievements window, named after the achievement, as its claim button is.
     /// </summary>
     public AchievementWindowItem CreateItem(AchievementTypes type)
     {
         var item = ((GameObject)Instantiate(Resources.Load(itemPrefabName))).GetComponent<AchievementWindowItem>();
+        item.name = type.ToString();
         item.getButton.name = "Get" + type;
         item.Init(GetAchievement(type));
         return item;
