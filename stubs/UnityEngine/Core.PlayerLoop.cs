@@ -34,7 +34,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the loop's state (a new run of the program).</summary>
         public static void Reset()
         {
-            foreach (var r in Scene.roots.ToArray()) DestroyNow(r);
+            // What an OnDestroy makes (a singleton found again, say) goes in the next pass.
+            for (int pass = 0; pass < 10 && Scene.roots.Count > 0; pass++)
+                foreach (var r in Scene.roots.ToArray()) DestroyNow(r);
             Scene.roots.Clear();
             behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
             pendingLevel = null;
