@@ -102,10 +102,13 @@ public static class Scenes
         Cameras();
         Root("EffectManager", typeof(EffectManager));
         Root("TimeManager", typeof(TimeManager));
-        Root("Bastion", typeof(Bastion));
+        var bastion = Root("Bastion", typeof(Bastion));
+        bastion.GetComponent<Bastion>().overlay = Child(bastion, "Overlay").gameObject.AddComponent<tk2dSprite>();
         var level = Root("LevelManager", typeof(NewWaveManager), typeof(NewLevelManager));
         var levelManager = level.GetComponent<NewLevelManager>();
         levelManager.waveManager = level.GetComponent<NewWaveManager>();
+        levelManager.backgroundSprite = Child(level, "Background").gameObject.AddComponent<tk2dSprite>();
+        levelManager.backgroundSprite1 = Child(level, "Background1").gameObject.AddComponent<tk2dSprite>();
         levelManager.towerTargetsParent = Child(level, "TowerPlaces");
         levelManager.towersParent = Child(level, "Towers");
         levelManager.waveManager.attackersParent = Child(level, "Attackers");

@@ -46,7 +46,6 @@ public class EffectsController : MonoBehaviour {
 				EventDispatcher.instance.Subscribe(EventTypes.SpeedChanged, SpeedChangedHandler);
 				EventDispatcher.instance.Subscribe(EventTypes.GameModeChanged, GameModeChangedHandler);
 				firstTime = true;
-				destroyWithDelayRequested = false;
 		}
 
 		public void SetDeepAndLayer(string sortingLayer, int order) {

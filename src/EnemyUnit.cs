@@ -302,8 +302,7 @@ public class EnemyUnit : BaseBehaviour
 
 		_health = descriptor.health * subwave.factorHealth;
         maxHealth = _health;
-        // The kill reward comes from the subwave, not the descriptor.
-        money = subwave.factorMoney;
+        money = descriptor.money * subwave.factorMoney;
 
 		speed = descriptor.speed * subwave.factorSpeedMove;
 		spline = _spline;
@@ -779,8 +778,6 @@ public class EnemyUnit : BaseBehaviour
         // Set before deathEvent fires, so later health changes can no longer reach Death.
         state = EnemyUnitState.Lost;
 
-        deathEvent(this);
-
         orderCorrectionTimer = orderCorrectionDelay;
 
 		_animation.State = IsometricAnimation.StateType.Lost;
@@ -807,6 +804,9 @@ public class EnemyUnit : BaseBehaviour
 				StartCoroutine(CreateAfterDeath());
 			}
 		}
+
+		// After the troops are counted, so the wave does not end before they land.
+		deathEvent(this);
 
 		if (!godDamage)
 		{
