@@ -1,0 +1,161 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LevelTests
+{
+    const float Frame = Program.FrameTime;
+
+    public LevelTests() { TestGame.Reset(); }
+
+    /// <summary>
+    /// A first run of a player past the tutorials: the start goes straight into mission_01; the play
+    /// button ends its pause.
+    /// </summary>
+    static NewLevelManager Play()
+    {
+        foreach (var tutorial in ProfileService.instance.tutorialData.tutorials)
+            tutorial.finished = true;
+        TestGame.Start();
+        GameService.instance.Play();
+        return GameService.instance.levelManager;
+    }
+
+    static BaseTower Build(NewLevelManager level, int place, string view)
+    {
+        var tower = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load(view))).GetComponent<BaseTower>();
+        tower.cachedTransform.position = level.towerPlaces[place].cachedTransform.position;
+        tower.Set(level.towerPlaces[place], true);
+        return tower;
+    }
+
+    static bool RunUntil(Func<bool> done, float seconds)
+    {
+        for (float t = 0; t < seconds && !done(); t += Frame)
+            PlayerLoop.Step(Frame);
+        return done();
+    }
+
+    static float DistanceToPath(Vector3 p, BSpline path)
+    {
+        float best = float.MaxValue;
+        for (int i = 1; i < path.pts.Length; i++)
+        {
+            Vector2 a = path.pts[i - 1], b = path.pts[i], d = b - a;
+            float k = Mathf.Clamp01(Vector2.Dot((Vector2)p - a, d) / d.sqrMagnitude);
+            best = Mathf.Min(best, Vector2.Distance(p, a + d * k));
+        }
+        return best;
+    }
+
+    [Fact]
+    public void AWaveSpawnsItsCountOfEnemiesOnItsPathAtItsTimes()
+    {
+        var level = Play();
+        var waves = level.waveManager;
+        var sub = MissionMetods.GetMissionDescriptor("mission_01").waves[0].subWaves.Single();
+        var path = waves.Splines[sub.pathId];
+        var descriptor = GameService.instance.enemyUnitDescriptorCollection.GetDescriptor(sub.type);
+
+        float time = 0;
+        for (int k = 0; k <= sub.count + 1; k++)
+        {
+            // Half a step after the k-th unit is due (the first one delta after the start).
+            float due = sub.startTime + (k + 0.5f) * sub.deltaTime;
+            for (; time < due; time += Frame)
+                PlayerLoop.Step(Frame);
+            Assert.Equal(Math.Min(k, sub.count), waves.attackers.Count);
+            foreach (var unit in waves.attackers)
+            {
+                Assert.Equal(sub.type, unit.descriptor.type);
+                Assert.True(DistanceToPath(unit.cachedTransform.position, path) <= descriptor.trackDelta * 1.5f);
+            }
+        }
+        var walked = waves.attackers.Select(u => u.RemainingDistance()).ToList();
+        Assert.Equal(walked.OrderBy(d => d), walked);
+        Assert.True(walked.Last() < path.RemainingDistance(0));
+    }
+
+    [Fact]
+    public void AnEnemyReachingTheBaseTakesItsDamageFromTheLivesAndNoLivesLeftLoseTheLevel()
+    {
+        var level = Play();
+        var waves = level.waveManager;
+        var data = ProfileService.instance.currentLevelData;
+        Assert.Equal(20, data.lives);
+
+        Assert.True(RunUntil(() => data.lives < 20, 60));
+        var sub = waves.waves[0].subWaves[0];
+        var damage = GameService.instance.enemyUnitDescriptorCollection.GetDescriptor(sub.type).damageToBase * sub.factorHitPower;
+        Assert.Equal(20 - (int)damage, data.lives);
+        Assert.Equal(sub.count - 1, waves.attackers.Count);
+        Assert.Equal(0, data.killed);
+
+        data.lives = 1;
+        Assert.True(RunUntil(() => WindowManager.instance.TopWindow != null, 20));
+        PlayerLoop.Step(Frame);
+        Assert.Equal(0, data.lives);
+        Assert.True(data.finished);
+        Assert.IsType<GameOverWindow>(WindowManager.instance.TopWindow.mainWindowScript);
+        Assert.False(WindowManager.instance.GetWindowController(WindowTypes.FlagGameover).IsOpened);
+        Assert.NotEqual(GameModes.Play, GameService.instance.mode);
+        Assert.False(GameService.instance.screenUIController.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ATowerKillsAnEnemyInRangeAndTheMoneyGrowsByTheKillsReward()
+    {
+        var level = Play();
+        var tower = Build(level, 0, "Rifleman");
+        var data = ProfileService.instance.currentLevelData;
+        int money = data.money;
+        Assert.Equal(MissionMetods.GetMissionDescriptor("mission_01").moneyStart, money);
+
+        Assert.True(RunUntil(() => level.waveManager.attackers.Count > 0, 10));
+        var first = level.waveManager.attackers[0];
+        Assert.True(RunUntil(() => data.killed > 0, 40));
+        Assert.Equal(EnemyUnitState.Lost, first.state);
+        Assert.True(Utils.IsInElips(first.cachedTransform.position - tower.thisPos, tower.descriptor.attackRadius + first.GetSelfRadius, 0.7f));
+        Assert.Equal(1, data.killed);
+        Assert.Equal(money + (int)(first.descriptor.money * level.waveManager.waves[0].subWaves[0].factorMoney), data.money);
+        Assert.True(first.descriptor.money > 1);
+        Assert.Equal(20, data.lives);
+    }
+
+    [Fact]
+    public void WinningOpensTheNextMissionsAndGivesTheMedalTheLivesEarn()
+    {
+        Play();
+        GameService.instance.mainWorkflow.ToLevel("mission2_01");
+        PlayerLoop.Run(0.5f, Frame);
+        GameService.instance.Play();
+        var level = GameService.instance.levelManager;
+        var mission = level.missionDescriptor;
+        Assert.Equal("mission2_01", mission.MissionID);
+        for (int i = 0; i < level.towerPlaces.Count; i++)
+            Build(level, i, "Rifleman");
+        var data = ProfileService.instance.currentLevelData;
+        // Five lives were lost before the towers stood: 15 of 20 earn silver.
+        data.lives = 15;
+
+        Assert.True(RunUntil(() => WindowManager.instance.TopWindow != null, 120));
+        PlayerLoop.Run(1f, Frame);
+        Assert.IsType<VictoryWindow>(WindowManager.instance.TopWindow.mainWindowScript);
+        Assert.Equal(15, data.lives);
+        Assert.Equal(LevelResult.Silver, data.result);
+
+        var profile = ProfileService.instance;
+        Assert.Equal(mission.moneyFinishAwards[1], profile.commonData.stars);
+        Assert.Equal(mission.mcoinsFinishAwards[1], profile.commonData.gold);
+        Assert.All(mission.openedLevels, m => Assert.True(profile.MissionsData[m].opened));
+        Assert.False(profile.MissionsData["mission_09"].opened);
+
+        TestGame.Restart();
+        SaveLoader.Load();
+        var saved = ProfileService.instance.MissionsData;
+        Assert.Equal(LevelResult.Silver, saved["mission2_01"].levelResult);
+        Assert.All(mission.openedLevels, m => Assert.True(saved[m].opened));
+        Assert.Equal(mission.moneyFinishAwards[1], ProfileService.instance.commonData.stars);
+    }
+}
