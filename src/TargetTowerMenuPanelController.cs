@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The panel of the buy-tower menu: it opens over a tower place, for that place, without pausing.
+/// The panel of the buy-tower menu: it opens over a tower place, for that place, without pausing;
+/// it registers itself as the TowerTargetPlaceMenu window.
 /// </summary>
 internal class TargetTowerMenuPanelController : WindowPanelController
 {
@@ -17,6 +18,8 @@ internal class TargetTowerMenuPanelController : WindowPanelController
     {
         place = target;
         cachedTransform.position = target.cachedTransform.position + new Vector3(0, 2000, -2);
+        // Then kept over the place as the map camera moves, as the tower menu is.
+        GetComponent<ZoomUIAdapter>().mapPosition = target.cachedTransform.position;
     }
 
     public override void AfterOpen()

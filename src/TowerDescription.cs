@@ -1,12 +1,17 @@
 using UnityEngine;
 
 /// <summary>
-/// The panel that describes the tower a buy button previews, placed beside the button.
+/// The panel that describes the tower a buy button previews, placed above the buttons' block: its
+/// name, its description and the icons of the enemies it is good against (one per EnemyGroups2,
+/// in that order, and one each for flying and walking enemies).
 /// </summary>
 public class TowerDescription : MonoBehaviour
 {
     public tk2dTextMesh title;
     public tk2dTextMesh description;
+    public GameObject[] enemyIcons;
+    public GameObject flyIcon;
+    public GameObject landIcon;
 
     public void Align(Vector3 position, Vector3 size)
     {
@@ -16,11 +21,11 @@ public class TowerDescription : MonoBehaviour
     public void SetIcons(GameObject tower)
     {
         var baseTower = tower.GetComponent<BaseTower>();
-        if (baseTower == null || baseTower.descriptor == null)
-            return;
-        if (title != null)
-            title.text = LanguageDispatcher.instance.GetString(baseTower.descriptor.name);
-        if (description != null)
-            description.text = LanguageDispatcher.instance.GetString(baseTower.descriptor.description);
+        title.text = LanguageDispatcher.instance.GetString(baseTower.descriptor.name);
+        description.text = LanguageDispatcher.instance.GetString(baseTower.descriptor.description);
+        for (int i = 0; i < enemyIcons.Length; i++)
+            enemyIcons[i].SetActive(baseTower.EnemyEfficiency.Contains((EnemyGroups2)i));
+        flyIcon.SetActive(baseTower.EffectiveFlyTargets);
+        landIcon.SetActive(baseTower.EffectiveLandTargets);
     }
 }
