@@ -47,6 +47,8 @@ public static class Scenes
 
     static void Cameras()
     {
+        // First, so that the cameras' CameraInitializator finds CamerasManager when they wake.
+        Root("Input", typeof(CamerasManager), typeof(MouseDispatcher));
         var main = Root("Main Camera", typeof(Camera), typeof(ZoomForCamera_Mouse), typeof(ZoomForCamera_TouchScreen), typeof(ZoomMechanicsSwitcher), typeof(CameraInitializator));
         main.tag = "MainCamera";
         main.transform.position = new Vector3(0, 0, -1000);
@@ -58,7 +60,6 @@ public static class Scenes
         uiCamera.cullingMask = ~1;
         uiCamera.depth = 1;
         ui.GetComponent<CameraInitializator>().camera = uiCamera;
-        Root("Input", typeof(CamerasManager), typeof(MouseDispatcher));
     }
 
     static void BuildStartScene()
