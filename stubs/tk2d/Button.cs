@@ -1,9 +1,10 @@
 // Stand-in for the 2D Toolkit (tk2d) button of the Unity 4 era, written for this project from its callers; not tk2d's code.
 // Each frame the button reads the pointer (UnityEngine.Input). A press whose ray from the view
 // camera hits this button's collider first swaps to the down sprite and raises ButtonDownEvent.
-// The release raises ButtonUpEvent; over the collider it then shows the pressed sprite for
-// pressedWaitTime, goes back to the up sprite, raises ButtonPressedEvent and sends messageName to
-// targetObject. A release elsewhere only cancels (the up sprite comes back).
+// The release raises ButtonUpEvent; over the collider it then shows the pressed sprite, sends
+// messageName to targetObject and raises ButtonPressedEvent in that frame, as tk2d does, and goes
+// back to the up sprite after pressedWaitTime. A release elsewhere only cancels (the up sprite
+// comes back).
 using System.Collections;
 using UnityEngine;
 
@@ -58,11 +59,11 @@ public class tk2dButton : MonoBehaviour
     {
         pressing = true;
         Swap(buttonPressedSprite);
+        if (targetObject != null && !string.IsNullOrEmpty(messageName)) targetObject.SendMessage(messageName);
+        if (ButtonPressedEvent != null) ButtonPressedEvent(this);
         yield return new WaitForSeconds(pressedWaitTime);
         pressing = false;
         Swap(buttonUpSprite);
-        if (ButtonPressedEvent != null) ButtonPressedEvent(this);
-        if (targetObject != null && !string.IsNullOrEmpty(messageName)) targetObject.SendMessage(messageName);
     }
 
     void Swap(string spriteName)
