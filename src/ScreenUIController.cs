@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The level's HUD: the buy-tower menu, the play and speed button, the wave skip, the pause, the
 /// lives, the counters, the bonus panel and the wave counter; it registers itself with GameService.
-/// The level loads paused and the first play press lets its wave run; later presses switch the
+/// The level loads paused and the first play press lets its wave run (ForcePlay); later presses switch the
 /// speed between 1 and 3. Once a wave has sent all its units (WaveReadyToEnd) the skip button shows
 /// and the progress bar fills in game time; when it is full, or on skip, the next wave starts. The
 /// last wave is not ended here: NewWaveManager ends it when its units are gone.
@@ -62,9 +62,10 @@ internal class ScreenUIController : MonoBehaviour
     {
         if (!started)
         {
-            // Ends the pause the level was loaded in.
+            // Ends the pause the level was loaded in, and any left from the level before (its end
+            // pauses and is not resumed before the next level loads).
             started = true;
-            GameService.instance.Play();
+            GameService.instance.ForcePlay();
         }
         else
         {
