@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The level's HUD: the buy-tower menu, the play and speed button, the wave skip, the pause, the
 /// lives, the counters, the bonus panel and the wave counter; it registers itself with GameService.
-/// The level loads paused and the first play press lets its wave run (ForcePlay); later presses switch the
-/// speed between 1 and 3. Once a wave has sent all its units (WaveReadyToEnd) the skip button shows
+/// The level loads paused and the first play press lets its wave run (ForcePlay); later presses
+/// switch the speed between 1 and 3. Once a wave has sent all its units (WaveReadyToEnd) the skip button shows
 /// and the progress bar fills in game time; when it is full, or on skip, the next wave starts. The
 /// last wave is not ended here: NewWaveManager ends it when its units are gone.
 /// </summary>
