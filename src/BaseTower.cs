@@ -204,7 +204,7 @@ public class BaseTower : BaseBehaviour {
 		// Making description
 		towerHPDescriptor = ProfileService.instance.purchasesData.GetBoughtCastleDescriptor(CastleUpgrades.TowersDurability);
 		if (towerHPDescriptor != null)
-			hpCoef += towerHPDescriptor.value/100;
+			hpCoef += towerHPDescriptor.value/100f;
 		descriptor = GameService.instance.shopDescriptorCollection.GetUpgradeDescriptor(type, level);
 		// hpCoef must be final before this line, because MaxHealth is read here and by every later
 		// health change.
