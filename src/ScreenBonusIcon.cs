@@ -243,6 +243,7 @@ internal class ScreenBonusIcon : BaseBehaviour
 		if (flag)
 		{
 			this.lockObject.SetActive(false);
+			this.locked = false;
 			this.SwitchToNormal();
 			if (this.bonusItem.count == 0)
 			{
@@ -316,7 +317,7 @@ internal class ScreenBonusIcon : BaseBehaviour
 		{
 			return;
 		}
-		if (this.parent.IsSquashingActive())
+		if (this.parent.isInAirtstriking())
 		{
 			this.StartCooldown();
 		}
