@@ -69,7 +69,7 @@ public static class Scenes
 
         Root("BuildVersions", typeof(BuildVersions));
         Root("ExceptionHandler", typeof(ExceptionHandler));
-        Root("InnAppSystem", typeof(InnAppSystem));
+        Root("InnAppSystem", typeof(InnAppSystem)).GetComponent<InnAppSystem>().JsonConfig = Resources.Load<TextAsset>("config/purchases");
         Root("PurchaseConsumer", typeof(PurchaseConsumer)).GetComponent<PurchaseConsumer>().JsonConfig = Resources.Load<TextAsset>("config/purchases");
         Root("BelnotiaServices", typeof(BelnotiaServices)).GetComponent<BelnotiaServices>().JsomConfig = Resources.Load<TextAsset>("config/belnotia");
         Root("BelnotiaBilling", typeof(BelnotiaBilling));
