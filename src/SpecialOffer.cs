@@ -181,7 +181,7 @@ class SpecialOffer : MainWindowScript
 	void Buy()
 	{
 		InnAppSystem.Instance.Purchase(offerDescriptor.packageName);
-		DisableBuyButtonForSecond();
+		StartCoroutine(DisableBuyButtonForSecond());
 	}
 	
 	IEnumerator DisableBuyButtonForSecond()
