@@ -52,6 +52,7 @@ public class AppearHulkTutorial : BaseTutorial
 			// Matches no branch, so later events do nothing after completion.
 			step = 100500;
 			Complete();
+			GameService.instance.Play();
 		} 
 	}
 
@@ -106,6 +107,7 @@ public class AppearHulkTutorial : BaseTutorial
 			Debug.Log("Complete");
 			step = 100500;
 			Complete();
+			GameService.instance.Play();
 		} 
 	}
 

@@ -80,6 +80,7 @@ public class AppearWingsTutorial : BaseTutorial
 			Debug.Log("Complete");
 			step = 100500;
 			Complete();
+			GameService.instance.Play();
 			return;
 		}
 	}
@@ -184,6 +185,7 @@ public class AppearWingsTutorial : BaseTutorial
 			Debug.Log("Complete");
 			step = 100500;
 			Complete();
+			GameService.instance.Play();
 		}
 	}
 	

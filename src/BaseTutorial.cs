@@ -278,6 +278,7 @@ public class BaseTutorial
 		if (clickBlocker)
 		{
 			clickBlocker.SetActive(false);
+			clickBlocker.GetComponent<ZoomUIAdapter>().targetTransform = null;
 
 			ZoomForCamera camera = Camera.main.GetComponent<ZoomMechanicsSwitcher>().activeZoomMechanics;
 			camera.Active = true;

@@ -37,7 +37,7 @@ public class BonusTutorial : BaseTutorial
 	private void BonusItemCountChangedHandler()
 	{
 		timeToShow = true;
-		EventDispatcher.instance.Subscribe(EventTypes.BonusItemCountChanged, BonusItemCountChangedHandler);
+		EventDispatcher.instance.Unsubscribe(EventTypes.BonusItemCountChanged, BonusItemCountChangedHandler);
 	}
 
 	private void GameModeChangedHandler()

@@ -39,6 +39,7 @@ public class BossesTutorial : BaseTutorial
 		{
 			Debug.Log("Complete");
 			Complete();
+			GameService.instance.Play();
 			return;
 		}
 	}

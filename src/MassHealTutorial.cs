@@ -14,6 +14,7 @@ public class MassHealTutorial : BaseTutorial
     [NonSerialized] private BaseTower tower;
     [NonSerialized] private bool started = false;
     
+    [DataMember]
     private bool repairTutorialDone;
 
     protected override void Init()

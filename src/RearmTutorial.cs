@@ -154,6 +154,7 @@ public class RearmTutorial : BaseTutorial
             // Moved far past 4, so no step check matches again even if the buy events keep firing.
             step = 100500;
             this.Complete();
+            GameService.instance.Play();
         }
     }
 

@@ -154,6 +154,7 @@ public class RearmTutorialSecond : BaseTutorial
             step = 100500;
             UnblockGame();
             Complete();
+            GameService.instance.Play();
         }
     }
 

@@ -75,6 +75,8 @@ public class RepairTowerTutorial : BaseTutorial
         (wpc.mainWindowScript as TowerMenu).StopLightRepair();
         EventDispatcher.instance.FireEvent(EventTypes.RepairTutorialDone);
         Complete();
+        if (this.tower != null)
+            GameService.instance.Play();
     }
 
     protected override void Unsubscribe()

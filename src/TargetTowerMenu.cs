@@ -14,6 +14,6 @@ internal class TargetTowerMenu : MainWindowScript
     {
         foreach (var button in new[] { riflemanButton, cannonButton, flamethrowerButton, ackAckButton })
             button.GetComponent<BuyTowerScreenButton>().SetPlace(place);
-        EventDispatcher.instance.FireEvent(EventTypes.BuyTowerMenuOpened);
+        EventDispatcher.instance.FireEvent(EventTypes.BuyTowerMenuOpened, place);
     }
 }

@@ -90,6 +90,7 @@ public class UpgradeTowerTutorial : BaseTutorial
             (wpc.mainWindowScript as TowerMenu).StopLightUpgrade();
             UnblockGame();
             Complete();
+            GameService.instance.Play();
         }
     }
 
