@@ -29,6 +29,9 @@ public static class Scenes
         foreach (var root in roots) root.SetActive(true);
         roots.Clear();
         if (scene == "Level") Object.Instantiate(Resources.Load("ui.hud"));
+        // The menus and the map are not zoomed: their camera's zoom waits switched off, as the
+        // options' restart leaves it; only a level's camera zooms.
+        else Camera.main.GetComponent<ZoomMechanicsSwitcher>().activeZoomMechanics.Active = false;
     }
 
     static GameObject Root(string name, params Type[] components)

@@ -1,0 +1,21 @@
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+    public StartTests() { TestGame.Reset(); }
+
+    [Fact]
+    public void WithoutASaveTheFirstMissionLoadsAndWithOneTheMainMenu()
+    {
+        TestGame.Start();
+        Assert.Equal("Level", Application.loadedLevelName);
+        Assert.Equal("mission_01", ProfileService.instance.currentLevelData.MissionName);
+
+        Program.Quit();
+        TestGame.Restart();
+        TestGame.Start();
+        Assert.Equal("StartScene", Application.loadedLevelName);
+        Assert.True(GameObject.Find("ui.main.menu(Clone)").activeInHierarchy);
+    }
+}
