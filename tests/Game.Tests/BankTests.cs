@@ -41,7 +41,6 @@ public class BankTests : IDisposable
     public void GoldPurchasesSpendAndCreditAsTheTablesSayAndAreRefusedWithTooLittle()
     {
         var profile = ProfileService.instance;
-        profile.currentLevelData = new CurrentLevelData("mission_01");
         var bank = OpenBank(WindowTypes.Bank, 0);
         var buttons = bank.tabsController.tabs.SelectMany(t => t.elements).Where(b => b.CoinsPackage == PurchaseNames.Unknown).ToList();
         Assert.Equal(13, buttons.Count);
@@ -87,10 +86,13 @@ public class BankTests : IDisposable
     public void AnUnpaidGoldPackCreditsNothing()
     {
         var profile = ProfileService.instance;
-        OpenBank(WindowTypes.BankMap, 1);
+        var bank = OpenBank(WindowTypes.BankMap, 1);
         int gold = profile.commonData.gold;
-        Program.Tap("CoinsPack1");
+        bool refused = false;
+        OpenIABEventManager.purchaseFailedEvent += (code, message) => refused = true;
+        bank.tabsController.tabs[1].elements.First(b => b.CoinsPackage == PurchaseNames.CoinsPack1).BuyGoldButtonClick();
         PlayerLoop.Run(1f, Program.FrameTime);
+        Assert.True(refused);
         Assert.Equal(gold, profile.commonData.gold);
         Assert.Equal(0, profile.StatData.MoneySpentWithoutSpecialOffer);
     }
