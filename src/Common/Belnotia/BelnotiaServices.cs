@@ -143,6 +143,7 @@ namespace Common.Belnotia
 			if (!string.IsNullOrEmpty(getXml.error))
 			{
 				Debug.LogWarning("can't download belnotia services xml. " + getXml.error);
+				yield return new WaitForSeconds(RequestRepeatTimer);
 				yield break;
 			}
 			Debug.Log("belnotia UpdateSettings done. " + getXml.text);
