@@ -77,17 +77,17 @@ public static class Scenes
         Root("PurchaseConsumer", typeof(PurchaseConsumer)).GetComponent<PurchaseConsumer>().JsonConfig = Resources.Load<TextAsset>("config/purchases");
         Root("BelnotiaServices", typeof(BelnotiaServices)).GetComponent<BelnotiaServices>().JsomConfig = Resources.Load<TextAsset>("config/belnotia");
         Root("BelnotiaBilling", typeof(BelnotiaBilling));
-        Root("FBManager", typeof(FBManager));
+        var facebook = Root("FBManager", typeof(FBManager));
         Root("TWManager", typeof(TWManager));
         var report = Root("ReportSystem", typeof(ReportSystem));
         var reporters = new List<Transform>();
         foreach (var type in new[] { typeof(FlurryReporter), typeof(ParseStatistic), typeof(ParseDB) })
         {
-            var r = new GameObject(type.Name, type);
-            r.transform.parent = report.transform;
-            reporters.Add(r.transform);
+            var r = Child(report, type.Name);
+            r.gameObject.AddComponent(type);
+            reporters.Add(r);
         }
-        reporters.Add(Object.FindObjectOfType<FBManager>() != null ? Object.FindObjectOfType<FBManager>().transform : roots.Find(r => r.name == "FBManager").transform);
+        reporters.Add(facebook.transform);
         report.GetComponent<ReportSystem>().Reporters = reporters.ToArray();
         Root("Mopub", typeof(Mopub));
         Root("ParseInitialize", typeof(ParseInitialize));
