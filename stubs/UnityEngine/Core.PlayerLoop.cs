@@ -65,9 +65,12 @@ namespace UnityEngine
             RunCoroutines(false);
             RunStarts();
             foreach (var mb in Live()) if (mb.started) LifeCycle.Call(mb, "LateUpdate");
-            foreach (var cam in Object.FindObjectsOfType<Camera>())
-                foreach (var mb in cam.GetComponents<MonoBehaviour>())
-                    if (mb.enabled) LifeCycle.Call(mb, "OnPostRender");
+            foreach (var mb in Live())
+            {
+                if (!LifeCycle.Has(mb, "OnPostRender")) continue;
+                var cam = mb.GetComponent<Camera>();
+                if (cam != null && cam.enabled) LifeCycle.Call(mb, "OnPostRender");
+            }
             RunCoroutines(true);
             EndOfFrame();
         }
