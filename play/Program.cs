@@ -6,8 +6,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// The start: plays the host's part (loads StartScene, steps the player loop, turns the player's
-/// lines into pointer taps) and runs the game headless. Lines: "tap NAME", "wait SECONDS", "show",
-/// "quit"; the end of input quits too.
+/// lines into pointer taps, drags and keys) and runs the game headless. Lines: "tap NAME",
+/// "drag X1 Y1 X2 Y2", "key NAME", "wait SECONDS", "show", "quit"; the end of input quits too.
 /// </summary>
 public static class Program
 {
@@ -52,10 +52,19 @@ public static class Program
                 return "";
             case "tap":
                 return Tap(arg);
+            case "drag":
+                return Drag(arg);
+            case "key":
+                if (arg.Length == 0) return "key needs a name";
+                Input.Key(arg);
+                PlayerLoop.Step(FrameTime);
+                PlayerLoop.Step(FrameTime);
+                PlayerLoop.Run(0.5f, FrameTime);
+                return "";
             case "show":
                 return Show();
             default:
-                return "unknown: " + line + " (tap NAME, wait SECONDS, show, quit)";
+                return "unknown: " + line + " (tap NAME, drag X1 Y1 X2 Y2, key NAME, wait SECONDS, show, quit)";
         }
     }
 
@@ -93,6 +102,29 @@ public static class Program
         OnScreen(target, out point);
         Input.Press(point);
         PlayerLoop.Step(FrameTime);
+        Input.Release();
+        PlayerLoop.Step(FrameTime);
+        PlayerLoop.Run(0.5f, FrameTime);
+        return "";
+    }
+
+    /// <summary>A press at the first screen point, a move over several frames, a release at the second.</summary>
+    public static string Drag(string args)
+    {
+        float v;
+        var p = args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+            .Select(a => float.TryParse(a, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : float.NaN).ToArray();
+        if (p.Length != 4 || p.Any(float.IsNaN)) return "drag needs X1 Y1 X2 Y2 (screen pixels)";
+        var from = new Vector2(p[0], p[1]);
+        var to = new Vector2(p[2], p[3]);
+        Input.Press(from);
+        PlayerLoop.Step(FrameTime);
+        const int moves = 10;
+        for (int i = 1; i <= moves; i++)
+        {
+            Input.Move(Vector2.Lerp(from, to, (float)i / moves));
+            PlayerLoop.Step(FrameTime);
+        }
         Input.Release();
         PlayerLoop.Step(FrameTime);
         PlayerLoop.Run(0.5f, FrameTime);

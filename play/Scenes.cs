@@ -69,9 +69,16 @@ public static class Scenes
     {
         Cameras();
         Root("EffectManager", typeof(EffectManager));
+        // Not kept across loads: the scene makes it anew each time it loads.
+        Root("PlatformAchievements", typeof(PlatformAchievements));
         if (Kept<MainWorkflow>()) return;
 
-        Root("BuildVersions", typeof(BuildVersions));
+        // The build's flavour, which Unity's build set in the inspector: GAME_BUILD (a Types name)
+        // and GAME_CHEATS=1.
+        var build = Root("BuildVersions", typeof(BuildVersions)).GetComponent<BuildVersions>();
+        var buildType = Environment.GetEnvironmentVariable("GAME_BUILD");
+        if (!string.IsNullOrEmpty(buildType)) build.CurrentType = (BuildVersions.Types)Enum.Parse(typeof(BuildVersions.Types), buildType);
+        build.IsCheatsEnabled = Environment.GetEnvironmentVariable("GAME_CHEATS") == "1";
         Root("ExceptionHandler", typeof(ExceptionHandler));
         Root("InnAppSystem", typeof(InnAppSystem)).GetComponent<InnAppSystem>().JsonConfig = Resources.Load<TextAsset>("config/purchases");
         Root("PurchaseConsumer", typeof(PurchaseConsumer)).GetComponent<PurchaseConsumer>().JsonConfig = Resources.Load<TextAsset>("config/purchases");
@@ -92,12 +99,12 @@ public static class Scenes
         Root("Mopub", typeof(Mopub));
         Root("ParseInitialize", typeof(ParseInitialize));
         Root("ParseProfileSaver", typeof(ParseProfileSaver));
-        Root("PlatformAchievements", typeof(PlatformAchievements));
         Root("MyAchievementSystem", typeof(MyAchievementSystem));
         Root("RemoteActionsReceiver", typeof(RemoteActionsReceiver));
         Root("SpecialOffers", typeof(SpecialOfferController), typeof(SpecialOfferLogic));
 
-        var workflow = Root("MainWorkflow", typeof(SoundManager), typeof(VideoForChiters), typeof(MainWorkflow));
+        // MainWorkflow first: it loads the save, whose volumes SoundManager reads as it wakes.
+        var workflow = Root("MainWorkflow", typeof(MainWorkflow), typeof(SoundManager), typeof(VideoForChiters));
         workflow.GetComponent<MainWorkflow>().FirstLevelSplash = (GameObject)Resources.Load("ui.first.splash");
     }
 

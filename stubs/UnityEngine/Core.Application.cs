@@ -121,20 +121,22 @@ namespace UnityEngine
     public static class Input
     {
         static Vector2 pointer, lastPointer, pendingPointer;
-        static bool held, down, up, pendingPress, pendingRelease;
-        static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>(), pendingKeys = new HashSet<KeyCode>();
+        static bool held, down, up, pendingPress, pendingRelease, pendingMove;
+        static readonly HashSet<string> keysUp = new HashSet<string>(), keysHeld = new HashSet<string>(), pendingKeys = new HashSet<string>();
 
         /// <summary>Host: moves the pointer and presses it in the next frame.</summary>
         public static void Press(Vector2 screenPoint) { pendingPointer = screenPoint; pendingPress = true; }
+        /// <summary>Host: moves the held pointer in the next frame.</summary>
+        public static void Move(Vector2 screenPoint) { pendingPointer = screenPoint; pendingMove = true; }
         /// <summary>Host: releases the pointer in the next frame.</summary>
         public static void Release() { pendingRelease = true; }
-        /// <summary>Host: a key goes up in the next frame.</summary>
-        public static void KeyUp(KeyCode key) { pendingKeys.Add(key); }
+        /// <summary>Host: a key (a KeyCode name) or virtual button is held in the next frame and goes up in the one after.</summary>
+        public static void Key(string name) { pendingKeys.Add(name); }
 
         internal static void Reset()
         {
-            held = down = up = pendingPress = pendingRelease = false;
-            keysUp.Clear(); pendingKeys.Clear();
+            held = down = up = pendingPress = pendingRelease = pendingMove = false;
+            keysUp.Clear(); keysHeld.Clear(); pendingKeys.Clear();
         }
 
         internal static void BeginFrame()
@@ -142,13 +144,20 @@ namespace UnityEngine
             lastPointer = pointer;
             down = up = false;
             keysUp.Clear();
-            keysUp.UnionWith(pendingKeys);
+            keysUp.UnionWith(keysHeld);
+            keysHeld.Clear();
+            keysHeld.UnionWith(pendingKeys);
             pendingKeys.Clear();
             if (pendingPress)
             {
                 pointer = lastPointer = pendingPointer;
                 down = held = true;
                 pendingPress = false;
+            }
+            else if (pendingMove)
+            {
+                pointer = pendingPointer;
+                pendingMove = false;
             }
             else if (pendingRelease && held)
             {
@@ -175,12 +184,12 @@ namespace UnityEngine
             };
         }
 
-        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key.ToString()); }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetButton(string buttonName) { return false; }
+        public static bool GetButton(string buttonName) { return keysHeld.Contains(buttonName); }
         public static bool GetButtonDown(string buttonName) { return false; }
-        public static bool GetButtonUp(string buttonName) { return false; }
+        public static bool GetButtonUp(string buttonName) { return keysUp.Contains(buttonName); }
         public static float GetAxis(string axisName) { return 0f; }
     }
 

@@ -104,7 +104,10 @@ namespace UnityEngine
                 {
                     if (mb.started || mb.destroyed || !mb.enabled || !mb.gameObject.activeInHierarchy) continue;
                     mb.started = true;
-                    LifeCycle.Call(mb, "Start");
+                    // A Start that is a coroutine runs as one, as in Unity.
+                    var start = LifeCycle.FindMethod(mb.GetType(), "Start");
+                    var routine = start == null ? null : LifeCycle.Invoke(mb, start, null) as IEnumerator;
+                    if (routine != null) mb.StartCoroutine(routine);
                 }
             }
         }
