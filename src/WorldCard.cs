@@ -22,6 +22,6 @@ internal class WorldCard : BaseBehaviour {
 	/// map is hidden in the inspector, so it must be assigned in code before a selection arrives.
 	/// </summary>
 	public void OnWorldSelect() {
-		map.ToWorld(worldDefinition);
+		map.ToWorld(worldDefinition.worldType);
 	}
 }
