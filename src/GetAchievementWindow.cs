@@ -42,5 +42,9 @@ class GetAchievementWindow : MainWindowScript {
         while (content.localPosition.y < startPos);
         content.Translate(0, startPos - content.localPosition.y, 0);
         ShowNow = false;
+        // The window closes unless a queued notice has taken its turn meanwhile.
+        yield return null;
+        if (!ShowNow)
+            windowController.Close();
     } 
 }

@@ -34,6 +34,7 @@ public class MyAchievementSystem : Common.SingletonMonoBehaviour<MyAchievementSy
         CommonEvents.BuyCastleUpgrade += OnBuyCastleUpgrade;
         CommonEvents.MissionCompleted += OnMissionCompleted;
         CommonEvents.PlayerPlayAgain += OnPlayerPlayAgain;
+        CommonEvents.AchievementDone += OnAchievementDone;
     }
 
     void OnDisable()
@@ -48,6 +49,7 @@ public class MyAchievementSystem : Common.SingletonMonoBehaviour<MyAchievementSy
         CommonEvents.BuyCastleUpgrade -= OnBuyCastleUpgrade;
         CommonEvents.MissionCompleted -= OnMissionCompleted;
         CommonEvents.PlayerPlayAgain -= OnPlayerPlayAgain;
+        CommonEvents.AchievementDone -= OnAchievementDone;
     }
 
     public MyAchievement GetAchievement(AchievementTypes type)
@@ -140,5 +142,16 @@ public class MyAchievementSystem : Common.SingletonMonoBehaviour<MyAchievementSy
     void OnPlayerPlayAgain(int daysInARow)
     {
         Reach(daysInARow, AchievementTypes.PlayDaysInARow);
+    }
+
+    /// <summary>
+    /// A reached goal opens its notice, or is queued in the notice window already open.
+    /// </summary>
+    void OnAchievementDone(AchievementTypes type)
+    {
+        var window = WindowManager.instance.GetWindowController(WindowTypes.GetAchievementWindow);
+        if (window == null || !window.IsOpened)
+            window = WindowManager.instance.OpenWindow(WindowTypes.GetAchievementWindow);
+        (window.mainWindowScript as GetAchievementWindow).Init(GetAchievement(type));
     }
 }

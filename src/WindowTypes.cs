@@ -26,5 +26,6 @@ public enum WindowTypes
     TowerMenu,
     TowerTargetPlaceMenu,
     SpecialOffer,
-    RemoteAction
+    RemoteAction,
+    GetAchievementWindow
 }

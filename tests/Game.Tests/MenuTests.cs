@@ -49,6 +49,28 @@ public class MenuTests
     }
 
     [Fact]
+    public void AnAchievementDoneOpensItsNoticeOnce()
+    {
+        var opened = 0;
+        CommonEvents.WindowOpened += type => opened += type == WindowTypes.GetAchievementWindow ? 1 : 0;
+        var credits = MyAchievementSystem.Instance.GetAchievement(AchievementTypes.WatchCredits);
+        var kills = MyAchievementSystem.Instance.GetAchievement(AchievementTypes.KillEnemies);
+        credits.Completed = true;
+        kills.Completed = true;
+        kills.CurrentValue++;
+        var notice = WindowManager.instance.GetWindowController(WindowTypes.GetAchievementWindow);
+        var item = ((GetAchievementWindow)notice.mainWindowScript).item;
+        PlayerLoop.Run(2f, Program.FrameTime);
+        Assert.Equal(credits.Title, item.title.text);
+        PlayerLoop.Run(4f, Program.FrameTime);
+        Assert.Equal(kills.Title, item.title.text);
+        Assert.True(notice.IsOpened);
+        PlayerLoop.Run(4f, Program.FrameTime);
+        Assert.False(notice.IsOpened);
+        Assert.Equal(1, opened);
+    }
+
+    [Fact]
     public void TheDailyGiftIsDueOnlyAfterADayAndGivesTheCountsDailyGiftsNames()
     {
         var profile = ProfileService.instance;
