@@ -1,7 +1,8 @@
 // Stand-in for Unity's built-in components (cameras, renderers, colliders and physics, particles,
 // audio, legacy animation), Gizmos and Social, written for this project; not Unity's code.
 // Nothing is drawn or heard: each part keeps the state that the scripts read back. Cameras are
-// orthographic and look along +z; box colliders are hit-tested as world-aligned boxes.
+// orthographic and look along +z; box colliders are hit-tested as world-aligned boxes, and a
+// collider that comes to overlap a trigger collider sends OnTriggerEnter.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -265,6 +266,32 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask);
+        }
+
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>
+        /// OnTriggerEnter to both objects when a collider first overlaps a trigger collider; the
+        /// colliders are walked only while a behaviour has the message.
+        /// </summary>
+        internal static void SendTriggerMessages()
+        {
+            var now = new HashSet<(Collider, Collider)>();
+            if (PlayerLoop.behaviours.Any(mb => LifeCycle.Has(mb, "OnTriggerEnter")))
+            {
+                var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+                for (int i = 0; i < colliders.Length; i++)
+                    for (int j = i + 1; j < colliders.Length; j++)
+                    {
+                        Collider a = colliders[i], b = colliders[j];
+                        if (!a.isTrigger && !b.isTrigger || !a.bounds.Intersects(b.bounds)) continue;
+                        now.Add((a, b));
+                        if (touching.Contains((a, b))) continue;
+                        a.gameObject.SendMessage("OnTriggerEnter", b, SendMessageOptions.DontRequireReceiver);
+                        b.gameObject.SendMessage("OnTriggerEnter", a, SendMessageOptions.DontRequireReceiver);
+                    }
+            }
+            touching = now;
         }
     }
 

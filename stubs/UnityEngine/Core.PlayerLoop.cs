@@ -61,6 +61,7 @@ namespace UnityEngine
             Input.BeginFrame();
             RunStarts();
             foreach (var mb in Live()) if (mb.started) LifeCycle.Call(mb, "Update");
+            Physics.SendTriggerMessages();
             RunInvokes();
             RunCoroutines(false);
             RunStarts();
