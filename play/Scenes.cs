@@ -106,6 +106,7 @@ public static class Scenes
         Cameras();
         Root("EffectManager", typeof(EffectManager));
         Root("TimeManager", typeof(TimeManager));
+        Root("AttackMarkerManager", typeof(AttackMarkerManager));
         var bastion = Root("Bastion", typeof(Bastion));
         bastion.GetComponent<Bastion>().overlay = Child(bastion, "Overlay").gameObject.AddComponent<tk2dSprite>();
         var level = Root("LevelManager", typeof(NewWaveManager), typeof(NewLevelManager));

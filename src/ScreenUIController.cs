@@ -1,9 +1,12 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The level's HUD: the buy-tower menu, the play and speed button, the wave skip, the pause, the
 /// lives, the counters, the bonus panel and the wave counter; it registers itself with GameService.
+/// At each wave's start it shows the wave's number and its icons; it starts the level's attack
+/// markers once the level is loaded and updates them each tick with the wave's time.
 /// The level loads paused and the first play press lets its wave run (ForcePlay); later presses
 /// switch the speed between 1 and 3. Once a wave has sent all its units (WaveReadyToEnd) the skip button shows
 /// and the progress bar fills in game time; when it is full, or on skip, the next wave starts. The
@@ -31,6 +34,10 @@ internal class ScreenUIController : MonoBehaviour
     private bool started;
     /// <summary>Game seconds the progress bar has run towards the next wave; below 0 when it is not running.</summary>
     private float nextWaveTimer = -1f;
+    private AttackMarkerManager attackMarkerManager;
+    /// <summary>Game seconds since the current wave began.</summary>
+    private float waveTime;
+    private readonly List<GameObject> waveIcons = new List<GameObject>();
 
     void Awake()
     {
@@ -42,6 +49,9 @@ internal class ScreenUIController : MonoBehaviour
                     uiCamera = cam;
         EventDispatcher.instance.Subscribe(EventTypes.WaveReadyToEnd, WaveReadyToEndHandler);
         CommonEvents.WaveStarted += WaveStartedHandler;
+        attackMarkerManager = FindObjectOfType<AttackMarkerManager>();
+        EventDispatcher.instance.Subscribe(EventTypes.LevelWasLoaded, attackMarkerManager.Init);
+        GameService.instance.timeManager.tickEvent += TickHandler;
     }
 
     void Start()
@@ -56,6 +66,7 @@ internal class ScreenUIController : MonoBehaviour
     {
         EventDispatcher.instance.Unsubscribe(EventTypes.WaveReadyToEnd, WaveReadyToEndHandler);
         CommonEvents.WaveStarted -= WaveStartedHandler;
+        EventDispatcher.instance.Unsubscribe(EventTypes.LevelWasLoaded, attackMarkerManager.Init);
     }
 
     public void PlayButtonClick()
@@ -117,9 +128,35 @@ internal class ScreenUIController : MonoBehaviour
             topPanel.SetActive(!hide);
     }
 
+    /// <summary>
+    /// Shows the wave's number, and one icon per subwave where its path enters the screen.
+    /// </summary>
     private void WaveStartedHandler(int wave)
     {
-        waveLabel.text = (wave + 1) + "/" + GameService.instance.levelManager.waveManager.waves.Count;
+        NewWaveManager waveManager = GameService.instance.levelManager.waveManager;
+        waveLabel.text = (wave + 1) + "/" + waveManager.waves.Count;
+        waveTime = 0f;
+        (Instantiate(Resources.Load("ui.next.wave.index")) as GameObject).GetComponent<NextWaveIndexLabel>().Init(wave + 1);
+        foreach (GameObject icon in waveIcons)
+            Destroy(icon);
+        waveIcons.Clear();
+        List<NewWaveManager.PosAngle> positions = waveManager.GetCurrentAttackersPositions();
+        List<float> times = waveManager.GetCurrentAttackersTimes();
+        for (int i = 0; i < positions.Count; i++)
+        {
+            CurrentWaveIconScript icon = (Instantiate(Resources.Load("ui.current.wave.icon")) as GameObject).GetComponent<CurrentWaveIconScript>();
+            icon.transform.position = positions[i].pos;
+            icon.Arrow.transform.localRotation = Quaternion.Euler(0, 0, positions[i].angle);
+            icon.Type = waveManager.waves[wave].subWaves[i].type;
+            icon.SetSubWaveStartTime(times[i]);
+            waveIcons.Add(icon.gameObject);
+        }
+    }
+
+    private void TickHandler(float deltaTime)
+    {
+        waveTime += deltaTime;
+        attackMarkerManager.UpdateState(waveTime);
     }
 
     private void WaveReadyToEndHandler()

@@ -172,4 +172,22 @@ public class HudTests
         Assert.Equal(2, waves.currentWave);
         Assert.Equal("3/3", GameObject.Find("WaveLabel").GetComponent<tk2dTextMesh>().text);
     }
+
+    [Fact]
+    public void AWavesIconsStandPerSubwaveWhereItsPathEntersAndEachHidesWhenItsOwnEnemyWalksIn()
+    {
+        var waves = Level().waveManager;
+        Tap("PlayButton");
+        RunUntil(() => Shown("SkipWaveButton"));
+        Tap("SkipWaveButton");
+
+        // The second wave: walkers at once, dog walkers from 2 s; the first wave's last walker is
+        // still to pass the icons.
+        var icons = Object.FindObjectsOfType<CurrentWaveIconScript>();
+        Assert.Equal(new[] { EnemyType.walker, EnemyType.dogwalker }, icons.Select(i => i.Type));
+        Assert.Equal(waves.GetCurrentAttackersPositions().Select(p => p.pos), icons.Select(i => i.transform.position));
+        RunUntil(() => !icons[0].gameObject.activeSelf);
+        Assert.True(icons[1].gameObject.activeSelf);
+        Assert.Contains(waves.attackers, e => e.descriptor.type == EnemyType.walker && e.GetSubwaveStartTime() == 0 && icons[0].collider.bounds.Intersects(e.collider.bounds));
+    }
 }
