@@ -58,7 +58,7 @@ public class ProfileService
     }
 
     /// <summary>
-    /// Starts the progress again from nothing and saves it.
+    /// Starts the progress again from nothing and saves it; a running level plays on.
     /// </summary>
     public void HardReset()
     {
@@ -71,7 +71,6 @@ public class ProfileService
         StatData = null;
         everyDayManager = null;
         _beetweenWavesData = null;
-        currentLevelData = null;
         FillMissing();
         SaveLoader.Save(false);
     }

@@ -124,6 +124,19 @@ public class LevelTests
     }
 
     [Fact]
+    public void ResettingTheProgressFromThePauseMenuKeepsTheLevelPlaying()
+    {
+        Play();
+        var data = ProfileService.instance.currentLevelData;
+        ProfileService.instance.commonData.stars = 100;
+
+        foreach (var name in new[] { "PauseButton", "PauseOptionsButton", "RestartButton", "DialogOk", "ResumeButton" })
+            Assert.Equal("", Program.Tap(name));
+        Assert.Equal(0, ProfileService.instance.commonData.stars);
+        Assert.True(RunUntil(() => data.lives < 20, 60));
+    }
+
+    [Fact]
     public void WinningOpensTheNextMissionsAndGivesTheMedalTheLivesEarn()
     {
         Play();
