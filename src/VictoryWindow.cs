@@ -177,6 +177,7 @@ internal class VictoryWindow : MainWindowScript
 		_coherenceIntervalTimer = 0.01f;
 		EngText.SetActive(LanguageParser.CurrentTranslition() != SystemLanguage.Russian);
 		RuText.SetActive(LanguageParser.CurrentTranslition() == SystemLanguage.Russian);
+		UpdateStarsCount(ProfileService.instance.currentLevelData.result);
 		GameService.instance.soundManager.StopMusic();
 		_starsPresentingTimer = 0.01f;
 		_buttonsPresentingTimer = 0.01f;

@@ -154,9 +154,11 @@ public class LevelTests
 
         Assert.True(RunUntil(() => WindowManager.instance.TopWindow != null, 120));
         PlayerLoop.Run(1f, Frame);
-        Assert.IsType<VictoryWindow>(WindowManager.instance.TopWindow.mainWindowScript);
+        var window = Assert.IsType<VictoryWindow>(WindowManager.instance.TopWindow.mainWindowScript);
         Assert.Equal(15, data.lives);
         Assert.Equal(LevelResult.Silver, data.result);
+        Assert.True(window.silverSprite.gameObject.activeSelf);
+        Assert.False(window.goldSprite.gameObject.activeSelf);
 
         var profile = ProfileService.instance;
         Assert.Equal(mission.moneyFinishAwards[1], profile.commonData.stars);
