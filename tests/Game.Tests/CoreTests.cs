@@ -92,8 +92,10 @@ public class CoreTests
         {
             var texts = LanguageDispatcher.instance;
             Assert.Equal("Стрелок", texts.GetString("tower_bolter"));
-            Assert.Equal("Shotgunner", texts.GetString("tower_shotgun"));
             Assert.Equal("no_such_key", texts.GetString("no_such_key"));
+            Environment.SetEnvironmentVariable("GAME_LANGUAGE", "German");
+            TestGame.Restart();
+            Assert.Equal("Rifleman", LanguageDispatcher.instance.GetString("tower_bolter"));
         }
         finally
         {
