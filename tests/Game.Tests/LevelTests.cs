@@ -124,6 +124,19 @@ public class LevelTests
     }
 
     [Fact]
+    public void ResettingTheProgressFromThePauseMenuKeepsTheLevelPlaying()
+    {
+        Play();
+        var data = ProfileService.instance.currentLevelData;
+        ProfileService.instance.commonData.stars = 100;
+
+        foreach (var name in new[] { "PauseButton", "PauseOptionsButton", "RestartButton", "DialogOk", "ResumeButton" })
+            Assert.Equal("", Program.Tap(name));
+        Assert.Equal(0, ProfileService.instance.commonData.stars);
+        Assert.True(RunUntil(() => data.lives < 20, 60));
+    }
+
+    [Fact]
     public void WinningOpensTheNextMissionsAndGivesTheMedalTheLivesEarn()
     {
         Play();
@@ -141,9 +154,11 @@ public class LevelTests
 
         Assert.True(RunUntil(() => WindowManager.instance.TopWindow != null, 120));
         PlayerLoop.Run(1f, Frame);
-        Assert.IsType<VictoryWindow>(WindowManager.instance.TopWindow.mainWindowScript);
+        var window = Assert.IsType<VictoryWindow>(WindowManager.instance.TopWindow.mainWindowScript);
         Assert.Equal(15, data.lives);
         Assert.Equal(LevelResult.Silver, data.result);
+        Assert.True(window.silverSprite.gameObject.activeSelf);
+        Assert.False(window.goldSprite.gameObject.activeSelf);
 
         var profile = ProfileService.instance;
         Assert.Equal(mission.moneyFinishAwards[1], profile.commonData.stars);
