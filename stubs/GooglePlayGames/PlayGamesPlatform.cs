@@ -27,8 +27,6 @@ namespace GooglePlayGames
 
         public ILocalUser localUser { get { return user; } }
 
-        public void Authenticate(ILocalUser who, Action<bool> callback) { who.Authenticate(callback); }
-
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
             Log("not signed in, progress of " + achievementID + " not reported");
@@ -45,10 +43,6 @@ namespace GooglePlayGames
 
         class LocalUser : ILocalUser
         {
-            public bool authenticated { get { return false; } }
-            public string userName { get { return ""; } }
-            public string id { get { return ""; } }
-
             public void Authenticate(Action<bool> callback)
             {
                 Log("sign-in failed: no Google Play services on this machine");

@@ -11,8 +11,6 @@ namespace OnePF
 {
     public class Options
     {
-        /// <summary>Store name to the application's public key in that store.</summary>
-        public Dictionary<string, string> storeKeys = new Dictionary<string, string>();
     }
 
     public class Purchase
@@ -50,11 +48,6 @@ namespace OnePF
         {
             return new SkuDetails { Sku = sku, Price = "", PriceValue = "", CurrencyCode = "" };
         }
-
-        /// <summary>Bought and not yet consumed products (only ever a test's).</summary>
-        public List<Purchase> GetAllPurchases() { return purchases.ToList(); }
-
-        public Purchase GetPurchase(string sku) { return purchases.FirstOrDefault(p => p.Sku == sku); }
     }
 
     public static class OpenIAB
@@ -123,13 +116,11 @@ namespace OnePF
     public class OpenIABEventManager : MonoBehaviour
     {
         public static event Action billingSupportedEvent;
-        public static event Action<string> billingNotSupportedEvent;
         public static event Action<Purchase> purchaseSucceededEvent;
         public static event Action<int, string> purchaseFailedEvent;
         public static event Action<Purchase> consumePurchaseSucceededEvent;
         public static event Action<string> consumePurchaseFailedEvent;
         public static event Action<Inventory> queryInventorySucceededEvent;
-        public static event Action<string> queryInventoryFailedEvent;
 
         static readonly Queue<Action> pending = new Queue<Action>();
         static OpenIABEventManager live;

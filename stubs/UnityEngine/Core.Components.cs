@@ -12,17 +12,12 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 384f;
         public float depth;
         public int cullingMask = -1;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-        public Color backgroundColor;
         float? _aspect;
 
         public float aspect { get { return _aspect ?? (float)Screen.width / Screen.height; } set { _aspect = value; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         public static Camera main
         {
@@ -46,17 +41,6 @@ namespace UnityEngine
         {
             var c = transform.position;
             return new Vector3((w.x - c.x) / UnitsPerPixel + Screen.width / 2f, (w.y - c.y) / UnitsPerPixel + Screen.height / 2f, w.z - c.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            return ScreenToWorldPoint(new Vector3(v.x * Screen.width, v.y * Screen.height, v.z));
-        }
-
-        public Vector3 WorldToViewportPoint(Vector3 w)
-        {
-            var s = WorldToScreenPoint(w);
-            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
         }
 
         public Ray ScreenPointToRay(Vector3 p)
@@ -86,35 +70,20 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
         public void Apply() { }
-        public Color GetPixel(int x, int y) { return Color.clear; }
-        public void SetPixel(int x, int y, Color color) { }
     }
 
     public class Material : Object
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         public Shader shader;
-        public Color color = Color.white;
         public Texture mainTexture;
         public Vector2 mainTextureOffset;
         public Vector2 mainTextureScale = Vector2.one;
 
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source)
-        {
-            shader = source.shader; color = source.color; mainTexture = source.mainTexture;
-            foreach (var p in source.props) props[p.Key] = p.Value;
-            name = source.name;
-        }
 
-        public bool HasProperty(string propertyName) { return props.ContainsKey(propertyName); }
         public void SetFloat(string propertyName, float value) { props[propertyName] = value; }
-        public float GetFloat(string propertyName) { object v; return props.TryGetValue(propertyName, out v) ? (float)v : 0f; }
-        public void SetColor(string propertyName, Color value) { props[propertyName] = value; }
-        public Color GetColor(string propertyName) { object v; return props.TryGetValue(propertyName, out v) ? (Color)v : Color.clear; }
-        public void SetTexture(string propertyName, Texture value) { props[propertyName] = value; }
     }
 
     public class Renderer : Component
@@ -122,17 +91,12 @@ namespace UnityEngine
         public bool enabled = true;
         public string sortingLayerName = "Default";
         public int sortingOrder;
-        public int sortingLayerID;
-        public bool castShadows, receiveShadows;
         Material _material;
         /// <summary>What the renderer draws, in local units (set by the sprite and text stand-ins).</summary>
         internal Func<Bounds> localBounds;
 
         public Material sharedMaterial { get { return _material ?? (_material = new Material((Shader)null)); } set { _material = value; } }
         public Material material { get { return sharedMaterial; } set { _material = value; } }
-        public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) _material = value[0]; } }
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public Bounds bounds
         {
@@ -152,23 +116,16 @@ namespace UnityEngine
     public class Mesh : Object
     {
         public Vector3[] vertices = new Vector3[0];
-        public Vector3[] normals = new Vector3[0];
-        public Vector4[] tangents = new Vector4[0];
         public Vector2[] uv = new Vector2[0];
-        public Color[] colors = new Color[0];
         public Color32[] colors32 = new Color32[0];
         public int[] triangles = new int[0];
-        public Bounds bounds;
-        public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; colors32 = new Color32[0]; triangles = new int[0]; }
         public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
 
     public class MeshFilter : Component
     {
         Mesh _mesh;
         public Mesh mesh { get { return _mesh ?? (_mesh = new Mesh()); } set { _mesh = value; } }
-        public Mesh sharedMesh { get { return mesh; } set { _mesh = value; } }
     }
 
     public struct RaycastHit
@@ -177,7 +134,6 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public class Collider : Component
@@ -258,16 +214,6 @@ namespace UnityEngine
             return hits.Length > 0;
         }
 
-        public static bool Raycast(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RaycastAll(ray, distance, layerMask).Length > 0;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask);
-        }
-
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
         /// <summary>
@@ -305,9 +251,6 @@ namespace UnityEngine
         public float duration = 5f;
         public float startLifetime = 5f;
         public float startRotation;
-        public float startSize = 1f;
-        public float startSpeed = 5f;
-        public Color startColor = Color.white;
         public float playbackSpeed = 1f;
         public float time;
         bool playing, paused;
@@ -315,9 +258,6 @@ namespace UnityEngine
 
         float Elapsed { get { return (Time.time - startedAt) * playbackSpeed; } }
         public bool isPlaying { get { return playing && !paused && (loop || Elapsed < duration + startLifetime); } }
-        public bool isPaused { get { return paused; } }
-        public bool isStopped { get { return !isPlaying && !paused; } }
-        public int particleCount { get { return isPlaying && enableEmission ? 1 : 0; } }
 
         IEnumerable<ParticleSystem> WithChildren(bool withChildren)
         {
@@ -337,22 +277,12 @@ namespace UnityEngine
         public void Pause(bool withChildren = true) { foreach (var p in WithChildren(withChildren)) if (p.playing) p.paused = true; }
         public void Clear(bool withChildren = true) { }
         public bool IsAlive(bool withChildren = true) { return WithChildren(withChildren).Any(p => p.isPlaying || p.paused); }
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { }
-        public void Emit(int count) { }
     }
 
     public class AudioClip : Object
     {
         /// <summary>A blank clip lasts one second.</summary>
         public float length { get { return 1f; } }
-        public int samples { get { return 44100; } }
-        public int frequency { get { return 44100; } }
-    }
-
-    public static class AudioListener
-    {
-        public static float volume = 1f;
-        public static bool pause;
     }
 
     public class AudioSource : Behaviour
@@ -361,9 +291,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
-        public bool ignoreListenerVolume;
         bool playing;
         float startedAt;
 
@@ -375,9 +302,7 @@ namespace UnityEngine
         }
 
         public void Play() { playing = true; startedAt = Time.unscaledTime; }
-        public void Play(ulong delay) { Play(); }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 
@@ -386,7 +311,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public WrapMode wrapMode;
     }
 
     public class AnimationState
@@ -397,7 +321,6 @@ namespace UnityEngine
         public string name;
         public float speed = 1f;
         public float length = 1f;
-        public float weight = 1f;
         public bool enabled;
         public WrapMode wrapMode;
 
@@ -407,8 +330,6 @@ namespace UnityEngine
             set { storedTime = value; playedAt = Time.time; }
         }
 
-        public float normalizedTime { get { return length > 0 ? time / length : 0f; } set { time = value * length; } }
-
         internal void Start() { storedTime = time; playedAt = Time.time; playing = enabled = true; }
         internal void Halt() { storedTime = time; playing = enabled = false; storedTime = 0f; }
         internal bool Running { get { return playing && (wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong || time < length); } }
@@ -417,7 +338,6 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public AnimationClip clip;
-        public bool playAutomatically = true;
         public WrapMode wrapMode;
         readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 
@@ -433,7 +353,6 @@ namespace UnityEngine
         }
 
         public bool isPlaying { get { return states.Values.Any(s => s.Running); } }
-        public bool IsPlaying(string name) { AnimationState s; return states.TryGetValue(name, out s) && s.Running; }
 
         public bool Play() { return clip != null && Play(clip.name); }
 
@@ -446,19 +365,13 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string animation, float fadeLength = 0.3f) { Play(animation); }
         public void Stop() { foreach (var s in states.Values) s.Halt(); }
-        public void Stop(string name) { AnimationState s; if (states.TryGetValue(name, out s)) s.Halt(); }
-        public void Rewind() { foreach (var s in states.Values) s.time = 0f; }
-        public void Sample() { }
     }
 
     public static class Gizmos
     {
         public static Color color;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
     }
 
     /// <summary>The platform's social service: no user is ever signed in.</summary>
@@ -478,14 +391,10 @@ namespace UnityEngine
             public void ReportProgress(string achievementID, double progress, Action<bool> callback) { if (callback != null) callback(false); }
             public void LoadAchievements(Action<IAchievement[]> callback) { if (callback != null) callback(new IAchievement[0]); }
             public void ShowAchievementsUI() { Debug.Log("Social: not signed in, no achievements UI"); }
-            public void Authenticate(ILocalUser user, Action<bool> callback) { if (callback != null) callback(false); }
         }
 
         class LocalUser : ILocalUser
         {
-            public bool authenticated { get { return false; } }
-            public string userName { get { return ""; } }
-            public string id { get { return ""; } }
             public void Authenticate(Action<bool> callback) { if (callback != null) callback(false); }
         }
     }
@@ -493,15 +402,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
+    public interface ILocalUser
     {
-        string userName { get; }
-        string id { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
-    {
-        bool authenticated { get; }
         void Authenticate(Action<bool> callback);
     }
 
@@ -509,7 +411,6 @@ namespace UnityEngine.SocialPlatforms
     {
         string id { get; set; }
         double percentCompleted { get; set; }
-        bool completed { get; }
     }
 
     public interface ISocialPlatform
@@ -518,7 +419,6 @@ namespace UnityEngine.SocialPlatforms
         void ReportProgress(string achievementID, double progress, Action<bool> callback);
         void LoadAchievements(Action<IAchievement[]> callback);
         void ShowAchievementsUI();
-        void Authenticate(ILocalUser user, Action<bool> callback);
     }
 }
 

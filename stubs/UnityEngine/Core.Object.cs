@@ -21,8 +21,6 @@ namespace UnityEngine
         public virtual string name { get { return _name; } set { _name = value; } }
         public HideFlags hideFlags;
 
-        public int GetInstanceID() { return id; }
-
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
@@ -64,12 +62,6 @@ namespace UnityEngine
         {
             if (IsNull(obj)) return;
             PlayerLoop.ScheduleDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            PlayerLoop.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -192,8 +184,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             Serialization.FillDefaults(c);
@@ -218,19 +209,10 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
-        public Component GetComponent(string type)
-        {
-            foreach (var c in components)
-                if (c.GetType().Name == type && !c.destroyed) return c;
-            return null;
-        }
-
         public Component[] GetComponents(Type type)
         {
             return components.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
         }
-
-        public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 
         bool ActiveForSearch(GameObject from)
         {
@@ -270,22 +252,11 @@ namespace UnityEngine
             return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = _transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent(typeof(T));
-                if (c != null) return (T)(object)c;
-            }
-            return default(T);
-        }
-
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
         public static GameObject Find(string name)
         {
@@ -303,18 +274,6 @@ namespace UnityEngine
             return Scene.AllObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return Scene.AllObjects().FirstOrDefault(go => go._tag == tag && go.activeInHierarchy);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Scene.AllObjects().Where(go => go._tag == tag && go.activeInHierarchy).ToArray();
-        }
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
@@ -326,14 +285,6 @@ namespace UnityEngine
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var go in Tree())
-                if (go.activeInHierarchy) go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
         }
     }
 
@@ -349,25 +300,13 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return _go.GetComponent(type); }
         public T GetComponent<T>() { return _go.GetComponent<T>(); }
-        public Component GetComponent(string type) { return _go.GetComponent(type); }
-        public Component[] GetComponents(Type type) { return _go.GetComponents(type); }
-        public T[] GetComponents<T>() { return _go.GetComponents<T>(); }
-        public Component GetComponentInChildren(Type type) { return _go.GetComponentInChildren(type); }
         public T GetComponentInChildren<T>() { return _go.GetComponentInChildren<T>(); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return _go.GetComponentsInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _go.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return _go.GetComponentInParent<T>(); }
 
         public Renderer renderer { get { return _go.renderer; } }
         public Collider collider { get { return _go.collider; } }
         public Camera camera { get { return _go.camera; } }
-        public ParticleSystem particleSystem { get { return _go.particleSystem; } }
         public Animation animation { get { return _go.animation; } }
-        public AudioSource audio { get { return _go.audio; } }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _go.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { _go.SendMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _go.BroadcastMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -397,10 +336,6 @@ namespace UnityEngine
     {
         internal bool awoken, started, onEnableCalled;
 
-        public bool useGUILayout = true;
-
-        public static void print(object message) { Debug.Log(message); }
-
         public Coroutine StartCoroutine(IEnumerator routine) { return Coroutine.Start(this, routine, null); }
 
         public Coroutine StartCoroutine(string methodName, object value = null)
@@ -412,15 +347,7 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) { Coroutine.Stop(this, c => c.methodName == methodName); }
-        public void StopCoroutine(IEnumerator routine) { Coroutine.Stop(this, c => c.root == routine); }
-        public void StopCoroutine(Coroutine routine) { Coroutine.Stop(this, c => c == routine); }
         public void StopAllCoroutines() { Coroutine.Stop(this, c => true); }
-
-        public void Invoke(string methodName, float time) { PlayerLoop.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { PlayerLoop.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { PlayerLoop.invokes.RemoveAll(i => i.owner == this); }
-        public void CancelInvoke(string methodName) { PlayerLoop.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-        public bool IsInvoking(string methodName) { return PlayerLoop.invokes.Any(i => i.owner == this && i.method == methodName); }
     }
 
     /// <summary>The life-cycle messages, found by name as Unity finds them.</summary>

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
         static string pendingLevel;
 
@@ -22,8 +21,6 @@ namespace UnityEngine
         public static bool RethrowExceptions;
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested { get; internal set; }
-
-        internal class InvokeEntry { public MonoBehaviour owner; public string method; public float due, repeat; }
 
         internal static void ReportException(Exception e)
         {
@@ -38,7 +35,7 @@ namespace UnityEngine
             for (int pass = 0; pass < 10 && Scene.roots.Count > 0; pass++)
                 foreach (var r in Scene.roots.ToArray()) DestroyNow(r);
             Scene.roots.Clear();
-            behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
+            behaviours.Clear(); coroutines.Clear(); pendingDestroy.Clear();
             pendingLevel = null;
             QuitRequested = false;
             Time.Reset();
@@ -62,7 +59,6 @@ namespace UnityEngine
             RunStarts();
             foreach (var mb in Live()) if (mb.started) LifeCycle.Call(mb, "Update");
             Physics.SendTriggerMessages();
-            RunInvokes();
             RunCoroutines(false);
             RunStarts();
             foreach (var mb in Live()) if (mb.started) LifeCycle.Call(mb, "LateUpdate");
@@ -110,22 +106,6 @@ namespace UnityEngine
                     var routine = start == null ? null : LifeCycle.Invoke(mb, start, null) as IEnumerator;
                     if (routine != null) mb.StartCoroutine(routine);
                 }
-            }
-        }
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            invokes.Add(new InvokeEntry { owner = owner, method = method, due = Time.time + time, repeat = repeat });
-        }
-
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (i.owner.destroyed) { invokes.Remove(i); continue; }
-                if (i.due > Time.time || !i.owner.gameObject.activeInHierarchy) continue;
-                if (i.repeat > 0) i.due += i.repeat; else invokes.Remove(i);
-                LifeCycle.Call(i.owner, i.method);
             }
         }
 
@@ -203,7 +183,6 @@ namespace UnityEngine
             {
                 if (mb.awoken) LifeCycle.Call(mb, "OnDestroy");
                 behaviours.Remove(mb);
-                invokes.RemoveAll(i => i.owner == mb);
             }
             c.destroyed = true;
         }
@@ -218,8 +197,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale = 1f;
-        public static float fixedDeltaTime = 0.02f;
-        public static float timeSinceLevelLoad { get { return time; } }
 
         internal static void Advance(float dt)
         {
@@ -248,7 +225,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {

@@ -21,10 +21,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, (Dictionary<string, string>)null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
-
-        public WWW(string url, byte[] postData, Hashtable headers)
-            : this(url, postData, headers == null ? null : headers.Cast<DictionaryEntry>().ToDictionary(e => e.Key.ToString(), e => e.Value.ToString())) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
@@ -63,15 +59,12 @@ namespace UnityEngine
         }
 
         public bool isDone { get { return task.IsCompleted; } }
-        public float progress { get { return isDone ? 1f : 0f; } }
         public string error { get { return isDone ? _error : null; } }
-        public byte[] bytes { get { return isDone ? _bytes : new byte[0]; } }
         public string text { get { return isDone ? Encoding.UTF8.GetString(_bytes) : ""; } }
         public Texture2D texture { get { return new Texture2D(1, 1); } }
         public void Dispose() { }
 
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
     }
 
     public sealed class WWWForm
@@ -80,7 +73,6 @@ namespace UnityEngine
         public Dictionary<string, string> headers = new Dictionary<string, string>();
 
         public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
         public byte[] data
         {

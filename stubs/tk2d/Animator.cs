@@ -88,7 +88,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
     /// <summary>A clip is playing (paused or not); a one-shot clip stops on its last frame.</summary>
     public bool Playing { get { return playing; } }
     public bool Paused { get { return paused; } set { paused = value; } }
-    public bool IsPlaying(string name) { return playing && currentClip != null && currentClip.name == name; }
 
     public void Play(string name) { Play(Lib.GetClip(name)); }
 
@@ -112,7 +111,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
         playing = true;
     }
 
-    public void Stop() { playing = paused = false; }
     public void Pause() { paused = true; }
     public void Resume() { paused = false; }
 

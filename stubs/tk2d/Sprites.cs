@@ -82,7 +82,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
     public int SortingOrder { get { return renderer.sortingOrder; } set { renderer.sortingOrder = value; } }
 
     public void SetSprite(string spriteName) { spriteId = Collection.GetSpriteIdByName(spriteName); }
-    public void SetSprite(int newSpriteId) { spriteId = newSpriteId; }
 
     public void SetSprite(tk2dSpriteCollectionData newCollection, int newSpriteId)
     {
@@ -165,8 +164,6 @@ public class tk2dSlicedSprite : tk2dBaseSprite
 public class tk2dTiledSprite : tk2dBaseSprite
 {
     [SerializeField] Vector2 _dimensions = new Vector2(tk2dSpriteDefinition.Size, tk2dSpriteDefinition.Size);
-
-    public Vector2 dimensions { get { return _dimensions; } set { _dimensions = value; Changed(); } }
 
     internal override Bounds LocalBounds() { return RectBounds(_dimensions); }
 }

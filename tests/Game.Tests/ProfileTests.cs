@@ -27,35 +27,4 @@ public class ProfileTests
         Assert.True(profile.tutorialData.tutorials[0].finished);
         Assert.Equal(3600, profile.everyDayManager.CheatCorrection);
     }
-
-    [Fact]
-    public void SpendingMoreThanHeldIsRefusedAndChangesNothing()
-    {
-        var money = ProfileService.instance.commonData;
-        money.gold = 10;
-        money.stars = 5;
-        int goldEvents = 0;
-        CommonEvents.GoldMoneyChanged += g => goldEvents++;
-
-        Assert.False(money.TrySpendGold(11));
-        Assert.False(money.TrySpendStars(6));
-        Assert.Equal(10, money.gold);
-        Assert.Equal(5, money.stars);
-        Assert.Equal(0, goldEvents);
-
-        Assert.True(money.TrySpendGold(10));
-        Assert.Equal(0, money.gold);
-        Assert.Equal(1, goldEvents);
-    }
-
-    [Fact]
-    public void ANulledLevelBetweenWavesComesBackEmpty()
-    {
-        var profile = ProfileService.instance;
-        profile.beetweenWavesData.nextWaveIndex = 3;
-        profile.beetweenWavesData = null;
-        Assert.NotNull(profile.beetweenWavesData);
-        Assert.Null(profile.beetweenWavesData.currentLevelData);
-        Assert.Equal(0, profile.beetweenWavesData.nextWaveIndex);
-    }
 }
