@@ -100,12 +100,7 @@ public static class Program
         Vector3 point = Vector3.zero;
         var target = candidates.FirstOrDefault(go => OnScreen(go, out point) && HitFirst(go, point)) ?? candidates[0];
         OnScreen(target, out point);
-        Input.Press(point);
-        PlayerLoop.Step(FrameTime);
-        Input.Release();
-        PlayerLoop.Step(FrameTime);
-        PlayerLoop.Run(0.5f, FrameTime);
-        return "";
+        return Gesture(point, point, 0);
     }
 
     /// <summary>A press at the first screen point, a move over several frames, a release at the second.</summary>
@@ -115,11 +110,14 @@ public static class Program
         var p = args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
             .Select(a => float.TryParse(a, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : float.NaN).ToArray();
         if (p.Length != 4 || p.Any(float.IsNaN)) return "drag needs X1 Y1 X2 Y2 (screen pixels)";
-        var from = new Vector2(p[0], p[1]);
-        var to = new Vector2(p[2], p[3]);
+        return Gesture(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]), 10);
+    }
+
+    /// <summary>A press at from, moves over that many frames to to, and a release.</summary>
+    static string Gesture(Vector2 from, Vector2 to, int moves)
+    {
         Input.Press(from);
         PlayerLoop.Step(FrameTime);
-        const int moves = 10;
         for (int i = 1; i <= moves; i++)
         {
             Input.Move(Vector2.Lerp(from, to, (float)i / moves));
