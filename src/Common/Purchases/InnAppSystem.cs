@@ -66,8 +66,6 @@ namespace Common.Purchases
         private void OnInventory(Inventory inv)
         {
             inventory = inv;
-            foreach (var purchase in purchases.Values)
-                purchase.Price = inventory.GetSkuDetails(purchase.Name.ToString()).Price;
         }
 
         public void Purchase(PurchaseNames name)
@@ -81,12 +79,11 @@ namespace Common.Purchases
         /// </summary>
         public string GetPrice(PurchaseNames name, bool withCurrency = true)
         {
+            var details = inventory == null ? null : inventory.GetSkuDetails(name.ToString());
+            if (details != null && !string.IsNullOrEmpty(details.Price))
+                return withCurrency ? details.Price : details.PriceValue;
             InGamePurchase purchase;
-            if (!purchases.TryGetValue(name, out purchase))
-                return string.Empty;
-            if (!string.IsNullOrEmpty(purchase.Price))
-                return withCurrency ? purchase.Price : inventory.GetSkuDetails(name.ToString()).PriceValue;
-            if (string.IsNullOrEmpty(purchase.DefaultPrice))
+            if (!purchases.TryGetValue(name, out purchase) || string.IsNullOrEmpty(purchase.DefaultPrice))
                 return string.Empty;
             return withCurrency ? purchase.DefaultPrice : Regex.Match(purchase.DefaultPrice, @"[\d.,]+").Value;
         }
