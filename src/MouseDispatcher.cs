@@ -198,9 +198,10 @@ internal class MouseDispatcher : BaseBehaviour
 
         var oldScale = _curScale;
         // Scale changes by the ratio of finger distances, then clamps to 0.8..1: 1.0 with distance
-        // 200 going to 100 gives 0.5, clamped to 0.8. If the previous distance is zero the ratio
-        // is not finite.
-        _curScale = _curScale * newDist / dist;
+        // 200 going to 100 gives 0.5, clamped to 0.8. A previous distance of zero gives no ratio,
+        // so the scale stays.
+        if (dist > 0)
+            _curScale = _curScale * newDist / dist;
         if (_curScale > MaxScale)
             _curScale = MaxScale;
         else if (_curScale < MinScale)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -101,5 +102,18 @@ public class CoreTests
         {
             Environment.SetEnvironmentVariable("GAME_LANGUAGE", null);
         }
+    }
+
+    [Fact]
+    public void APinchWhoseTouchesStartAtOnePointKeepsTheScale()
+    {
+        var input = new GameObject("input").AddComponent<MouseDispatcher>();
+        var scales = new List<float>();
+        input.onScaling += (oldScale, curScale) => scales.Add(curScale);
+        const BindingFlags own = BindingFlags.Instance | BindingFlags.NonPublic;
+        var down = (bool[])typeof(MouseDispatcher).GetField("_oneClicking", own).GetValue(input);
+        down[0] = down[1] = true;
+        typeof(MouseDispatcher).GetMethod("ProcessMultiTouch", own).Invoke(input, null);
+        Assert.Equal(new[] { 1f }, scales);
     }
 }
