@@ -254,10 +254,11 @@ public class PurchaseXMLReader
         list.AddRange(descriptor);
 
         // Each child element becomes a separate branch on Level_3's next list, so Level_3 can
-        // offer several upgrade paths.
+        // offer several upgrade paths; XML comments are skipped.
         for (int i = 0; i < node.ChildNodes.Count; i++)
         {
             XmlNode childNode = node.ChildNodes[i];
+            if (childNode is XmlComment) continue;
             descriptor[2].next.Add(ReadElement(list, childNode, descriptor[2], generation + 1));
         }
 

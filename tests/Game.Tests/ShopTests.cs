@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -237,5 +238,26 @@ public class ShopTests
             PlayerLoop.Step(Frame);
         Assert.InRange(first.health, first.MaxHealth * 0.49f, first.MaxHealth * 0.71f);
         Assert.Equal(second.MaxHealth, second.health);
+    }
+
+    [Fact]
+    public void ACommentInsideATowerIsNoUpgrade()
+    {
+        var dir = Path.Combine(TestGame.DataPath, "Resources");
+        Directory.CreateDirectory(Path.Combine(dir, "XML"));
+        File.Copy(Path.Combine(Resources.Root, "towers_csv.txt"), Path.Combine(dir, "towers_csv.txt"));
+        File.WriteAllText(Path.Combine(dir, "XML", "towers_hierarchy.xml"),
+            "<towers><tower type=\"bolter\"><!-- its branch --><tower type=\"shotgun\" /></tower></towers>");
+        Environment.SetEnvironmentVariable("GAME_RESOURCES", dir);
+        try
+        {
+            var upgrades = PurchaseXMLReader.Read();
+            Assert.Equal(6, upgrades.Count);
+            Assert.Equal(UpgradeTypes.shotgun, upgrades[2].next.Single().type);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_RESOURCES", null);
+        }
     }
 }
