@@ -126,6 +126,7 @@ public class PurchaseXMLReader
                         int index = 0;
                         foreach (XmlNode nodeValue in nodeVal)
                         {
+                            if (nodeValue is XmlComment) continue;
                             foreach (XmlAttribute attr in nodeValue.Attributes)
                             {
                                 switch (attr.Name)

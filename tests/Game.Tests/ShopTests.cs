@@ -241,19 +241,22 @@ public class ShopTests
     }
 
     [Fact]
-    public void ACommentInsideATowerIsNoUpgrade()
+    public void CommentsInsideTheUpgradesDataAreSkipped()
     {
         var dir = Path.Combine(TestGame.DataPath, "Resources");
         Directory.CreateDirectory(Path.Combine(dir, "XML"));
         File.Copy(Path.Combine(Resources.Root, "towers_csv.txt"), Path.Combine(dir, "towers_csv.txt"));
         File.WriteAllText(Path.Combine(dir, "XML", "towers_hierarchy.xml"),
             "<towers><tower type=\"bolter\"><!-- its branch --><tower type=\"shotgun\" /></tower></towers>");
+        File.WriteAllText(Path.Combine(dir, "XML", "castle.xml"),
+            "<castle><Upgrade type=\"CastleDurability\"><parameters><!-- levels --><level value=\"10\" /></parameters></Upgrade></castle>");
         Environment.SetEnvironmentVariable("GAME_RESOURCES", dir);
         try
         {
             var upgrades = PurchaseXMLReader.Read();
             Assert.Equal(6, upgrades.Count);
             Assert.Equal(UpgradeTypes.shotgun, upgrades[2].next.Single().type);
+            Assert.Equal(10, PurchaseXMLReader.ReadCastleUpgrades()[0].value);
         }
         finally
         {
