@@ -131,14 +131,16 @@ internal class MouseDispatcher : BaseBehaviour
             {
                 _oneClicking[i] = false;
                 rec.MouseUpReceive(positionInUnit);
+                if (onMouseUp != null)
+                    onMouseUp(i, positionInPixels, rec);
                 _holdingMouseEventReceiver = null;
                 // A click needs a release within 0.3 s and a horizontal drift under 5 pixels from
                 // the last frame's position.
                 if (Time.time - _oneClickingFrom[i] <= OneClickInDcMaxLong && Math.Abs(positionInPixels.x - _position[i].x) < 5)
                 {
                     rec.ClickReceive(positionInUnit);
-                    if (onMouseUp != null)
-                        onMouseUp(i, positionInPixels, rec);
+                    if (onMouseClick != null)
+                        onMouseClick(i, positionInPixels, rec);
                 }
                 else
                 {
@@ -148,7 +150,11 @@ internal class MouseDispatcher : BaseBehaviour
                         // No holding-up event is sent if the pointer did not move horizontally in
                         // the last frame.
                         if (_position[i].x != positionInPixels.x)
+                        {
                             rec.HoldingUpReceive(positionInUnit);
+                            if (onMouseHoldingUp != null)
+                                onMouseHoldingUp(i, positionInPixels, rec);
+                        }
                     }
                 }
             }
@@ -158,9 +164,13 @@ internal class MouseDispatcher : BaseBehaviour
                 {
                     Holding[i] = true;
                     rec.HoldingBeginReceive(positionInUnit);
+                    if (onMouseHoldingBegin != null)
+                        onMouseHoldingBegin(i, positionInPixels, rec);
                     _holdingMouseEventReceiver = rec;
                 }
                 rec.HoldingReceive(positionInUnit);
+                if (onMouseHolding != null)
+                    onMouseHolding(i, positionInPixels, rec);
             }
             // Stored every frame, so the click and holding-up checks compare against the previous
             // frame, not the press point.
