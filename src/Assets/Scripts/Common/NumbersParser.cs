@@ -4,7 +4,7 @@ namespace Assets.Scripts.Common
 {
 	internal class NumbersParser
 	{
-		private static readonly string Separator = NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator;
+		private static readonly string Separator = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
 
 		private static readonly string NoSeparator = (Separator != ".") ? "." : ",";
 
