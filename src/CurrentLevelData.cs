@@ -91,6 +91,8 @@ public class CurrentLevelData
         _airstrikeAward = crd.airstrikeAward;
 
         _award = crd.award;
+        _destroyedTowers = crd._destroyedTowers;
+        _supplyUsage = new Dictionary<BonusTypes, int>(crd.SupplyUsage);
 
         // _isSlowOn always starts false, whatever the source's value.
         result = crd.result;
