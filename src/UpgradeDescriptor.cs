@@ -227,7 +227,7 @@ public class UpgradeDescriptor : IShopDescriptor
 				case UpgradeTypes.minigun:		result += "5"; break;
 				case UpgradeTypes.armyflame:	result += "6"; break;
 				case UpgradeTypes.heavyflame:	result += "7"; break;
-				case UpgradeTypes.termit:		result += "3"; break;
+				case UpgradeTypes.termit:		result += "8"; break;
 				case UpgradeTypes.fugasflame:   result += "9"; break;
 				case UpgradeTypes.groundrocket: result += "10"; break;
 				case UpgradeTypes.antitank:		
