@@ -46,15 +46,15 @@ public class ZoomForCamera_Mouse : ZoomForCamera
             if (firstTapTimer < 0)
             {
                 firstTapTimer = 0.01f;
-                firstTapPosition = GetWorldCoordinates(Input.mousePosition);
+                firstTapPosition = Input.mousePosition;
                 firstTapPosition.z = 0;
             }
             else if (firstTapTimer < doubleTapTimeThresholt)
             {
-                Vector3 pos = GetWorldCoordinates(Input.mousePosition);
+                Vector3 pos = Input.mousePosition;
                 pos.z = 0;
-                // Tap positions here are world coordinates, yet the threshold of 50 is shared with
-                // the touch version, which uses pixels.
+                // Tap positions are in pixels, as in the touch version, which shares the threshold of
+                // 50.
                 if ((pos - firstTapPosition).magnitude < doubleTapDistanceThresholt)
                 {
                     // Midpoint between the two size limits; with init 10 and coef 2 it is 7.5, so
