@@ -25,7 +25,7 @@ public class FPSCounterScript : MonoBehaviour
 		if ((curTime - _lastTime) > 1)
 		{
 			if(_tk2DTextMesh != null)
-				_tk2DTextMesh.text = _frames.ToString();
+				_tk2DTextMesh.text = (_frames + 1).ToString();
 			_frames = 0;
 			_lastTime = curTime;
 		}
