@@ -168,8 +168,8 @@ class MainWorkflow : MonoBehaviour
         }
         if (SingletonMonoBehaviour<BuildVersions>.Instance.IsCheatsEnabled)
         {
-            // With cheats on, a three-finger touch also toggles the cheat panel.
-            if (Input.GetButtonUp("Cheats") || Input.touchCount == 3)
+            // With cheats on, a third finger touching down also toggles the cheat panel.
+            if (Input.GetButtonUp("Cheats") || (Input.touchCount == 3 && Input.GetTouch(2).phase == TouchPhase.Began))
                 Cheats.OpenOrClose();
         }
         if (SingletonMonoBehaviour<BuildVersions>.Instance.IsCheatsEnabled && Input.GetButton("ReloadXML"))
