@@ -22,6 +22,7 @@ public class ExceptionHandler : MonoBehaviour
             if (_writer == null)
             {
                 _writer = File.AppendText("log.txt");
+                _writer.AutoFlush = true;
                 _writer.Write("\n\n=============== Game started ================\n\n");
             }
         }
