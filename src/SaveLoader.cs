@@ -88,7 +88,7 @@ class SaveLoader
             string buildVerSett = buildVersionSetting.Substring(0, 3);
             float buildVerFloat = NumbersParser.ParseFloat(buildVer);
             float buildVerSettFloat = NumbersParser.ParseFloat(buildVerSett);
-            if (buildVerFloat < buildVerSettFloat) result = false;
+            if (buildVerFloat < buildVerSettFloat) result = true;
         }
         return result;
     }
