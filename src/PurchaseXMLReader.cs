@@ -126,6 +126,7 @@ public class PurchaseXMLReader
                         int index = 0;
                         foreach (XmlNode nodeValue in nodeVal)
                         {
+                            if (nodeValue is XmlComment) continue;
                             foreach (XmlAttribute attr in nodeValue.Attributes)
                             {
                                 switch (attr.Name)
@@ -254,10 +255,11 @@ public class PurchaseXMLReader
         list.AddRange(descriptor);
 
         // Each child element becomes a separate branch on Level_3's next list, so Level_3 can
-        // offer several upgrade paths.
+        // offer several upgrade paths; XML comments are skipped.
         for (int i = 0; i < node.ChildNodes.Count; i++)
         {
             XmlNode childNode = node.ChildNodes[i];
+            if (childNode is XmlComment) continue;
             descriptor[2].next.Add(ReadElement(list, childNode, descriptor[2], generation + 1));
         }
 
