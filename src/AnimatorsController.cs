@@ -100,6 +100,7 @@ public class AnimatorsController : MonoBehaviour
 	
 	public void OnDestroy()
 	{
+		EventDispatcher.instance.Unsubscribe(EventTypes.GameModeChanged, GameModeChangedHandler);
 		EventDispatcher.instance.Unsubscribe(EventTypes.SpeedChanged, SpeedChangedHandler);
 	}
 }

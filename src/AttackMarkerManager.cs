@@ -32,6 +32,8 @@ internal class AttackMarkerManager : BaseBehaviour
             _activePathes[key] = false;
         }
     
+        // A second Init restarts the blink cycle instead of adding one.
+        StopAllCoroutines();
         StartCoroutine(CycleCoroutine());
     }
     

@@ -44,6 +44,8 @@ public class BurningPuddle : MonoBehaviour {
 											ps.emissionRate = 0;
 									}
 									GameObject.Destroy(this.gameObject, destroyDelay);
+									// No more enemies are set burning while the object waits.
+									tower = null;
 							} else {
 									// Every frame while active, each enemy in range gets Burning
 									// again with the same burningId.

@@ -142,8 +142,8 @@ public class EffectsController : MonoBehaviour {
 				if (GameService.instance.mode == GameModes.Play) {
 						foreach (var ps in particleSys) {
 								// Effects flagged IsNotSensitiveToModeChanging keep playing
-								// outside InGame.
-								if (ps != null && !IsNotSensitiveToModeChanging) {
+								// outside InGame; stopped or dying effects are not restarted.
+								if (ps != null && !IsNotSensitiveToModeChanging && !isStopped && !_destroying) {
 										ps.Play();
 								}
 						}

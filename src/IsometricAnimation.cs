@@ -229,6 +229,12 @@ public class IsometricAnimation : MonoBehaviour
         EventDispatcher.instance.Subscribe(EventTypes.SpeedChanged, SpeedChangedHandler);
     }
 
+    void OnDestroy()
+    {
+        EventDispatcher.instance.Unsubscribe(EventTypes.GameModeChanged, GameModeChangedHandler);
+        EventDispatcher.instance.Unsubscribe(EventTypes.SpeedChanged, SpeedChangedHandler);
+    }
+
     void Update()
     {
         if (delayedFpsChangeCoroutineNeeded)

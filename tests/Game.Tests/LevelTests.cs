@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -172,5 +173,89 @@ public class LevelTests
         Assert.Equal(LevelResult.Silver, saved["mission2_01"].levelResult);
         Assert.All(mission.openedLevels, m => Assert.True(saved[m].opened));
         Assert.Equal(mission.moneyFinishAwards[1], ProfileService.instance.commonData.stars);
+    }
+
+    [Fact]
+    public void ASoundPlayedThreeTimesHoldsItsThreeCopiesForTheClipsLength()
+    {
+        Play();
+        var sound = GameService.instance.soundManager;
+        // At 32 fps the caps stay whole.
+        PlayerLoop.Step(1f / 32);
+        int others = sound.CurrentSoundsCount;
+        // max_count is 3 by default; a blank clip lasts a second.
+        for (int i = 0; i < 4; i++)
+            sound.PlaySound("zvezda_fall");
+        Assert.Equal(others + 3, sound.CurrentSoundsCount);
+        PlayerLoop.Run(0.5f, 1f / 32);
+        sound.PlaySound("zvezda_fall");
+        Assert.Equal(others + 3, sound.CurrentSoundsCount);
+        PlayerLoop.Run(0.6f, 1f / 32);
+        Assert.Equal(others, sound.CurrentSoundsCount);
+    }
+
+    [Fact]
+    public void AStoppedEffectStaysStoppedWhenThePauseEnds()
+    {
+        Play();
+        var effect = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("effects/blank"))).GetComponent<EffectsController>();
+        PlayerLoop.Step(Frame);
+        effect.Play();
+        effect.Stop();
+        GameService.instance.Pause();
+        GameService.instance.Play();
+        Assert.False(effect.particleSys[0].isPlaying);
+    }
+
+    [Fact]
+    public void AnimationsOfADestroyedObjectNoLongerFollowTheGameMode()
+    {
+        var level = Play();
+        var animator = new GameObject("Animation").AddComponent<tk2dSpriteAnimator>();
+        var controller = new GameObject("Controller").AddComponent<AnimatorsController>();
+        controller.animators = new List<tk2dSpriteAnimator> { animator };
+        Assert.True(RunUntil(() => level.waveManager.attackers.Count > 0, 10));
+        var unit = level.waveManager.attackers[0].GetComponent<tk2dSpriteAnimator>();
+        UnityEngine.Object.Destroy(controller.gameObject);
+        // The first enemy walks into the base and is gone.
+        Assert.True(RunUntil(() => ProfileService.instance.currentLevelData.lives < 20, 60));
+        PlayerLoop.Step(Frame);
+
+        GameService.instance.Pause();
+        Assert.False(animator.Paused);
+        Assert.False(unit.Paused);
+    }
+
+    [Fact]
+    public void InitAgainRestartsTheAttackMarkersBlinkCycle()
+    {
+        var level = Play();
+        var markers = UnityEngine.Object.FindObjectOfType<AttackMarkerManager>();
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<AttackMarker>() != null, 10));
+        PlayerLoop.Run(1f, Frame);
+        markers.Init();
+        // The markers go, and come back only at the end of the new cycle's first blink (2 s).
+        PlayerLoop.Run(1.5f, Frame);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<AttackMarker>());
+        PlayerLoop.Run(1f, Frame);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<AttackMarker>());
+    }
+
+    [Fact]
+    public void ABurningPuddleSetsNoEnemyBurningOnceItsTimeIsUp()
+    {
+        var level = Play();
+        var tower = Build(level, 0, "FireMan");
+        Assert.True(RunUntil(() => level.waveManager.attackers.Count > 0, 10));
+        var enemy = level.waveManager.attackers[0];
+        var puddle = new GameObject("Puddle").AddComponent<BurningPuddle>();
+        puddle.tower = tower;
+        // The puddle burns, away from the enemies, for the tower's 2 s, then waits 2.5 s to go.
+        puddle.transform.position = new Vector3(5000, 5000, 0);
+        PlayerLoop.Run(tower.descriptor.burningTime + 0.5f, Frame);
+        puddle.transform.position = enemy.cachedTransform.position;
+        PlayerLoop.Step(Frame);
+        Assert.True(puddle != null);
+        Assert.Empty(enemy.burningCoefs);
     }
 }

@@ -86,18 +86,21 @@ namespace Assets.Scripts.GameModeSceneScripts.GameContentScripts
         private void Update()
         {
             // Iterates backwards because a SoundTimers update can remove itself from this list
-            // through CompleteSoundTimer.
+            // through CompleteSoundTimer. A SoundTimers listed once per play is updated once, at
+            // its first listing.
             for (int i = _currentTimers.Count - 1; i >= 0; i--)
             {
-                _currentTimers[i].Update();
+                if (_currentTimers.IndexOf(_currentTimers[i]) == i)
+                {
+                    _currentTimers[i].Update();
+                }
             }
         }
 
         private void CompleteSoundTimer(SoundTimers st)
         {
-            // Removes only the first matching entry, one per expired batch, so the list can shrink
-            // more slowly than the plays it holds.
-            _currentTimers.Remove(st);
+            // Removes every listing of the batch, once all its plays have expired.
+            _currentTimers.RemoveAll(t => t == st);
         }
 
         public void PlayMusic()
