@@ -131,8 +131,8 @@ internal class AttackMarker : BaseBehaviour
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
                 // Atan only covers -90..90, which loses the direction of travel. Adding 180 for
-                // left-to-right segments makes the arrow tell the two directions apart.
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                // left-to-right and vertical segments makes the arrow tell the two directions apart.
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;
@@ -147,7 +147,7 @@ internal class AttackMarker : BaseBehaviour
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;
@@ -162,7 +162,7 @@ internal class AttackMarker : BaseBehaviour
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;
@@ -177,7 +177,7 @@ internal class AttackMarker : BaseBehaviour
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;
@@ -192,7 +192,7 @@ internal class AttackMarker : BaseBehaviour
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;
@@ -207,7 +207,7 @@ internal class AttackMarker : BaseBehaviour
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;
@@ -222,7 +222,7 @@ internal class AttackMarker : BaseBehaviour
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;
@@ -237,7 +237,7 @@ internal class AttackMarker : BaseBehaviour
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
                 float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
-                if(spline.pts[i + 1].x > spline.pts[i].x)
+                if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
                 Quaternion q = arrowTransform.localRotation;

@@ -249,7 +249,7 @@ internal class NewWaveManager : MonoBehaviour
 
         CommonEvents.WaveStarted(currentWave);
 
-		if (GetNextAttackersTypes()[2])
+		if (waves[currentWave].subWaves.Exists(sw => EnemyUnitDescriptor.GetEnemyGroup(sw.type) == EnemyGroups.Aero))
 		{
 			sm.PlaySound("wave_start_aircraft");
 		}

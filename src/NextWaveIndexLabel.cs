@@ -32,11 +32,11 @@ internal class NextWaveIndexLabel : BaseBehaviour {
 		// Unscaled time ignores Time.timeScale, so from 0.2 full size takes about 0.8 real
 		// seconds.
 		while (labelTransform.localScale.x < 1) {
-			labelTransform.localScale += new Vector3(Time.unscaledDeltaTime, Time.unscaledDeltaTime, 1);
+			labelTransform.localScale += new Vector3(Time.unscaledDeltaTime, Time.unscaledDeltaTime, 0);
 			yield return null;
 		}
 		while (label.color.a > 0) {
-			labelTransform.localScale += new Vector3(Time.unscaledDeltaTime, Time.unscaledDeltaTime, 1);
+			labelTransform.localScale += new Vector3(Time.unscaledDeltaTime, Time.unscaledDeltaTime, 0);
 			label.color -= new Color (0, 0, 0, Time.unscaledDeltaTime);
 			yield return null;
 		}

@@ -215,10 +215,9 @@ namespace Assets.Scripts.GameModeSceneScripts.GameContentScripts
             }
             if (currentFps < 30)
             {
-                // Between 10 and 29 fps the per-sound cap is halved rounding up, never below 1: 5
-                // becomes 3, 1 stays 1. Int32.MaxValue + 1 overflows to a negative value, so the
-                // unlimited default ends up at 1.
-                maxSoundCount = Math.Max((maxSoundCount + 1) >> 1, 1);
+                // Between 10 and 29 fps the per-sound cap, combined with the descriptor's, is
+                // halved rounding up, never below 1: 5 becomes 3, 1 stays 1.
+                maxSoundCount = Math.Max((Math.Min(maxSoundCount, descriptor.MaxCount) + 1) >> 1, 1);
             }
             int maxCount = Math.Min(maxSoundCount, descriptor.MaxCount);
 
