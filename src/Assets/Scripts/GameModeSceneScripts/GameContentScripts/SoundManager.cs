@@ -86,18 +86,21 @@ namespace Assets.Scripts.GameModeSceneScripts.GameContentScripts
         private void Update()
         {
             // Iterates backwards because a SoundTimers update can remove itself from this list
-            // through CompleteSoundTimer.
+            // through CompleteSoundTimer. A SoundTimers listed once per play is updated once, at
+            // its first listing.
             for (int i = _currentTimers.Count - 1; i >= 0; i--)
             {
-                _currentTimers[i].Update();
+                if (_currentTimers.IndexOf(_currentTimers[i]) == i)
+                {
+                    _currentTimers[i].Update();
+                }
             }
         }
 
         private void CompleteSoundTimer(SoundTimers st)
         {
-            // Removes only the first matching entry, one per expired batch, so the list can shrink
-            // more slowly than the plays it holds.
-            _currentTimers.Remove(st);
+            // Removes every listing of the batch, once all its plays have expired.
+            _currentTimers.RemoveAll(t => t == st);
         }
 
         public void PlayMusic()
@@ -212,10 +215,9 @@ namespace Assets.Scripts.GameModeSceneScripts.GameContentScripts
             }
             if (currentFps < 30)
             {
-                // Between 10 and 29 fps the per-sound cap is halved rounding up, never below 1: 5
-                // becomes 3, 1 stays 1. Int32.MaxValue + 1 overflows to a negative value, so the
-                // unlimited default ends up at 1.
-                maxSoundCount = Math.Max((maxSoundCount + 1) >> 1, 1);
+                // Between 10 and 29 fps the per-sound cap, combined with the descriptor's, is
+                // halved rounding up, never below 1: 5 becomes 3, 1 stays 1.
+                maxSoundCount = Math.Max((Math.Min(maxSoundCount, descriptor.MaxCount) + 1) >> 1, 1);
             }
             int maxCount = Math.Min(maxSoundCount, descriptor.MaxCount);
 
