@@ -637,7 +637,7 @@ class SpecialOfferController : Common.SingletonMonoBehaviour<SpecialOfferControl
 				EndCurrentSpecialOffer();
 			}
 		}
-		else if(IsSpecialOfferActive())
+		else if(descriptor != null)
 		{
 			EndCurrentSpecialOffer();
 		}

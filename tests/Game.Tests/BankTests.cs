@@ -138,6 +138,17 @@ public class BankTests : IDisposable
     }
 
     [Fact]
+    public void AnOfferRewoundToItsEndEndsAndGoesIntoTheHistory()
+    {
+        var offers = SpecialOfferController.Instance;
+        offers.StartSpecialOffer(SpecialOfferType.SurvivorsPack);
+        offers.RewindForward(12);
+        PlayerLoop.Step(Program.FrameTime);
+        Assert.True(offers.IsOfferAlreadyPassed(SpecialOfferType.SurvivorsPack));
+        Assert.Equal(string.Empty, PlayerPrefs.GetString(SpecialOfferController.COMPLETION_TIME_KEY));
+    }
+
+    [Fact]
     public void AGiftMessageCreditsWhatItNames()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
