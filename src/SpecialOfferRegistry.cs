@@ -24,12 +24,12 @@ class SpecialOfferRegistry : Common.SingletonMonoBehaviour<SpecialOfferRegistry>
 		bool result = false;
 		_offerTypeOut = SpecialOfferType.Undefined;
 
-		// Reading does not clear offerType in memory, so the same offer is returned again until
-		// OnDisable writes it back to storage.
+		// Reading consumes the offer: it is cleared in memory and in storage.
 		if(offerType != SpecialOfferType.Undefined)
 		{
 			_offerTypeOut = offerType;
 			result = true;
+			offerType = SpecialOfferType.Undefined;
 
 			// -1 marks the stored slot as empty, so OnEnable restores Undefined.
 			PlayerPrefs.SetInt(SPECIAL_OFFER_REGISTRY_KEY_NAME, -1);
@@ -54,8 +54,7 @@ class SpecialOfferRegistry : Common.SingletonMonoBehaviour<SpecialOfferRegistry>
 
 	void OnDisable()
 	{
-		// Writes the in-memory type, which is still set after a read, so the stored -1 is
-		// overwritten on disable.
+		// Writes the in-memory type; after a read it is Undefined, so the slot stays empty.
 		PlayerPrefs.SetInt(SPECIAL_OFFER_REGISTRY_KEY_NAME, (int)offerType);
 		PlayerPrefs.Save();
 	}

@@ -149,6 +149,20 @@ public class BankTests : IDisposable
     }
 
     [Fact]
+    public void ARegisteredOfferIsReceivedOnceAndStaysTakenAfterDisable()
+    {
+        var registry = SpecialOfferRegistry.Instance;
+        registry.RegisterSpecialOffer(SpecialOfferType.BeginnersPack);
+        SpecialOfferType offer;
+        Assert.True(registry.TryReceiveRegisteredSpecialOffer(out offer));
+        Assert.Equal(SpecialOfferType.BeginnersPack, offer);
+        Assert.False(registry.TryReceiveRegisteredSpecialOffer(out offer));
+        registry.enabled = false;
+        registry.enabled = true;
+        Assert.False(registry.TryReceiveRegisteredSpecialOffer(out offer));
+    }
+
+    [Fact]
     public void AGiftMessageCreditsWhatItNames()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
