@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Common;
 using Common.Belnotia;
 using Common.Purchases;
@@ -162,13 +163,19 @@ public class BankTests : IDisposable
         Assert.False(registry.TryReceiveRegisteredSpecialOffer(out offer));
     }
 
-    [Fact]
-    public void AGiftMessageCreditsWhatItNames()
+    static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
+        return port;
+    }
+
+    [Fact]
+    public void AGiftMessageCreditsWhatItNames()
+    {
+        int port = FreePort();
         var messages = Path.Combine(TestGame.DataPath, "messages.json");
         File.WriteAllText(messages, "{\"gift\": \"120M 7S\"}");
         using (var server = new BelnotiaServer(port, messages))
@@ -181,6 +188,28 @@ public class BankTests : IDisposable
             RunUntil(() => common.gold != gold);
             Assert.Equal(gold + 120, common.gold);
             Assert.Equal(stars + 7, common.stars);
+        }
+    }
+
+    [Fact]
+    public void TheLoginIsTriedAgainAfterANetworkError()
+    {
+        int port = FreePort();
+        var services = BelnotiaServices.Instance;
+        // The settings as services.xml gives them, with the login service not up yet.
+        services.Settings["loginService"] = "http://localhost:" + port + "/";
+        services.Settings["applicationSlug"] = "td";
+        services.Settings["platform"] = "android";
+        services.Settings["signingKey"] = services.Settings["debugSigningKey"] = "stand-in";
+        typeof(BelnotiaServices).GetProperty("SettingsGotten", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(services, true);
+        PlayerLoop.Run(BelnotiaServices.RequestRepeatTimer + 1, Program.FrameTime);
+        System.Threading.Thread.Sleep(500);
+        PlayerLoop.Step(Program.FrameTime);
+        using (new BelnotiaServer(port, null))
+        {
+            PlayerLoop.Run(BelnotiaServices.RequestRepeatTimer, Program.FrameTime);
+            RunUntil(() => services.ReadyState == BelnotiaServices.State.Ready);
+            Assert.Equal(BelnotiaServices.State.Ready, services.ReadyState);
         }
     }
 }

@@ -207,6 +207,11 @@ namespace Common.Belnotia
 			ErrorType error = CheckErrors(sessionRequest);
 			if (error == ErrorType.ErrorWaitForBelnotiaReady)
 			{
+				if (!string.IsNullOrEmpty(sessionRequest.error))
+				{
+					yield return new WaitForSeconds(RequestRepeatTimer);
+					StartCoroutine(GetSessionId());
+				}
 				yield break;
 			}
 			if (error != ErrorType.NoError)
