@@ -1,8 +1,9 @@
 // Stand-in for the publisher's services server (the one BelnotiaServices and BelnotiaBilling call), written for this
 // project from its callers: a plain HTTP server on localhost. It answers the services settings (services.xml, the
 // <Services> XML pointing back at itself), register/simple and login/simple (a user id and a session key),
-// get_server_time (UTC), verify (never verified: error 3001) and gifts/get_messages: the messages of the file it is
-// given, a JSON object such as {"gift": "100M", "msg": "Hello"}, once to each device until the file changes.
+// get_server_time (UTC, with the server's zone offset: TzOffset hours, 0 unless set), verify (never verified: error
+// 3001) and gifts/get_messages: the messages of the file it is given, a JSON object such as
+// {"gift": "100M", "msg": "Hello"}, once to each device until the file changes.
 // Run: dotnet run --project stubs/BelnotiaServer -- PORT [MESSAGES_FILE]
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ public sealed class BelnotiaServer : IDisposable
     DateTime messagesTime;
 
     public string Url { get; private set; }
+
+    public int TzOffset { get; set; }
 
     public BelnotiaServer(int port, string messagesFile)
     {
@@ -88,7 +91,7 @@ public sealed class BelnotiaServer : IDisposable
         if (path.EndsWith("/login/simple"))
             return "{\"session_key\": \"" + Guid.NewGuid().ToString("N") + "\"}";
         if (path.EndsWith("/get_server_time"))
-            return "{\"tz_offset\": 0, \"utc_time\": \"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss") + "\"}";
+            return "{\"tz_offset\": " + TzOffset + ", \"utc_time\": \"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss") + "\"}";
         if (path.EndsWith("/verify"))
             return "{\"errorCode\": 3001, \"errorMessage\": \"receipt not verified\"}";
         if (path.EndsWith("/get_messages"))

@@ -212,4 +212,24 @@ public class BankTests : IDisposable
             Assert.Equal(BelnotiaServices.State.Ready, services.ReadyState);
         }
     }
+
+    [Fact]
+    public void TheServerTimeIsTheUtcInstantAtTheServersOffset()
+    {
+        using (var server = new BelnotiaServer(FreePort(), null) { TzOffset = 3 })
+        {
+            var services = BelnotiaServices.Instance;
+            services.Settings["servicesConfigUrl"] = services.Settings["servicesDebugConfigUrl"] = server.Url + "services.xml";
+            PlayerLoop.Run(BelnotiaServices.RequestRepeatTimer, Program.FrameTime);
+            RunUntil(() => services.ReadyState == BelnotiaServices.State.Ready);
+            services.Settings["loginService"] = server.Url;
+            DateTimeOffset? time = null;
+            BelnotiaServices.OnTimeGotten += t => time = t;
+            services.GetServerTime();
+            RunUntil(() => time != null);
+            BelnotiaServices.OnTimeGotten = delegate { };
+            Assert.Equal(TimeSpan.FromHours(3), time.Value.Offset);
+            Assert.InRange((time.Value - DateTimeOffset.UtcNow).TotalMinutes, -1, 1);
+        }
+    }
 }

@@ -3,6 +3,7 @@ using Assets.Scripts.Language;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -313,9 +314,9 @@ namespace Common.Belnotia
 				{
 					OnePF.JSON json = new OnePF.JSON(request.text);
 					TimeSpan timeOffset = new TimeSpan(json.ToInt("tz_offset"), 0, 0);
-					DateTime dateTime = DateTime.Parse(json.ToString("utc_time"));
+					DateTime dateTime = DateTime.Parse(json.ToString("utc_time"), null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 					Debug.Log("belnotia server time gotten " + dateTime + " offset " + timeOffset);
-					OnTimeGotten(new DateTimeOffset(dateTime, timeOffset));
+					OnTimeGotten(new DateTimeOffset(dateTime).ToOffset(timeOffset));
 				}
 				else if (error == ErrorType.ErrorWaitForBelnotiaReady)
 				{
