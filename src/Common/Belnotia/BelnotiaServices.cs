@@ -290,8 +290,11 @@ namespace Common.Belnotia
 			ASCIIEncoding aSCIIEncoding = new ASCIIEncoding();
 			byte[] bytes = aSCIIEncoding.GetBytes(Settings["signingKey"]);
 			byte[] bytes2 = aSCIIEncoding.GetBytes(text);
-			HMACSHA1 hMACSHA = new HMACSHA1(bytes);
-			byte[] inArray = hMACSHA.ComputeHash(bytes2);
+			byte[] inArray;
+			using (HMACSHA1 hMACSHA = new HMACSHA1(bytes))
+			{
+				inArray = hMACSHA.ComputeHash(bytes2);
+			}
 			string value = Convert.ToBase64String(inArray).Replace('/', '_').Replace('+', '-');
 			wWWForm.AddField("sig", value);
 			return wWWForm;
