@@ -46,6 +46,8 @@ namespace Common
                             {
                                 if (t2.IsFaulted || t2.IsCanceled)
                                 {
+                                    // A canceled task has no exception to log.
+                                    if (t2.Exception != null)
                                     foreach (var exception in t2.Exception.InnerExceptions)
                                     {
                                         var parseException = (ParseException)exception;
