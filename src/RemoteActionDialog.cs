@@ -30,8 +30,8 @@ class RemoteActionDialog: MainWindowScript
 		if (secondsLeft > 0)
 		{
 			TimeSpan timeSpan = TimeSpan.FromSeconds(secondsLeft);
-			// Hours wrap at 24: a 90000-second offer shows 01:00:00, the day part is dropped.
-			string countdown = string.Format("{0:D2}:{1:D2}:{2:D2}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+			// Hours count the whole days too: a 90000-second offer shows 25:00:00.
+			string countdown = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
 
 			timerText.text = countdown;
 		}

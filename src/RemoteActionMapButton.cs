@@ -40,9 +40,9 @@ class RemoteActionMapButton : MonoBehaviour
 
 		double secondsLeft = rar.SecondsLeft;
 
-		// Runs even while the button is hidden; the hour field wraps at 24.
+		// Runs even while the button is hidden; the hour field counts the whole days too.
 		TimeSpan timeSpan = TimeSpan.FromSeconds(secondsLeft);
-		string countdown = string.Format("{0:D2}:{1:D2}:{2:D2}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+		string countdown = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
 
 		timerText.text = countdown;
 	}
