@@ -77,5 +77,6 @@ class RemoteActionDialog: MainWindowScript
 		// Alpha is set to 1 only after loading, so the picture stays hidden until sized.
 		tmp.a = 1f;
 		picture.color = tmp;
+		www.Dispose();
 	}
 }
