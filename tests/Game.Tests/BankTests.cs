@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Common;
 using Common.Belnotia;
 using Common.Purchases;
@@ -138,12 +139,43 @@ public class BankTests : IDisposable
     }
 
     [Fact]
-    public void AGiftMessageCreditsWhatItNames()
+    public void AnOfferRewoundToItsEndEndsAndGoesIntoTheHistory()
+    {
+        var offers = SpecialOfferController.Instance;
+        offers.StartSpecialOffer(SpecialOfferType.SurvivorsPack);
+        offers.RewindForward(12);
+        PlayerLoop.Step(Program.FrameTime);
+        Assert.True(offers.IsOfferAlreadyPassed(SpecialOfferType.SurvivorsPack));
+        Assert.Equal(string.Empty, PlayerPrefs.GetString(SpecialOfferController.COMPLETION_TIME_KEY));
+    }
+
+    [Fact]
+    public void ARegisteredOfferIsReceivedOnceAndStaysTakenAfterDisable()
+    {
+        var registry = SpecialOfferRegistry.Instance;
+        registry.RegisterSpecialOffer(SpecialOfferType.BeginnersPack);
+        SpecialOfferType offer;
+        Assert.True(registry.TryReceiveRegisteredSpecialOffer(out offer));
+        Assert.Equal(SpecialOfferType.BeginnersPack, offer);
+        Assert.False(registry.TryReceiveRegisteredSpecialOffer(out offer));
+        registry.enabled = false;
+        registry.enabled = true;
+        Assert.False(registry.TryReceiveRegisteredSpecialOffer(out offer));
+    }
+
+    static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
+        return port;
+    }
+
+    [Fact]
+    public void AGiftMessageCreditsWhatItNames()
+    {
+        int port = FreePort();
         var messages = Path.Combine(TestGame.DataPath, "messages.json");
         File.WriteAllText(messages, "{\"gift\": \"120M 7S\"}");
         using (var server = new BelnotiaServer(port, messages))
@@ -156,6 +188,48 @@ public class BankTests : IDisposable
             RunUntil(() => common.gold != gold);
             Assert.Equal(gold + 120, common.gold);
             Assert.Equal(stars + 7, common.stars);
+        }
+    }
+
+    [Fact]
+    public void TheLoginIsTriedAgainAfterANetworkError()
+    {
+        int port = FreePort();
+        var services = BelnotiaServices.Instance;
+        // The settings as services.xml gives them, with the login service not up yet.
+        services.Settings["loginService"] = "http://localhost:" + port + "/";
+        services.Settings["applicationSlug"] = "td";
+        services.Settings["platform"] = "android";
+        services.Settings["signingKey"] = services.Settings["debugSigningKey"] = "stand-in";
+        typeof(BelnotiaServices).GetProperty("SettingsGotten", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(services, true);
+        PlayerLoop.Run(BelnotiaServices.RequestRepeatTimer + 1, Program.FrameTime);
+        System.Threading.Thread.Sleep(500);
+        PlayerLoop.Step(Program.FrameTime);
+        using (new BelnotiaServer(port, null))
+        {
+            PlayerLoop.Run(BelnotiaServices.RequestRepeatTimer, Program.FrameTime);
+            RunUntil(() => services.ReadyState == BelnotiaServices.State.Ready);
+            Assert.Equal(BelnotiaServices.State.Ready, services.ReadyState);
+        }
+    }
+
+    [Fact]
+    public void TheServerTimeIsTheUtcInstantAtTheServersOffset()
+    {
+        using (var server = new BelnotiaServer(FreePort(), null) { TzOffset = 3 })
+        {
+            var services = BelnotiaServices.Instance;
+            services.Settings["servicesConfigUrl"] = services.Settings["servicesDebugConfigUrl"] = server.Url + "services.xml";
+            PlayerLoop.Run(BelnotiaServices.RequestRepeatTimer, Program.FrameTime);
+            RunUntil(() => services.ReadyState == BelnotiaServices.State.Ready);
+            services.Settings["loginService"] = server.Url;
+            DateTimeOffset? time = null;
+            BelnotiaServices.OnTimeGotten += t => time = t;
+            services.GetServerTime();
+            RunUntil(() => time != null);
+            BelnotiaServices.OnTimeGotten = delegate { };
+            Assert.Equal(TimeSpan.FromHours(3), time.Value.Offset);
+            Assert.InRange((time.Value - DateTimeOffset.UtcNow).TotalMinutes, -1, 1);
         }
     }
 }

@@ -3,6 +3,7 @@ using Assets.Scripts.Language;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -207,6 +208,11 @@ namespace Common.Belnotia
 			ErrorType error = CheckErrors(sessionRequest);
 			if (error == ErrorType.ErrorWaitForBelnotiaReady)
 			{
+				if (!string.IsNullOrEmpty(sessionRequest.error))
+				{
+					yield return new WaitForSeconds(RequestRepeatTimer);
+					StartCoroutine(GetSessionId());
+				}
 				yield break;
 			}
 			if (error != ErrorType.NoError)
@@ -284,8 +290,11 @@ namespace Common.Belnotia
 			ASCIIEncoding aSCIIEncoding = new ASCIIEncoding();
 			byte[] bytes = aSCIIEncoding.GetBytes(Settings["signingKey"]);
 			byte[] bytes2 = aSCIIEncoding.GetBytes(text);
-			HMACSHA1 hMACSHA = new HMACSHA1(bytes);
-			byte[] inArray = hMACSHA.ComputeHash(bytes2);
+			byte[] inArray;
+			using (HMACSHA1 hMACSHA = new HMACSHA1(bytes))
+			{
+				inArray = hMACSHA.ComputeHash(bytes2);
+			}
 			string value = Convert.ToBase64String(inArray).Replace('/', '_').Replace('+', '-');
 			wWWForm.AddField("sig", value);
 			return wWWForm;
@@ -308,9 +317,9 @@ namespace Common.Belnotia
 				{
 					OnePF.JSON json = new OnePF.JSON(request.text);
 					TimeSpan timeOffset = new TimeSpan(json.ToInt("tz_offset"), 0, 0);
-					DateTime dateTime = DateTime.Parse(json.ToString("utc_time"));
+					DateTime dateTime = DateTime.Parse(json.ToString("utc_time"), null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 					Debug.Log("belnotia server time gotten " + dateTime + " offset " + timeOffset);
-					OnTimeGotten(new DateTimeOffset(dateTime, timeOffset));
+					OnTimeGotten(new DateTimeOffset(dateTime).ToOffset(timeOffset));
 				}
 				else if (error == ErrorType.ErrorWaitForBelnotiaReady)
 				{
