@@ -76,7 +76,7 @@ internal class NewTooltip : BaseBehaviour {
 		var areaXSize = initOrthoSize * Camera.main.aspect;
 		// This only tests x against ±ortho size × aspect. For example, 320 × 1.5 gives a range of
 		// -480 to 480.
-		for (int i = 0; i <= (int)Tooltip.ArrowPos.Right; ++i) {
+		for (int i = 0; i <= (int)Tooltip.ArrowPos.Left; ++i) {
 			var align = (Tooltip.ArrowPos)i;
 			var attPoint = GetAttentionPoint(align);
 			if (attPoint.transform.position.x < -areaXSize || attPoint.transform.position.x > areaXSize) {
@@ -104,7 +104,7 @@ internal class NewTooltip : BaseBehaviour {
 
 		var initOrthoSize = Camera.main.GetComponent<ZoomMechanicsSwitcher>().activeZoomMechanics.GetInitOrthoSize();
 		var areaXSize = initOrthoSize * Camera.main.aspect;
-		for (int i = 0; i <= (int)Tooltip.ArrowPos.Right; ++i) {
+		for (int i = 0; i <= (int)Tooltip.ArrowPos.Left; ++i) {
 			var align = (Tooltip.ArrowPos)i;
 			var attPoint = GetAttentionPoint(align);
 

@@ -68,4 +68,14 @@ public class TutorialTests
         Assert.True(Finished(TutorialType.AppearHulk));
         Assert.Equal(GameModes.Play, GameService.instance.mode);
     }
+
+    [Fact]
+    public void ATipWhoseLeftEndIsOffScreenTurnsToTheOtherSide()
+    {
+        TestGame.Start();
+        var tip = ((GameObject)Object.Instantiate(Resources.Load("ui.new_tooltip"))).GetComponent<NewTooltip>();
+        tip.Open(Tooltip.ArrowPos.Right, Tooltip.TextType.BossesTutor, new Vector3(-50, 0, 0));
+        var halfWidth = Camera.main.GetComponent<ZoomMechanicsSwitcher>().activeZoomMechanics.GetInitOrthoSize() * Camera.main.aspect;
+        Assert.All(tip.points, p => Assert.InRange(p.transform.position.x, -halfWidth, halfWidth));
+    }
 }
