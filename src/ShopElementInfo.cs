@@ -418,14 +418,16 @@ internal class ShopElementInfo : BaseBehaviour
         BonusDescriptor descriptor = this.currentDescriptor as BonusDescriptor;
         if (descriptor == null) return;
 
-        // Price and purchase flags follow buyBonusButtonGold's visibility from the last Init, so
-        // this handler relies on Init(BonusDescriptor, ...) having run.
-        int price = this.buyBonusButtonGold.activeSelf ? descriptor.price : descriptor.unlockPrice;
+        // Price and purchase flags follow the branch Init(BonusDescriptor, ...) shows: price while
+        // the bonus is unlocked by level or bought, unlockPrice before.
         ProfileService profile = ProfileService.instance;
+        bool unlocked = profile.commonData.completedLevels >= descriptor.minLevels ||
+            profile.purchasesData.GetBonusItem(descriptor.type).bought;
+        int price = unlocked ? descriptor.price : descriptor.unlockPrice;
         
         if (profile.commonData.TrySpendStars(price))
         {
-            if (this.buyBonusButtonGold.activeSelf)
+            if (unlocked)
             {
                 profile.purchasesData.BuyBonus(descriptor, true, false);
             }

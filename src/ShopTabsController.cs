@@ -71,6 +71,7 @@ internal class ShopTabsController : BaseBehaviour
 			tab=tabs[0]; //Бонусы
 		else
 			tab=tabs[1];
+		TabClicked(tab);
 		
 		Debug.Log(upgradeType.ToString());
 		// First throws if the chosen tab holds no element with this upgrade type.

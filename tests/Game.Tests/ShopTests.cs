@@ -89,6 +89,30 @@ public class ShopTests
         Assert.Equal("15", Info(WindowTypes.MagicShop).buyBonusPriceGold.text);
     }
 
+    [Fact]
+    public void ALockedBonusBoughtForStarsCostsTheUnlockPriceShown()
+    {
+        Map(60, 0);
+        Tap("MagicButton", "FreezePack");
+        var info = Info(WindowTypes.MagicShop);
+        Assert.Equal("4", info.buyBonusPriceGold.text);
+        info.BuyBonusButtonStarsClick();
+        Assert.Equal(56, Profile.commonData.stars);
+        Assert.True(Profile.purchasesData.GetBonusItem(BonusTypes.Freeze).bought);
+    }
+
+    [Fact]
+    public void ShowingAnUpgradeOfAnotherTabSwitchesToThatTab()
+    {
+        Map(0, 0);
+        Tap("ShopButton");
+        var tabs = ((Shop)WindowManager.instance.GetWindowController(WindowTypes.UpgradesShop).mainWindowScript).tabsController;
+        tabs.ShowUpgrade(UpgradeTypes.flamethrower);
+        PlayerLoop.Run(1f, Frame);
+        Assert.True(tabs.tabs[1].content.activeSelf);
+        Assert.False(tabs.tabs[0].content.activeSelf);
+    }
+
     /// <summary>Taps the buttons and sees the bank offered instead, then closes it.</summary>
     static void SentToTheBank(params string[] names)
     {
