@@ -688,8 +688,8 @@ internal class VictoryWindow : MainWindowScript
 			ProfileService.instance.purchasesData.GetBonusItem(BonusTypes.Meteor).count += currentLevelData.airstrikeAward;
 		}
 
-		var giveConsumables = currentLevelData.medkitsAward > 0 && currentLevelData.resurrectionAward > 0 &&
-		                      currentLevelData.fireworksAward > 0 && currentLevelData.airstrikeAward > 0;
+		var giveConsumables = currentLevelData.medkitsAward > 0 || currentLevelData.resurrectionAward > 0 ||
+		                      currentLevelData.fireworksAward > 0 || currentLevelData.airstrikeAward > 0;
 
 		var position = consumablesCenter.transform.position;
 		var tmpV = position - new Vector3((consumablesDelta*(toShowConsumablesCounts.Count) - 1)*0.5f, 0f, 0f);

@@ -111,4 +111,19 @@ public class MenuTests
         window.ShowConsumables(mission, 3);
         Assert.Equal(new[] { 2, 1, 0, 0 }, BonusCounts().Zip(before, (a, b) => a - b));
     }
+
+    [Fact]
+    public void TheVictoryTitleShowsWhenOnlySomeConsumablesAreGranted()
+    {
+        var profile = ProfileService.instance;
+        var mission = new MissionDescriptor { MissionID = "m" };
+        mission.consumablesFinishAwards[0] = new ConsumablesAwards { medkit = 1 };
+        profile.MissionsData["m"] = new LevelData { MissionName = "m" };
+        profile.currentLevelData = new CurrentLevelData("m");
+        var view = new GameObject("victory");
+        view.SetActive(false);
+        var window = view.AddComponent<VictoryWindow>();
+        window.titleLine = window.titleLineWithConsumables = window.titleLineWithoutConsumables = window.consumablesCenter = view;
+        Assert.True(window.ShowConsumables(mission, 1));
+    }
 }
