@@ -55,7 +55,8 @@ public class AchievementWindowItem : MonoBehaviour
     {
         Achievement.GetReward();
         getButton.gameObject.SetActive(false);
-        RewardItems.SetActive(false);
+        if (RewardItems != null)
+            RewardItems.SetActive(false);
 		GameService.instance.soundManager.PlaySound ("next_mission_final_effect");
     }
 }

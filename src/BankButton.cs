@@ -184,8 +184,13 @@ class BankButton : MonoBehaviour
 
                 priceLabel.text = actualPrice;
                 PurchaseConsumer pc = PurchaseConsumer.Instance;
-                // Unlike Init, this shows the total Amount without splitting off the extra.
-                resultLabel.text = pc.GetCurrencyPurchaseInfo(CoinsPackage).Amount.ToString();
+                // As in Init, the extra is shown apart from the base amount.
+                CurrencyPurchase cp = pc.GetCurrencyPurchaseInfo(CoinsPackage);
+                resultLabel.text = cp.GetAmountWithoutExtra().ToString();
+                if (cp.GetActionedExtra() != 0)
+                {
+                    resultLabel.text += "+" + cp.GetActionedExtra();
+                }
                 if (_scalablePrice != null)
                 {
                     _scalablePrice.Rescale();

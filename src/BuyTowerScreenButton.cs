@@ -260,6 +260,7 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			component.cachedTransform.position = place.cachedTransform.position;
 			Vector3 center = (component.cachedCollider as BoxCollider).center;
 			center.y = 15f;
+			(component.cachedCollider as BoxCollider).center = center;
 			(component.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
 			// Only a live tower counts as a rebuild; a dead one only reduces the destroyedTowers
 			// count.
@@ -345,6 +346,7 @@ internal class BuyTowerScreenButton : BaseBehaviour
 		component.cachedTransform.position = place.cachedTransform.position;
 		Vector3 center = (component.cachedCollider as BoxCollider).center;
 		center.y = 15f;
+		(component.cachedCollider as BoxCollider).center = center;
 		(component.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
 		bool isRebuild = place.Tower != null && place.Tower.state == TowerStates.Live;
 		if (place.Tower != null && place.Tower.state == TowerStates.Died)

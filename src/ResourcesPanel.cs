@@ -27,7 +27,7 @@ internal class ResourcesPanel : MonoBehaviour
 
     /// <summary>
     /// Each call subscribes the money, stars and gold handlers again, so call it once per instance.
-    /// The flags stored here also decide what OnDestroy unsubscribes.
+    /// The flags stored here also decide which of those OnDestroy unsubscribes.
     /// </summary>
     public void Init(bool _hasHealthPanel, bool _hasMoneyPanel, bool _hasGoldPanel, bool _hasMCoinPanel)
     {
@@ -140,8 +140,7 @@ internal class ResourcesPanel : MonoBehaviour
 
     public void OnDestroy()
     {
-        if (hasHealthPanel)
-            CommonEvents.BaseHealthChanged -= new CommonEvents.BaseHealthChangedDelegate(this.OnHealthChanged);
+        CommonEvents.BaseHealthChanged -= new CommonEvents.BaseHealthChangedDelegate(this.OnHealthChanged);
         if (hasMoneyPanel)
             CommonEvents.GameMoneyChanged -= new CommonEvents.GameMoneyChangedDelegate(this.OnMoneyChanged);
         if (hasGoldPanel)

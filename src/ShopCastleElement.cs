@@ -47,7 +47,10 @@ internal class ShopCastleElement : ShopBuyElement
                 component.SetSprite(this.backName[(int)descriptor.level - 1]);
             }
         }
-        this.EnableThis();
+        if (this.EnableThis())
+            this.icon.SetSprite(this.enableSpriteName);
+        else
+            this.icon.SetSprite(this.disableSpriteName);
         base.Init();
         
     }

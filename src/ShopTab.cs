@@ -102,6 +102,7 @@ class ShopTab : BaseBehaviour
 
         while (alpha < 1F)
         {
+            deltaTime = Time.deltaTime;
             foreach (tk2dBaseSprite sprite in sprites)
             {
 				Color c = sprite.color;
@@ -132,6 +133,7 @@ class ShopTab : BaseBehaviour
 
         while (alpha > 0F)
         {
+            deltaTime = Time.deltaTime;
             foreach (tk2dBaseSprite sprite in sprites)
             {
 				Color c = sprite.color;
