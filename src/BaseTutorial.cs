@@ -49,8 +49,8 @@ public class BaseTutorial
 	}
 
 	/// <summary>
-	/// Keyed by object. Add throws if an object is accentuated again while its entry is still
-	/// present.
+	/// Keyed by object. The revert removes the entry, so an object can be accentuated again; Add
+	/// throws only if it is accentuated twice without a revert between.
 	/// </summary>
 	private static Dictionary<GameObject, SortingParams> objectsSortingParams = new Dictionary<GameObject, SortingParams>();
 
@@ -220,6 +220,7 @@ public class BaseTutorial
 
 		obj.renderer.sortingLayerName = objectsSortingParams[obj].sortingLayerName;
 		obj.renderer.sortingOrder = objectsSortingParams[obj].sortingOrder;
+		objectsSortingParams.Remove(obj);
 
 		foreach (Transform t in obj.transform)
 		{

@@ -56,6 +56,7 @@ public class RepairTowerTutorial : BaseTutorial
             WindowPanelController wpc = WindowManager.instance.GetWindowController(WindowTypes.TowerMenu);
             (wpc.mainWindowScript as TowerMenu).LightRepair();
 
+            CloseTooltip();
             tooltip = Object.Instantiate(Resources.Load("ui.new_tooltip")) as GameObject;
             tooltip.GetComponent<NewTooltip>().arrowOffset = NewTooltip.BUTTON_OFFSET * 1.6f;
             Vector3 position = (wpc.mainWindowScript as TowerMenu).repairSprite.gameObject.transform.position;
@@ -67,10 +68,13 @@ public class RepairTowerTutorial : BaseTutorial
     }
 
     /// <summary>
-    /// Completes on any tower repair; the parameter is not compared with the lit tower.
+    /// Completes on any tower repair once the lesson has started; the parameter is not compared
+    /// with the lit tower.
     /// </summary>
     void RepairTowerHandler(BaseTower tower)
     {
+        if (this.tower == null)
+            return;
         WindowPanelController wpc = WindowManager.instance.GetWindowController(WindowTypes.TowerMenu);
         (wpc.mainWindowScript as TowerMenu).StopLightRepair();
         EventDispatcher.instance.FireEvent(EventTypes.RepairTutorialDone);

@@ -68,4 +68,40 @@ public class TutorialTests
         Assert.True(Finished(TutorialType.AppearHulk));
         Assert.Equal(GameModes.Play, GameService.instance.mode);
     }
+
+    [Fact]
+    public void AnObjectIsAccentuatedAgainAfterItsRevert()
+    {
+        var obj = new GameObject("accentuated");
+        obj.AddComponent<MeshRenderer>().sortingOrder = 5;
+        var tutorial = new BaseTutorial();
+        tutorial.AccentuateObject(obj);
+        tutorial.RevertObjectAccentuation(obj);
+        Assert.Equal(5, obj.renderer.sortingOrder);
+        tutorial.AccentuateObject(obj);
+        Assert.Equal(205, obj.renderer.sortingOrder);
+    }
+
+    [Fact]
+    public void TheRepairLessonEndsOnlyByARepairAfterItIsShown()
+    {
+        foreach (var tutorial in ProfileService.instance.tutorialData.tutorials)
+            tutorial.finished = !(tutorial is RepairTowerTutorial);
+        TestGame.Start();
+        foreach (var name in new[] { "TowerPlace1", "riflemanButton", "riflemanButton" })
+            Program.Tap(name);
+        var tower = GameService.instance.levelManager.towerPlaces[0].Tower;
+
+        // A repair before the low-health lesson began does not end it.
+        tower.GetDamage(10);
+        Program.Tap(tower.name);
+        Program.Tap("RepairButton");
+        Assert.False(Finished(TutorialType.RepairTower));
+
+        tower.GetDamage(85);
+        Assert.Equal("This tower is damaged. Tap it.", Tip());
+        Program.Tap(tower.name);
+        Program.Tap("RepairButton");
+        Assert.True(Finished(TutorialType.RepairTower));
+    }
 }
