@@ -11,8 +11,8 @@ class CounterLabel : BaseBehaviour
 
     public tk2dTextMesh textMesh;
     /// <summary>
-    /// -1 marks "no value yet"; the first Count on an active object shows the value directly with
-    /// no animation.
+    /// -1 marks "no value yet"; the first Count, and any Count on an inactive object (which can
+    /// run no coroutine), shows the value directly with no animation.
     /// </summary>
     private float _curValue = -1;
     public string before, after;
@@ -47,7 +47,7 @@ class CounterLabel : BaseBehaviour
 
     public void Count(int nextValue)
     {
-        if (_curValue == -1 && gameObject.activeSelf)
+        if (_curValue == -1 || !gameObject.activeInHierarchy)
         {
             _curValue = nextValue;
             textMesh.text = before + (int)_curValue + after;

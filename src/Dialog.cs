@@ -76,22 +76,25 @@ class Dialog : MainWindowScript
         MouseDispatcher.instance.StartWaitForInputRelease();
         // The window closes before the handler runs, so a handler can open another dialog.
         windowController.Close();
-        if (okHandler != null)
+        // Cleared before the call so a handler runs at most once per Init, and a handler that
+        // calls Init again keeps the new one.
+        Handler handler = okHandler;
+        okHandler = null;
+        if (handler != null)
         {
-            okHandler();
+            handler();
         }
-    	// Cleared so a handler runs at most once per Init.
-    	okHandler = null;
     }
     public void CancelClick()
     {
         MouseDispatcher.instance.StartWaitForInputRelease();
 		windowController.Close();
-         if (cancelHandler != null)
+        Handler handler = cancelHandler;
+        cancelHandler = null;
+         if (handler != null)
         {
-            cancelHandler();
+            handler();
         }
-    	cancelHandler = null;
     }
     public void CloseClick()
     {

@@ -111,4 +111,42 @@ public class MenuTests
         window.ShowConsumables(mission, 3);
         Assert.Equal(new[] { 2, 1, 0, 0 }, BonusCounts().Zip(before, (a, b) => a - b));
     }
+
+    [Fact]
+    public void ADialogsOkHandlerCanAskAFollowUpOnTheSameDialog()
+    {
+        foreach (var tutorial in ProfileService.instance.tutorialData.tutorials)
+            tutorial.finished = true;
+        TestGame.Start();
+        var dialog = (Dialog)WindowManager.instance.OpenWindow(WindowTypes.Dialog).mainWindowScript;
+        int followUps = 0;
+        dialog.Init(() =>
+        {
+            WindowManager.instance.OpenWindow(WindowTypes.Dialog);
+            dialog.Init(() => followUps++, null, DialogTextTypes.Quit);
+        }, null, DialogTextTypes.Restart);
+        Assert.Equal("", Program.Tap("DialogOk"));
+        Assert.Equal("", Program.Tap("DialogOk"));
+        Assert.Equal(1, followUps);
+    }
+
+    [Fact]
+    public void ACounterLabelCountedWhileInactiveShowsTheValue()
+    {
+        var view = new GameObject("counter");
+        var label = view.AddComponent<CounterLabel>();
+        label.textMesh = view.AddComponent<tk2dTextMesh>();
+        view.SetActive(false);
+        label.Count(40);
+        view.SetActive(true);
+        PlayerLoop.Run(1f, Program.FrameTime);
+        Assert.Equal("40", label.textMesh.text);
+
+        label.Count(10);
+        view.SetActive(false);
+        label.Count(70);
+        view.SetActive(true);
+        PlayerLoop.Run(1f, Program.FrameTime);
+        Assert.Equal("70", label.textMesh.text);
+    }
 }
