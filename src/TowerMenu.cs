@@ -202,15 +202,15 @@ class TowerMenu : MainWindowScript
             {
                 CommonEvents.BuyTowerUpgrade += BuyUpgradeHandler;
             }
-            // Writes the backing field directly, so tower event subscriptions are left as they
-            // are.
-            _activeHandlers = false;
+            // Binds the tower events again for the tower the menu last showed; Init's SetTower
+            // moves them to a new tower.
+            ActiveHandlers = true;
         }
         else
         {
             CommonEvents.GameMoneyChanged -= UpdateMoneyHandler;
             CommonEvents.BuyTowerUpgrade -= BuyUpgradeHandler;
-            _activeHandlers = true;
+            ActiveHandlers = false;
         }
     }
 

@@ -190,4 +190,25 @@ public class HudTests
         Assert.True(icons[1].gameObject.activeSelf);
         Assert.Contains(waves.attackers, e => e.descriptor.type == EnemyType.walker && e.GetSubwaveStartTime() == 0 && icons[0].collider.bounds.Intersects(e.collider.bounds));
     }
+
+    [Fact]
+    public void TheTowerMenuHearsOnlyTheHealthOfTheTowerItShows()
+    {
+        var level = Level();
+        var first = BuildRifleman(level);
+        Tap("TowerPlace2");
+        Tap("riflemanButton");
+        Tap("riflemanButton");
+        var second = level.towerPlaces[1].Tower;
+        second.name = "SecondRifleman";
+        var field = typeof(BaseTower).GetField("onHealthChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        System.Func<BaseTower, int> menuHandlers = t => ((System.Delegate)field.GetValue(t))?.GetInvocationList().Count(d => d.Target is TowerMenu) ?? 0;
+
+        Tap(first.name);
+        Assert.Equal(1, menuHandlers(first));
+        Tap("Ground");
+        Tap(second.name);
+        Assert.Equal(0, menuHandlers(first));
+        Assert.Equal(1, menuHandlers(second));
+    }
 }
