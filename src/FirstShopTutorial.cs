@@ -23,8 +23,8 @@ public class FirstShopTutorial : BaseTutorial
         Debug.Log("Subscribe");
         EventDispatcher.instance.Subscribe(EventTypes.OpenShopBeetweenLevels, OpenShopBeetweenLevelsHandler);
 
-        // This is a C# event, not a dispatcher subscription. Unsubscribe does not remove it; only
-        // BuyUpgradeHandler does.
+        // This is a C# event, not a dispatcher subscription; Unsubscribe and BuyUpgradeHandler
+        // remove it.
         CommonEvents.BuyTowerUpgrade += BuyUpgradeHandler;
     }
 
@@ -84,6 +84,7 @@ public class FirstShopTutorial : BaseTutorial
     protected override void Unsubscribe()
     {
         EventDispatcher.instance.Unsubscribe(EventTypes.OpenShopBeetweenLevels, OpenShopBeetweenLevelsHandler);
+        CommonEvents.BuyTowerUpgrade -= BuyUpgradeHandler;
         base.Unsubscribe();
     }
 

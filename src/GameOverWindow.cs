@@ -37,6 +37,7 @@ internal class GameOverWindow : MainWindowScript
     {
         CommonEvents.WindowClosed -= OnBankClosed;
         CommonEvents.WindowOpened -= OnBankOpened;
+        MouseDispatcher.instance.onMouseDown -= MouseDownHandler;
     }
 
 
@@ -84,8 +85,8 @@ internal class GameOverWindow : MainWindowScript
 
         EngText.SetActive(LanguageParser.CurrentTranslition() != SystemLanguage.Russian);
         RuText.SetActive(LanguageParser.CurrentTranslition() == SystemLanguage.Russian);
-        // Each Init adds another subscription and nothing here removes it, so calling Init twice
-        // makes a click set skip twice.
+        // Removed first so that a second Init keeps one subscription; OnDestroy removes it.
+        MouseDispatcher.instance.onMouseDown -= MouseDownHandler;
         MouseDispatcher.instance.onMouseDown += MouseDownHandler;
         FullHealthTextOnButton.text = ProfileService.instance.currentLevelData.GetMaxHpWithBonus().ToString();
         ButtonsBlock.SetActive(false);
