@@ -34,9 +34,10 @@ public class AttackEffect : MonoBehaviour {
 
     /// <summary>
     /// Takes back every effect still out, including looped ones, which are never returned on their
-    /// own.
+    /// own; the timed returns still pending are stopped, as their effects are back already.
     /// </summary>
     public void ReturnEffectsToPool() {
+        StopAllCoroutines();
         if (effectsPool != null) {
             foreach (var go in notReturnedEffects) {
                 effectsPool.Return(go);
@@ -172,7 +173,7 @@ public class AttackEffect : MonoBehaviour {
     public void PlayEffectFree() {
         GameObject obj = GetEffect();
         notReturnedEffects.Add(obj);
-        obj.transform.localPosition = transform.position;
+        obj.transform.position = transform.position;
 
         ParticleSystem[] psystems = obj.GetComponentsInChildren<ParticleSystem>();
         for (int s = 0; s < psystems.Length; s++) {

@@ -447,12 +447,13 @@ public class BaseTower : BaseBehaviour {
 
 				if (health >= MaxHealth)
 				{
-					autoRepairing = false;
 					autoRepairingEffect.GetComponent<ParticleSystem>().Stop(true);
 					autoRepairingEffect.SetActive(false);
 					// Health is clamped back to MaxHealth after the overshoot caused by the last
-					// frame's step.
+					// frame's step, while still repairing, so the setter does not raise the event
+					// raised below.
 					health = MaxHealth;
+					autoRepairing = false;
 					if (onHealthChanged != null)
 						onHealthChanged();
 				}				
@@ -533,10 +534,10 @@ public class BaseTower : BaseBehaviour {
 			IsometricAnimation.StateType animState = (target == null) ? IsometricAnimation.StateType.Idle : IsometricAnimation.StateType.Attack;
 			if (_animation.gameObject.activeSelf)
 				_animation.State = animState;
-			if (_animation.State == IsometricAnimation.StateType.Idle)
+			if (_animation.State == IsometricAnimation.StateType.Idle && effectPoolReturningTimer < 0f)
 			{
-				// While idle, the effect pool return countdown keeps being restarted, and Attack
-				// cancels it with -1.
+				// Going idle starts the effect pool return countdown, which is not restarted while
+				// it runs, and Attack cancels it with -1.
 				effectPoolReturningTimer = effectPoolReturningDelay;
 			}
 			if (target != null)
@@ -816,7 +817,9 @@ public class BaseTower : BaseBehaviour {
 			else
 				expBar.Value = experience / descriptor.experience;
 			
-			// This subscription lasts only while the menu is open; CloseMenu removes it.
+			// This subscription lasts only while the menu is open; CloseMenu removes it. A click on
+			// the open menu's tower does not subscribe it twice.
+			onExpChanged -= ExpChangedHandler;
 			onExpChanged += ExpChangedHandler;
 			
 			this.OpenMenu();
@@ -895,6 +898,7 @@ public class BaseTower : BaseBehaviour {
 			else
 				expBar.Value = experience / descriptor.experience;
 			
+			onExpChanged -= ExpChangedHandler;
 			onExpChanged += ExpChangedHandler;
 			
 			OpenMenu();

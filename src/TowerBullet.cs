@@ -102,6 +102,7 @@ internal class TowerBullet : BaseBehaviour {
 
         // Bullets are reused from a pool, so these flags have to be reset on every Init.
         wasFlying = false;
+        currentDirection = Vector3.zero;
 
         targetWasDamaged = false;
     }
@@ -130,7 +131,7 @@ internal class TowerBullet : BaseBehaviour {
                 if (activeAction != null && activeAction.TypeName == "Experience") {
                     var parameter = activeAction.parameters.Find(p => p.Param == "percent");
                     if (parameter != null)
-                        percentCorrection += float.Parse(parameter.Value) * 0.01f;
+                        percentCorrection += Assets.Scripts.Common.NumbersParser.ParseFloat(parameter.Value) * 0.01f;
                 }
 
                 float expirence = goal.GetDamage(goal.health) / descr.expCoefficient;
@@ -140,7 +141,6 @@ internal class TowerBullet : BaseBehaviour {
             }
         }
 
-        float hitCoef = descr.GetHitCoefficient(goal.descriptor.type) * damageCoef;
         List<EnemyUnit> enemies = new List<EnemyUnit>();
         enemies.Add(goal);
         // Splash checks every attacker that is not Lost. An enemy counts as inside when its offset
@@ -157,13 +157,13 @@ internal class TowerBullet : BaseBehaviour {
                 }
             }
         foreach (EnemyUnit e in enemies) {
+            float hitCoef = descr.GetHitCoefficient(e.descriptor.type) * damageCoef;
+            float hitDamage = damage;
             if (descr.criticalStrikeProbability > 0) {
-                System.Random rnd = new System.Random();
-                if (rnd.NextDouble() < descr.criticalStrikeProbability) {
-                    // The field itself is multiplied, so a critical hit also raises the damage for
-                    // the following enemies and for any later hits made by this same pooled
-                    // bullet, until Init runs again.
-                    damage *= descr.criticalStrikeMultiplier;
+                if (Random.value < descr.criticalStrikeProbability) {
+                    // Only this enemy's hit is multiplied; the other enemies of the splash roll
+                    // their own critical hit.
+                    hitDamage *= descr.criticalStrikeMultiplier;
                 }
             }
 
@@ -174,10 +174,10 @@ internal class TowerBullet : BaseBehaviour {
             if (activeAction != null && activeAction.TypeName == "Experience") {
                 var parameter = activeAction.parameters.Find(p => p.Param == "percent");
                 if (parameter != null)
-                    percentCorrection += float.Parse(parameter.Value) * 0.01f;
+                    percentCorrection += Assets.Scripts.Common.NumbersParser.ParseFloat(parameter.Value) * 0.01f;
             }
 
-            float damageTarget = e.GetDamage(damage * hitCoef);
+            float damageTarget = e.GetDamage(hitDamage * hitCoef);
             // Experience is based on the damage the enemy actually took, as returned by GetDamage,
             // not on the raw damage.
             float expirence = damageTarget / descr.expCoefficient;
@@ -189,8 +189,7 @@ internal class TowerBullet : BaseBehaviour {
                 if (descr.slow_probability == 1.0f) {
                     e.Slow(tower, descr.slow, descr.slowTime);
                 } else {
-                    System.Random rnd = new System.Random();
-                    if (rnd.NextDouble() < descr.slow_probability) {
+                    if (Random.value < descr.slow_probability) {
                         e.Slow(tower, descr.slow, descr.slowTime);
                     }
                 }
@@ -286,7 +285,7 @@ internal class TowerBullet : BaseBehaviour {
             // The Equals(null) check catches a Unity object that has been destroyed but whose
             // reference is not yet null.
             if (goal != null && !goal.Equals(null)) {
-                prevDirection = goal.GetPivot() - cachedTransform.position;
+                prevDirection = currentDirection;
                 float angle = (float)(System.Math.Atan((goal.GetPivot().y - cachedTransform.position.y) / (goal.GetPivot().x - cachedTransform.position.x)) * 180 / System.Math.PI);
                 if (goal.GetPivot().x < cachedTransform.position.x) {
                     angle += 180;
@@ -298,7 +297,7 @@ internal class TowerBullet : BaseBehaviour {
                 currentDirection = goal.GetPivot() - cachedTransform.position;
                 float scalarMult = Vector3.Dot(prevDirection.normalized, currentDirection.normalized);
                 // A negative dot product means the target's direction reversed between the two
-                // samples (taken before and after re-aiming). The bullet is treated as arrived so
+                // samples (taken on the previous frame and on this one). The bullet is treated as arrived so
                 // it does not chase the target back and forth.
                 if (scalarMult < 0) {
                     distance = 0;
@@ -333,7 +332,7 @@ internal class TowerBullet : BaseBehaviour {
                         if (activeAction != null && activeAction.TypeName == "Experience") {
                             var parameter = activeAction.parameters.Find(p => p.Param == "percent");
                             if (parameter != null)
-                                percentCorrection += float.Parse(parameter.Value) * 0.01f;
+                                percentCorrection += Assets.Scripts.Common.NumbersParser.ParseFloat(parameter.Value) * 0.01f;
                         }
 
                         float damageTarget = cockroach.GetDamage(damage * hitCoef);
@@ -373,7 +372,7 @@ internal class TowerBullet : BaseBehaviour {
                         if (activeAction != null && activeAction.TypeName == "Experience") {
                             var parameter = activeAction.parameters.Find(p => p.Param == "percent");
                             if (parameter != null)
-                                percentCorrection += float.Parse(parameter.Value) * 0.01f;
+                                percentCorrection += Assets.Scripts.Common.NumbersParser.ParseFloat(parameter.Value) * 0.01f;
                         }
 
                         float damageTarget = e.GetDamage(damage * relPos * hitCoef);

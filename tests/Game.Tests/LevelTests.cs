@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -35,6 +36,44 @@ public class LevelTests
         for (float t = 0; t < seconds && !done(); t += Frame)
             PlayerLoop.Step(Frame);
         return done();
+    }
+
+    /// <summary>An attack effect of the blank particles, held by a child of the parent.</summary>
+    static AttackEffect NewEffect(Transform parent)
+    {
+        var holder = new GameObject("Effect");
+        holder.SetActive(false);
+        var effect = holder.AddComponent<AttackEffect>();
+        effect.effectName = "effects/blank";
+        effect.effectOffset = new List<Vector2>();
+        holder.transform.parent = parent;
+        holder.transform.localPosition = Vector3.zero;
+        holder.SetActive(true);
+        return effect;
+    }
+
+    static List<GameObject> Played(AttackEffect effect)
+    {
+        var played = new List<GameObject>();
+        for (int i = 0; i < effect.transform.childCount; i++)
+            if (effect.transform.GetChild(i).gameObject.activeSelf)
+                played.Add(effect.transform.GetChild(i).gameObject);
+        return played;
+    }
+
+    /// <summary>The health each enemy lost, by the frames in which some lost health.</summary>
+    static List<List<(EnemyType type, float lost)>> Hits(NewLevelManager level, float seconds)
+    {
+        var frames = new List<List<(EnemyType, float)>>();
+        for (float t = 0; t < seconds; t += Frame)
+        {
+            var before = level.waveManager.attackers.Where(u => u.state != EnemyUnitState.Lost).ToDictionary(u => u, u => u.health);
+            PlayerLoop.Step(Frame);
+            var hits = before.Where(p => p.Key.health < p.Value).Select(p => (p.Key.descriptor.type, p.Value - p.Key.health)).ToList();
+            if (hits.Count > 0)
+                frames.Add(hits);
+        }
+        return frames;
     }
 
     static float DistanceToPath(Vector3 p, BSpline path)
@@ -172,5 +211,64 @@ public class LevelTests
         Assert.Equal(LevelResult.Silver, saved["mission2_01"].levelResult);
         Assert.All(mission.openedLevels, m => Assert.True(saved[m].opened));
         Assert.Equal(mission.moneyFinishAwards[1], ProfileService.instance.commonData.stars);
+    }
+
+    [Fact]
+    public void ATowerGoneIdleTakesItsAttackEffectsBack()
+    {
+        var level = Play();
+        var tower = Build(level, 0, "Rifleman");
+        tower.effect = NewEffect(tower.transform);
+
+        Assert.True(RunUntil(() => Played(tower.effect).Count > 0, 40));
+        // The first wave's last enemy is killed; the next wave is not yet out.
+        var data = ProfileService.instance.currentLevelData;
+        Assert.True(RunUntil(() => data.killed == level.waveManager.waves[0].subWaves[0].count, 60));
+        PlayerLoop.Run(1f, Frame);
+        Assert.Null(tower.GetTarget());
+        Assert.Empty(Played(tower.effect));
+    }
+
+    [Fact]
+    public void AFreeEffectPlaysWhereItsHolderStands()
+    {
+        var level = Play();
+        var effect = NewEffect(level.towerPlaces[0].cachedTransform);
+        Assert.NotEqual(Vector3.zero, effect.transform.position);
+
+        effect.PlayEffectFree();
+        Assert.Equal(effect.transform.position, Assert.Single(Played(effect)).transform.position);
+    }
+
+    [Fact]
+    public void ASplashHurtsEachEnemyByItsOwnTypesCoefficient()
+    {
+        var level = Play();
+        var descriptor = Build(level, 0, "Cannon").descriptor;
+        descriptor.bulletPower = 1;
+        descriptor.bulletSplashRadius = 10000;
+        descriptor.criticalStrikeProbability = 0;
+        descriptor.hitCoefficients[(int)EnemyType.dogwalker] = 0.5f;
+        level.waveManager.StartNextWave();
+
+        var hits = Hits(level, 30).SelectMany(f => f).ToList();
+        Assert.Contains(hits, h => h.type == EnemyType.dogwalker);
+        Assert.Contains(hits, h => h.type == EnemyType.walker);
+        Assert.All(hits, h => Assert.Equal(descriptor.GetHitCoefficient(h.type), h.lost, 3));
+    }
+
+    [Fact]
+    public void ACriticalSplashHurtsEachEnemyByOneCriticalHit()
+    {
+        var level = Play();
+        var descriptor = Build(level, 0, "Cannon").descriptor;
+        descriptor.bulletPower = 1;
+        descriptor.bulletSplashRadius = 10000;
+        descriptor.criticalStrikeProbability = 1;
+        descriptor.criticalStrikeMultiplier = 2;
+
+        var frames = Hits(level, 30);
+        Assert.Contains(frames, f => f.Count > 1);
+        Assert.All(frames.SelectMany(f => f), h => Assert.Equal(2f, h.lost, 3));
     }
 }
