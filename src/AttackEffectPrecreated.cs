@@ -55,6 +55,8 @@ public class AttackEffectPrecreated : MonoBehaviour{
         effect.GetComponent<ParticleSystem>().Stop(true);
         effect.GetComponent<ParticleSystem>().Play(true);
         if (ef != null) {
+            // The previous play's end is dropped, so it cannot stop the restarted effect.
+            StopAllCoroutines();
             StartCoroutine(EndEffect(effect, psystems[0].duration, psystems[0].startLifetime));
         } else {
             effect.SetActive(false);

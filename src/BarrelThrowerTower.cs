@@ -89,6 +89,7 @@ public class BarrelThrowerTower : BaseTower {
 
     public override void Death() {
         base.Death();
+        _shootDelayTimer = -1.0f;
         if (throwerAnimation != null) {
             throwerAnimation.State = IsometricAnimation.StateType.Lost;
             throwerAnimation.gameObject.SetActive(false);

@@ -68,7 +68,6 @@ internal class EnemyBullet : BaseBehaviour
 						// Landing then runs on the next frame.
 						if ((double) distance < (double) num1) {
 								num1 = distance;
-								distance = 0.0f;
 						}
 						cachedTransform.Translate(num1, 0.0f, 0.0f);
 						distance -= num1;

@@ -1193,7 +1193,7 @@ public class BurningDescriptor
 				Parameter prop = currentAction.parameters.Find(p => p.Param == "percent");
 				if (prop!=null)
 				{
-                	multiplier4 = 1f+float.Parse(prop.Value)*0.01f;				
+                	multiplier4 = 1f+Assets.Scripts.Common.NumbersParser.ParseFloat(prop.Value)*0.01f;				
 				}
 			}
 

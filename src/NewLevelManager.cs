@@ -199,8 +199,8 @@ internal class NewLevelManager : MonoBehaviour
     {
         BaseTower ret = null;
 
-        // Each hit shrinks the search radius to its distance, so the last tower kept is the
-        // nearest one found.
+        // Each hit shrinks the search radius to the distance of its edge, so the last tower kept
+        // is the nearest one found.
         var minDist = attackRadius;
 
         foreach (var tower in towers)
@@ -216,7 +216,7 @@ internal class NewLevelManager : MonoBehaviour
             // shape.
             if (Utils.IsInElips(delta, minDist + tower.GetSelfRadius, 0.7f))
             {
-                minDist = delta.magnitude;
+                minDist = delta.magnitude - tower.GetSelfRadius;
                 ret = tower;
             }
         }
