@@ -76,6 +76,15 @@ public class LevelTests
         return frames;
     }
 
+    /// <summary>A cannon on the first place whose every shot does 1 damage and splashes the whole map.</summary>
+    static UpgradeDescriptor SplashCannon(NewLevelManager level)
+    {
+        var descriptor = Build(level, 0, "Cannon").descriptor;
+        descriptor.bulletPower = 1;
+        descriptor.bulletSplashRadius = 10000;
+        return descriptor;
+    }
+
     static float DistanceToPath(Vector3 p, BSpline path)
     {
         float best = float.MaxValue;
@@ -328,9 +337,7 @@ public class LevelTests
     public void ASplashHurtsEachEnemyByItsOwnTypesCoefficient()
     {
         var level = Play();
-        var descriptor = Build(level, 0, "Cannon").descriptor;
-        descriptor.bulletPower = 1;
-        descriptor.bulletSplashRadius = 10000;
+        var descriptor = SplashCannon(level);
         descriptor.criticalStrikeProbability = 0;
         descriptor.hitCoefficients[(int)EnemyType.dogwalker] = 0.5f;
         level.waveManager.StartNextWave();
@@ -345,9 +352,7 @@ public class LevelTests
     public void ACriticalSplashHurtsEachEnemyByOneCriticalHit()
     {
         var level = Play();
-        var descriptor = Build(level, 0, "Cannon").descriptor;
-        descriptor.bulletPower = 1;
-        descriptor.bulletSplashRadius = 10000;
+        var descriptor = SplashCannon(level);
         descriptor.criticalStrikeProbability = 1;
         descriptor.criticalStrikeMultiplier = 2;
 
