@@ -69,13 +69,19 @@ class MainWorkflow : MonoBehaviour
         bool hasSave = SaveLoader.isSaveFileExists();
         firstTimeExecuted = !hasSave;
 
-        // Only the first instance registers and loads the save; copies created when StartScene
-        // loads again skip this and ignore scene loads in OnLevelWasLoaded.
+        // Only the first instance registers and loads the save; a copy created when StartScene
+        // loads again is destroyed, so it shows no menu and counts no play time.
         if (GameService.instance.mainWorkflow == null)
         {
         	DontDestroyOnLoad (gameObject);
             GameService.instance.mainWorkflow = this;
             SaveLoader.Load();
+        }
+        else
+        {
+            enabled = false;
+            Destroy(gameObject);
+            return;
         }
 
         // Each shared window is opened and closed at once so it exists and can be kept across

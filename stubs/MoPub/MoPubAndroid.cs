@@ -33,6 +33,8 @@ public class MoPubAndroidManager : MonoBehaviour
     public static event Action<string> onInterstitialShownEvent;
     public static event Action<string> onInterstitialClickedEvent;
     public static event Action<string> onInterstitialDismissedEvent;
+    /// <summary>Never raised: nothing ever loads, so nothing expires.</summary>
+    public static event Action<string> onInterstitialExpiredEvent;
 
     static readonly Queue<Action> pending = new Queue<Action>();
     static MoPubAndroidManager live;

@@ -17,5 +17,10 @@ public class StartTests
         TestGame.Start();
         Assert.Equal("StartScene", Application.loadedLevelName);
         Assert.True(GameObject.Find("ui.main.menu(Clone)").activeInHierarchy);
+
+        // StartScene loaded again holds a new controller, as Unity's scene makes it; only the kept one stays.
+        new GameObject("MainWorkflow").AddComponent<MainWorkflow>();
+        PlayerLoop.Step(Program.FrameTime);
+        Assert.Single(Object.FindObjectsOfType<MainWorkflow>());
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Common;
@@ -30,6 +31,13 @@ public class StatsTests
         Assert.Contains("levelsStarted", report);
         Assert.Contains("Parse analytics: BankButtonTapped", report);
         Assert.Contains("Facebook: app event BankButtonTapped", report);
+
+        // A purchase carries its price on a device whose decimal point is a comma.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { report = Logged(() => ReportSystem.Instance.ReportEvent("Purchases", new Dictionary<string, object> { { "purchaseName", "CoinsPack1" } })); }
+        finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Contains("Facebook: app event Purchases (0,99)", report);
 
         BuildVersions.Instance.IsDebug = true;
         report = Logged(() => ReportSystem.Instance.ReportEvent("BankButtonTapped", new Dictionary<string, object>()));

@@ -94,6 +94,7 @@ namespace Common.Marketing
             MoPubAndroidManager.onInterstitialShownEvent += onInterstitialShownEvent;
             MoPubAndroidManager.onInterstitialClickedEvent += OnInterstitialClickedEvent;
             MoPubAndroidManager.onInterstitialDismissedEvent += OnInterstitialDismissedEvent;
+            MoPubAndroidManager.onInterstitialExpiredEvent += OnInterstitialDidExpireEvent;
         }
         void OnDisable()
         {
@@ -102,6 +103,7 @@ namespace Common.Marketing
             MoPubAndroidManager.onInterstitialShownEvent -= onInterstitialShownEvent;
             MoPubAndroidManager.onInterstitialClickedEvent -= OnInterstitialClickedEvent;
             MoPubAndroidManager.onInterstitialDismissedEvent -= OnInterstitialDismissedEvent;
+            MoPubAndroidManager.onInterstitialExpiredEvent -= OnInterstitialDidExpireEvent;
         }
         void Start()
         {

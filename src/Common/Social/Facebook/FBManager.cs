@@ -232,14 +232,18 @@ namespace Common.Social.Facebook
                     // ArgumentException, which is caught below and the event is not logged.
                     var p = (Common.Purchases.PurchaseNames)Enum.Parse(typeof(Common.Purchases.PurchaseNames),
                                                         param["purchaseName"] as string);
-                    // The price string has its dollar sign removed before parsing, e.g. "$1.99"
-                    // becomes 1.99.
-                    var price = double.Parse(SingletonMonoBehaviour<Common.Purchases.InnAppSystem>.Instance.GetPrice(p, true).Replace("$", string.Empty));
+                    // The price is read without its currency and with a comma taken as the decimal
+                    // point, whatever the device's culture, e.g. "$1.99" or "1,99 €" becomes 1.99.
+                    var price = double.Parse(SingletonMonoBehaviour<Common.Purchases.InnAppSystem>.Instance.GetPrice(p, false).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     FacebookCombo.logEvent(eventName, price, param);
                 }
                 catch (ArgumentException ae)
                 {
                     Debug.LogError(ae.Message);
+                }
+                catch (FormatException fe)
+                {
+                    Debug.LogError(fe.Message);
                 }
             }
             else
