@@ -38,7 +38,7 @@ internal class EnemyBullet : BaseBehaviour
 				if (flyingEffect != string.Empty) {
 						GameObject original = Resources.Load(flyingEffect) as GameObject;
 						if (original != null) {
-								GameObject gameObject = Instantiate((Object)original) as GameObject;
+								GameObject gameObject = Instantiate(original) as GameObject;
 								// Parented to the bullet so the flying effect travels with it and
 								// is destroyed along with it.
 								gameObject.transform.parent = transform;
@@ -62,11 +62,11 @@ internal class EnemyBullet : BaseBehaviour
 				// Bullets stand still while the game is not in Play mode.
 				if (GameService.instance.mode != GameModes.Play)
 						return;
-				if ((double) distance > 0.0) {
+				if (distance > 0f) {
 						float num1 = speed * GameService.GameDeltaTime();
 						// The last step is clamped so the bullet stops exactly at its end point.
 						// Landing then runs on the next frame.
-						if ((double) distance < (double) num1) {
+						if (distance < num1) {
 								num1 = distance;
 						}
 						cachedTransform.Translate(num1, 0.0f, 0.0f);
@@ -89,7 +89,7 @@ internal class EnemyBullet : BaseBehaviour
 						// This effect is attached to the target tower, so it is only spawned while
 						// the goal still exists. It removes itself after landEffectDelay.
 						if (original != null && goal != null) {
-								GameObject gameObject = Instantiate((Object)original) as GameObject;
+								GameObject gameObject = Instantiate(original) as GameObject;
 								gameObject.transform.parent = goal.transform;
 								gameObject.transform.localPosition = new Vector3(0, 0, 0);
 								gameObject.renderer.sortingLayerName = "AirUnitsShadow";
