@@ -72,12 +72,11 @@ internal class EnemyBullet : BaseBehaviour
 						cachedTransform.Translate(num1, 0.0f, 0.0f);
 						distance -= num1;
 						if (isWalker) {
-								float num2 = fullDistance;
 								// Scale follows a parabola over travelled distance d, using a =
 								// -2/D² and b = 2/D. It is 0.3 at both ends and peaks at 0.8 when
 								// d = D/2: -0.5 + 1 + 0.3.
-								float num3 = (float) (-2.0 / ((double) num2 * (double) num2));
-								float num4 = -num3 * num2;
+								float num3 = (float) (-2.0 / ((double) fullDistance * (double) fullDistance));
+								float num4 = -num3 * fullDistance;
 								float num5 = fullDistance - distance;
 								float result = num3 * num5 * num5 + num4 * num5 + 0.3f;
 								cachedTransform.localScale = new Vector3(result, result, 1f);
