@@ -38,15 +38,15 @@ internal class EnemyBullet : BaseBehaviour
 				if (flyingEffect != string.Empty) {
 						GameObject original = Resources.Load(flyingEffect) as GameObject;
 						if (original != null) {
-								GameObject gameObject = Instantiate(original) as GameObject;
+								GameObject effectObject = Instantiate(original) as GameObject;
 								// Parented to the bullet so the flying effect travels with it and
 								// is destroyed along with it.
-								gameObject.transform.parent = transform;
-								gameObject.transform.localPosition = new Vector3(0, 0, 0);
-								gameObject.renderer.sortingLayerName = "AirUnitsShadow";
-								EffectsController component = gameObject.GetComponent<EffectsController>();
-								component.TargetTransform = goal.transform;
-								component.Play();
+								effectObject.transform.parent = transform;
+								effectObject.transform.localPosition = new Vector3(0, 0, 0);
+								effectObject.renderer.sortingLayerName = "AirUnitsShadow";
+								EffectsController effect = effectObject.GetComponent<EffectsController>();
+								effect.TargetTransform = goal.transform;
+								effect.Play();
 						}
 				}
 				if (sprite != null)
@@ -63,22 +63,22 @@ internal class EnemyBullet : BaseBehaviour
 				if (GameService.instance.mode != GameModes.Play)
 						return;
 				if (distance > 0f) {
-						float num1 = speed * GameService.GameDeltaTime();
+						float step = speed * GameService.GameDeltaTime();
 						// The last step is clamped so the bullet stops exactly at its end point.
 						// Landing then runs on the next frame.
-						if (distance < num1) {
-								num1 = distance;
+						if (distance < step) {
+								step = distance;
 						}
-						cachedTransform.Translate(num1, 0.0f, 0.0f);
-						distance -= num1;
+						cachedTransform.Translate(step, 0.0f, 0.0f);
+						distance -= step;
 						if (isWalker) {
 								// Scale follows a parabola over travelled distance d, using a =
 								// -2/D² and b = 2/D. It is 0.3 at both ends and peaks at 0.8 when
 								// d = D/2: -0.5 + 1 + 0.3.
-								float num3 = (float) (-2.0 / ((double) fullDistance * (double) fullDistance));
-								float num4 = -num3 * fullDistance;
-								float num5 = fullDistance - distance;
-								float result = num3 * num5 * num5 + num4 * num5 + 0.3f;
+								float a = (float) (-2.0 / ((double) fullDistance * (double) fullDistance));
+								float b = -a * fullDistance;
+								float travelled = fullDistance - distance;
+								float result = a * travelled * travelled + b * travelled + 0.3f;
 								cachedTransform.localScale = new Vector3(result, result, 1f);
 						}
 						return;
@@ -88,13 +88,13 @@ internal class EnemyBullet : BaseBehaviour
 						// This effect is attached to the target tower, so it is only spawned while
 						// the goal still exists. It removes itself after landEffectDelay.
 						if (original != null && goal != null) {
-								GameObject gameObject = Instantiate(original) as GameObject;
-								gameObject.transform.parent = goal.transform;
-								gameObject.transform.localPosition = new Vector3(0, 0, 0);
-								gameObject.renderer.sortingLayerName = "AirUnitsShadow";
-								EffectsController component = gameObject.GetComponent<EffectsController>();
-								component.Play();
-								component.DestroyWithDelay(landEffectDelay);
+								GameObject effectObject = Instantiate(original) as GameObject;
+								effectObject.transform.parent = goal.transform;
+								effectObject.transform.localPosition = new Vector3(0, 0, 0);
+								effectObject.renderer.sortingLayerName = "AirUnitsShadow";
+								EffectsController effect = effectObject.GetComponent<EffectsController>();
+								effect.Play();
+								effect.DestroyWithDelay(landEffectDelay);
 						}
 				}
 				// Damage goes to every tower within range of the landing point, not only to goal.
