@@ -78,21 +78,21 @@ public class EnemyCannon : BaseBehaviour
 	
 	public void Shoot (BaseTower goal, float dist, float hitFactor)
 	{
-		GameObject prefab = Instantiate (bulletPrefab) as GameObject;
-		if (prefab == null)
+		GameObject bulletObject = Instantiate (bulletPrefab) as GameObject;
+		if (bulletObject == null)
 			return;
 
-		var newPrefTransform = prefab.transform;
+		var bulletTransform = bulletObject.transform;
 
-		newPrefTransform.rotation = cachedTransform.rotation;
+		bulletTransform.rotation = cachedTransform.rotation;
 		// Parenting briefly makes bulletStartPos a rotated muzzle offset in cannon space.
 		// Detaching afterwards stops the bullet from following the cannon.
-		newPrefTransform.parent = cachedTransform;
-		newPrefTransform.localPosition = bulletStartPos;
-		newPrefTransform.parent = null;
+		bulletTransform.parent = cachedTransform;
+		bulletTransform.localPosition = bulletStartPos;
+		bulletTransform.parent = null;
 		// Forces the world z to -3 whatever the cannon's depth.
-		newPrefTransform.position = newPrefTransform.position + new Vector3(0, 0, -3 - newPrefTransform.position.z);
-		EnemyBullet bullet = prefab.GetComponent<EnemyBullet>();
+		bulletTransform.position = bulletTransform.position + new Vector3(0, 0, -3 - bulletTransform.position.z);
+		EnemyBullet bullet = bulletObject.GetComponent<EnemyBullet>();
 		bullet.Init (goal, parent, dist - bulletStartPos.x * 2, descriptor, hitFactor);
 		if (parent.descriptor.type == EnemyType.dog || parent.descriptor.type == EnemyType.demoman)
 		{
