@@ -64,31 +64,31 @@ internal class FlamethrowerCannon : BaseBehaviour
 		
 		// Atan only covers -90..90 degrees; adding 180 for targets on the left gives the full
 		// circle, e.g. offset (-1,-1) gives 45+180=225.
-		float irca = (float)(Math.Atan((euPos.y - thisPos.y)/(euPos.x - thisPos.x)) * 180 / Math.PI);
+		float angle = (float)(Math.Atan((euPos.y - thisPos.y)/(euPos.x - thisPos.x)) * 180 / Math.PI);
 		if (euPos.x < thisPos.x)
 		{
-			irca += 180;
+			angle += 180;
 		}
 		
-		float end = irca - cachedTransform.rotation.eulerAngles.z;
-		// Only the lower bound is wrapped; end can still exceed 180.
-		while (end < -360)
+		float diff = angle - cachedTransform.rotation.eulerAngles.z;
+		// Only the lower bound is wrapped; diff can still exceed 180.
+		while (diff < -360)
 		{
-			end += 360;
+			diff += 360;
 		}
 		
 		Quaternion q = cachedTransform.rotation;
 		
 		// Fires only once aligned within one step; otherwise it keeps turning.
-		if (Math.Abs(end) < speed)
+		if (Math.Abs(diff) < speed)
 		{
-			q.eulerAngles = new Vector3(0f, 0f, irca);
+			q.eulerAngles = new Vector3(0f, 0f, angle);
 			Attack(eu);
 		}
 		else
 		{
 			// Picks the shorter way round: these ranges turn by decreasing the angle.
-			if (end > 180 || (end < 0 && end > -180))
+			if (diff > 180 || (diff < 0 && diff > -180))
 			{
 				q.eulerAngles -= new Vector3(0f, 0f, speed);
 			}
