@@ -26,8 +26,8 @@ class CannonTower : BaseTower {
 	{
 		_animation.Replay();
 		
-		GameObject obj = GetBullet();
-		TowerBullet bull = obj.GetComponent<TowerBullet>();
+		GameObject bulletObject = GetBullet();
+		TowerBullet bull = bulletObject.GetComponent<TowerBullet>();
 		
 		
 		bull.cachedTransform.LookAt(eu.gameObject.transform);
