@@ -36,7 +36,7 @@ class CannonTower : BaseTower {
 		bull.cachedTransform.parent = transform;
 		
 		// Direction in degrees is bucketed into 45-degree sectors, e.g. 100 becomes index 2.
-		int directIndex = (int)(_animation._dirrectiton /45);
+		int directIndex = _animation._dirrectiton /45;
 		// With no offset for that sector the shell keeps the position GetBullet gave it.
 		if(directIndex<bulletOffset.Count) {
 		bull.cachedTransform.position = cachedTransform.position + new Vector3(bulletOffset[directIndex].x, bulletOffset[directIndex].y , 0);
