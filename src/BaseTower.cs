@@ -472,9 +472,9 @@ public class BaseTower : BaseBehaviour {
 	{
 		// True for the three Update ticks after OpenMenu. During that time MissclickHandler
 		// ignores clicks, so the tap that opened the menu does not close it again.
-		bool justClosed = (justOpenedTickCounter >= 0 && justOpenedTickCounter < justOpenenTicksInterval);
+		bool justOpened = (justOpenedTickCounter >= 0 && justOpenedTickCounter < justOpenenTicksInterval);
 
-		return justClosed;
+		return justOpened;
 	}
 	
 	public virtual void Update() {
