@@ -586,9 +586,9 @@ public class BaseTower : BaseBehaviour {
 	
 	public EnemyUnit GetTarget() {
 		// A critical target from the bastion always overrides normal selection.
-		EnemyUnit sparcle = GameService.instance.bastion.GetCriticalTarget(this);
-		if (sparcle != null)
-			return sparcle;
+		EnemyUnit criticalTarget = GameService.instance.bastion.GetCriticalTarget(this);
+		if (criticalTarget != null)
+			return criticalTarget;
 		
 		EnemyUnit resultUnit = null;
 		float maxHitCoef = 0;
