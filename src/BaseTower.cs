@@ -641,12 +641,12 @@ public class BaseTower : BaseBehaviour {
 
 	// повернуть башенку на цель и выстрелить, если пора
 	public virtual void RotateToAttackObj(EnemyUnit eu) {
-		Vector3 from = eu.cachedTransform.position;
-		Vector3 to = cachedTransform.position;
+		Vector3 targetPos = eu.cachedTransform.position;
+		Vector3 towerPos = cachedTransform.position;
 		// Atan only covers -90 to 90 degrees, so 180 is added when the target is to the left,
 		// giving the full circle.
-		float ang = (float)((Math.Atan((from.y - to.y) / (from.x - to.x)) * 180 / Math.PI));
-		if (to.x > from.x) {
+		float ang = (float)((Math.Atan((targetPos.y - towerPos.y) / (targetPos.x - towerPos.x)) * 180 / Math.PI));
+		if (towerPos.x > targetPos.x) {
 			ang += 180;
 		}
 		_animation.Angle = (int)ang;
