@@ -702,7 +702,7 @@ public class BaseTower : BaseBehaviour {
 		GameObject bulletGo = GetBullet();
 		currentBullet = bulletGo;
 		TowerBullet towerBullet = bulletGo.GetComponent<TowerBullet>();
-		towerBullet.cachedTransform.LookAt(((Component)eu).gameObject.transform);
+		towerBullet.cachedTransform.LookAt(eu.gameObject.transform);
 		// _dirrectiton is in degrees, in steps of 45, so this gives an index from 0 to 7 into the
 		// per-direction muzzle offsets.
 		int direction = _animation._dirrectiton / 45;
