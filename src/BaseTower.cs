@@ -751,7 +751,7 @@ public class BaseTower : BaseBehaviour {
 		{
 			GameObject trace = GetTrace();
 			traceSprite = trace.GetComponent<tk2dSprite>();
-			float tarceInitialWallpaperYScale = traceSprite.scale.x;
+			float traceInitialXScale = traceSprite.scale.x;
 			trace.transform.position = traceSpawnPos;
 
 			// The spread is an ellipsoid. With radius 30 and a corrector of 0.5 horizontally, the
@@ -774,7 +774,7 @@ public class BaseTower : BaseBehaviour {
 			trace.transform.localRotation = trace.transform.localRotation * Quaternion.Euler(0, 90, 0);
 			trace.GetComponent<Trace>().SprayBlood(eu, traceEndPos);
 			traceSpriteScale = traceSprite.scale;
-			traceSpriteScale.x = tarceInitialWallpaperYScale * xScale;
+			traceSpriteScale.x = traceInitialXScale * xScale;
 			trace.GetComponent<tk2dSprite>().scale = traceSpriteScale;
 		}
 	}
