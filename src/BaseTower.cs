@@ -980,8 +980,8 @@ public class BaseTower : BaseBehaviour {
 			// The green and blue channels drop by up to woundAmplitude, which gives a red flash.
 			// Using the absolute sine makes it pulse at 1.5 cycles a second, for periodsCount /
 			// periodsPerSec = 1 second in total.
-			float cos = Mathf.Abs(Mathf.Sin ( woundTimer * periodsPerSec * Mathf.PI * 2 )) * this.woundAmplitude;
-			placeSprite.color = new Color(1f, 1f - cos, 1f - cos);
+			float tint = Mathf.Abs(Mathf.Sin ( woundTimer * periodsPerSec * Mathf.PI * 2 )) * this.woundAmplitude;
+			placeSprite.color = new Color(1f, 1f - tint, 1f - tint);
 			if ( placeTopSprite )
 				placeTopSprite.color = placeSprite.color;
 			animationSprite.color = placeSprite.color;
