@@ -1167,7 +1167,7 @@ public class BaseTower : BaseBehaviour {
 
 	//Make red glow under tower
 	public void Light( ) {
-		substrate.Light(1.5f, 1f);
+		substrate.Light(IWBlickController.DefaultIntensity, IWBlickController.DefaultPeriod);
 	}
 
 	public void StopLight( ) {
