@@ -316,14 +316,14 @@ internal class TowerBullet : BaseBehaviour {
                 // position if the goal is gone. The angle is converted from degrees to radians.
                 Vector3 dir = (goal != null) ? goal.cachedTransform.position - pos : cachedTransform.position - pos;
                 List<EnemyUnit> enemiesIn = GameService.instance.levelManager.GetEnemiesInCone(pos, maxDist, dir, coneSize * Mathf.PI / 180.0f);
-                foreach (EnemyUnit cockroach in enemiesIn) {
-                    if (cockroach == goal) {
+                foreach (EnemyUnit enemy in enemiesIn) {
+                    if (enemy == goal) {
                         DamageTarget();
-                        if (fireBullet && cockroach.state == EnemyUnitState.Lost) {
-                            CommonEvents.EnemyKilledByFire.Invoke(cockroach);
+                        if (fireBullet && enemy.state == EnemyUnitState.Lost) {
+                            CommonEvents.EnemyKilledByFire.Invoke(enemy);
                         }
                     } else {
-                        float hitCoef = descr.GetHitCoefficient(cockroach.descriptor.type) * damageCoef;
+                        float hitCoef = descr.GetHitCoefficient(enemy.descriptor.type) * damageCoef;
 
                         // Experience
                         float percentCorrection = 1f;
@@ -335,12 +335,12 @@ internal class TowerBullet : BaseBehaviour {
                                 percentCorrection += Assets.Scripts.Common.NumbersParser.ParseFloat(parameter.Value) * 0.01f;
                         }
 
-                        float damageTarget = cockroach.GetDamage(damage * hitCoef);
+                        float damageTarget = enemy.GetDamage(damage * hitCoef);
                         float expirence = damageTarget / descr.expCoefficient;
                         tower.experience += expirence * percentCorrection;
 
-                        if (fireBullet && cockroach.state == EnemyUnitState.Lost) {
-                            CommonEvents.EnemyKilledByFire.Invoke(cockroach);
+                        if (fireBullet && enemy.state == EnemyUnitState.Lost) {
+                            CommonEvents.EnemyKilledByFire.Invoke(enemy);
                         }
                     }
                 }
