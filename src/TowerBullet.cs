@@ -220,9 +220,9 @@ internal class TowerBullet : BaseBehaviour {
             if (tm.IsGoodFps || (!tm.IsLowFps && Random.Range(0, 10) < 3)) {
                 GameObject go = GameObject.Instantiate(hitEffectPrefab) as GameObject;
                 if (go != null) {
-                    Transform rastr_transform = go.transform;
-                    rastr_transform.localScale = hitEffectPrefab.transform.localScale;
-                    rastr_transform.position = goal.cachedTransform.position;
+                    Transform effectTransform = go.transform;
+                    effectTransform.localScale = hitEffectPrefab.transform.localScale;
+                    effectTransform.position = goal.cachedTransform.position;
                     go.SetActive(true);
                     go.particleSystem.Play(true);
                     Destroy(go, 3.0f);
