@@ -117,9 +117,9 @@ public class TowerTargetPlace : BaseBehaviour {
 		}
 
 
-		public void MissclickHandler(int but, Vector3 pos, MouseEventReceiver dec) { // event getting order can be unpredictable, so we need to check comration with by tower mouseEventReceiver.
+		public void MissclickHandler(int but, Vector3 pos, MouseEventReceiver rec) { // event getting order can be unpredictable, so we need to check comration with by tower mouseEventReceiver.
 				if(Common.BuildVersions.Instance.IsDebug) {
-						Debug.Log("step: MissclickHandler: Checking if we didn't click in buttons rec "+dec+" "+mouseEventReceiver);				
+						Debug.Log("step: MissclickHandler: Checking if we didn't click in buttons rec "+rec+" "+mouseEventReceiver);				
 				}
 				if(targetTowerPanelController == null) {
 						targetTowerPanelController = WindowManager.instance.GetWindowController(WindowTypes.TowerTargetPlaceMenu) as TargetTowerMenuPanelController; 
@@ -129,15 +129,15 @@ public class TowerTargetPlace : BaseBehaviour {
 				 
 				// Any click on this slot, its tower or a buy button leaves the menu open; any
 				// other click closes it.
-				bool noParentEvent = dec != mouseEventReceiver; // if click was not on the place
+				bool noParentEvent = rec != mouseEventReceiver; // if click was not on the place
 				
 				bool noTowerMenuEvent = true;
 				if(Tower!=null) 
-				noTowerMenuEvent = dec != Tower.mouseEventReceiver; // if tower was not clicked
-				bool nobuyAckButtonClicked = ttm.ackAckButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != dec;
-				bool noBuyRiffResident = ttm.riflemanButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != dec;
-				bool noBuyCannonResident = ttm.cannonButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != dec;
-                bool nobuyFlameResident = ttm.flamethrowerButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != dec;
+				noTowerMenuEvent = rec != Tower.mouseEventReceiver; // if tower was not clicked
+				bool nobuyAckButtonClicked = ttm.ackAckButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
+				bool noBuyRiffResident = ttm.riflemanButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
+				bool noBuyCannonResident = ttm.cannonButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
+                bool nobuyFlameResident = ttm.flamethrowerButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
 				
 				// close the window if the click was not on the window
                 if (noTowerMenuEvent && noParentEvent && nobuyAckButtonClicked && noBuyRiffResident && noBuyCannonResident && nobuyFlameResident) {
