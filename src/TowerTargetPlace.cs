@@ -135,12 +135,12 @@ public class TowerTargetPlace : BaseBehaviour {
 				if(Tower!=null) 
 				noTowerMenuEvent = rec != Tower.mouseEventReceiver; // if tower was not clicked
 				bool nobuyAckButtonClicked = ttm.ackAckButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
-				bool noBuyRiffResident = ttm.riflemanButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
-				bool noBuyCannonResident = ttm.cannonButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
-                bool nobuyFlameResident = ttm.flamethrowerButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
+				bool noBuyRiflemanButtonClicked = ttm.riflemanButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
+				bool noBuyCannonButtonClicked = ttm.cannonButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
+                bool noBuyFlameButtonClicked = ttm.flamethrowerButton.gameObject.GetComponent<BuyTowerScreenButton>().mouseEventReceiver != rec;
 				
 				// close the window if the click was not on the window
-                if (noTowerMenuEvent && noParentEvent && nobuyAckButtonClicked && noBuyRiffResident && noBuyCannonResident && nobuyFlameResident) {
+                if (noTowerMenuEvent && noParentEvent && nobuyAckButtonClicked && noBuyRiflemanButtonClicked && noBuyCannonButtonClicked && noBuyFlameButtonClicked) {
 						CloseMenu();
 				}
 						
