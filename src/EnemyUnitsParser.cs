@@ -25,28 +25,28 @@ internal class EnemyUnitsParser
 				// the loop throws.
 				XmlNodeList elementsByTagName = xmlDocument.GetElementsByTagName("units");
 				List<EnemyUnitDescriptor> list = new List<EnemyUnitDescriptor>();
-				foreach (XmlNode childNode1 in elementsByTagName[0].ChildNodes) {
+				foreach (XmlNode unitNode in elementsByTagName[0].ChildNodes) {
 						// Comments are skipped. Every other child's element name must match an
 						// EnemyType member exactly, or Enum.Parse throws.
-						if (childNode1.NodeType != XmlNodeType.Comment) {
+						if (unitNode.NodeType != XmlNodeType.Comment) {
 								EnemyUnitDescriptor enemyUnitDescriptor = new EnemyUnitDescriptor();
-								EnemyType enemyType = (EnemyType)System.Enum.Parse(typeof(EnemyType), childNode1.Name);
+								EnemyType enemyType = (EnemyType)System.Enum.Parse(typeof(EnemyType), unitNode.Name);
 								enemyUnitDescriptor.type = enemyType;
 								// Known attributes continue past the log line. Unknown ones are
 								// only logged, and the rest of the unit still loads.
-								foreach (XmlAttribute attribute in childNode1.Attributes) {
-										string name1 = attribute.Name;
-										if (name1 != null) {
-												switch (name1) {
+								foreach (XmlAttribute attribute in unitNode.Attributes) {
+										string attributeName = attribute.Name;
+										if (attributeName != null) {
+												switch (attributeName) {
 												case "health":
 														enemyUnitDescriptor.health = Assets.Scripts.Common.NumbersParser.ParseFloat(attribute.Value, 0.0f);
 														continue;
 												case "health_delta":
-														string[] strArray = attribute.Value.Split(' ');
+														string[] healthDeltaParts = attribute.Value.Split(' ');
 														// Needs at least two space-separated numbers, since
 														// fewer throws and extra ones are ignored. For
 														// example, "10 20" gives {10, 20}.
-														enemyUnitDescriptor.healthDelta = new float[2]{ Assets.Scripts.Common.NumbersParser.ParseFloat(strArray[0], 0.0f), Assets.Scripts.Common.NumbersParser.ParseFloat(strArray[1], 0.0f) };
+														enemyUnitDescriptor.healthDelta = new float[2]{ Assets.Scripts.Common.NumbersParser.ParseFloat(healthDeltaParts[0], 0.0f), Assets.Scripts.Common.NumbersParser.ParseFloat(healthDeltaParts[1], 0.0f) };
 														continue;
 												case "icon_sprite_name":
 														enemyUnitDescriptor.iconName = attribute.Value;
@@ -92,24 +92,24 @@ internal class EnemyUnitsParser
 								}
 								// Recognised children are base (ignored), cannons and
 								// troop_carrier. Any other element name is logged and skipped.
-								foreach (XmlNode childNode2 in childNode1.ChildNodes) {
-										if (childNode2.NodeType != XmlNodeType.Comment) {
-												string name1 = childNode2.Name;
-												if (name1 != null) {
-														switch (name1) {
+								foreach (XmlNode childNode in unitNode.ChildNodes) {
+										if (childNode.NodeType != XmlNodeType.Comment) {
+												string nodeName = childNode.Name;
+												if (nodeName != null) {
+														switch (nodeName) {
 														case "base":
 																continue;
 														case "cannons":
-																foreach (XmlNode current in childNode2.ChildNodes) {
+																foreach (XmlNode cannonNode in childNode.ChildNodes) {
 																		// Only cannon elements count, each adding one
 																		// descriptor in file order. A unit with no cannons
 																		// keeps an empty list.
-																		if (current.NodeType != XmlNodeType.Comment && !(current.Name != "cannon")) {
+																		if (cannonNode.NodeType != XmlNodeType.Comment && !(cannonNode.Name != "cannon")) {
 																				EnemyCannonDescriptor enemyCannonDescriptor = new EnemyCannonDescriptor();
-																				foreach (XmlAttribute attribute in current.Attributes) {
-																						string name2 = attribute.Name;
-																						if (name2 != null) {
-																								switch (name2) {
+																				foreach (XmlAttribute attribute in cannonNode.Attributes) {
+																						string attributeName = attribute.Name;
+																						if (attributeName != null) {
+																								switch (attributeName) {
 																								case "attack_radius":
 																										enemyCannonDescriptor.attackRadius = Assets.Scripts.Common.NumbersParser.ParseFloat(attribute.Value, 0.0f);
 																										continue;
@@ -143,10 +143,10 @@ internal class EnemyUnitsParser
 																// A later troop_carrier element replaces an earlier
 																// one. With none, troopCarrier stays null.
 																EnemyTroopCarrierDescriptor carrierDescriptor = new EnemyTroopCarrierDescriptor();
-																foreach (XmlAttribute attribute in childNode2.Attributes) {
-																		string name2 = attribute.Name;
-																		if (name2 != null) {
-																				switch (name2) {
+																foreach (XmlAttribute attribute in childNode.Attributes) {
+																		string attributeName = attribute.Name;
+																		if (attributeName != null) {
+																				switch (attributeName) {
 																				case "contain_id":
 																						// contain_id must name an EnemyType exactly.
 																						carrierDescriptor.type = (EnemyType)System.Enum.Parse(typeof(EnemyType), attribute.Value);
@@ -165,7 +165,7 @@ internal class EnemyUnitsParser
 																continue;
 														}
 												}
-												Debug.Log((object)childNode2.Name);
+												Debug.Log((object)childNode.Name);
 										}
 								}
 								// Units are not merged by type, so a repeated element adds a
