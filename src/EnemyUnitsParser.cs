@@ -88,7 +88,7 @@ internal class EnemyUnitsParser
 														continue;
 												}
 										}
-										Debug.Log((object)attribute.Name);
+										Debug.Log(attribute.Name);
 								}
 								// Recognised children are base (ignored), cannons and
 								// troop_carrier. Any other element name is logged and skipped.
@@ -133,7 +133,7 @@ internal class EnemyUnitsParser
 																										continue;
 																								}
 																						}
-																						Debug.Log((object)attribute.Name);
+																						Debug.Log(attribute.Name);
 																				}
 																				enemyUnitDescriptor.cannons.Add(enemyCannonDescriptor);
 																		}
@@ -159,13 +159,13 @@ internal class EnemyUnitsParser
 																						continue;
 																				}
 																		}
-																		Debug.Log((object)attribute.Name);
+																		Debug.Log(attribute.Name);
 																}
 																enemyUnitDescriptor.troopCarrier = carrierDescriptor;
 																continue;
 														}
 												}
-												Debug.Log((object)childNode.Name);
+												Debug.Log(childNode.Name);
 										}
 								}
 								// Units are not merged by type, so a repeated element adds a
