@@ -180,7 +180,6 @@ internal class EnemyUnitsParser
 		{
 				// Path relative to a Resources folder and without extension, as Resources.Load
 				// expects.
-				string str = "XML/Missions/";
-				return str + ("units_world_01");
+				return "XML/Missions/" + "units_world_01";
 		}
 }
