@@ -1182,7 +1182,7 @@ public class BurningDescriptor
 		}
         else
         {
-            float multiplier4 = 1;
+            float percentCorrection = 1;
 			
 			RAction currentAction = Common.SingletonMonoBehaviour<RemoteActionsReceiver>.Instance.ActiveAction;
 			
@@ -1193,16 +1193,16 @@ public class BurningDescriptor
 				Parameter prop = currentAction.parameters.Find(p => p.Param == "percent");
 				if (prop!=null)
 				{
-                	multiplier4 = 1f+Assets.Scripts.Common.NumbersParser.ParseFloat(prop.Value)*0.01f;				
+                	percentCorrection = 1f+Assets.Scripts.Common.NumbersParser.ParseFloat(prop.Value)*0.01f;				
 				}
 			}
 
             // The damage actually dealt, capped at remaining health by GetDamage, drives
             // experience, so overkill earns nothing extra. Example: 10 dealt, expCoefficient 5 and
             // percent 20 give 10 / 5 * 1.2 = 2.4 experience.
-            float multiplier2 = unit.GetDamage(tower.descriptor.bulletPower * burningDPS * tower.descriptor.GetHitCoefficient(unit.descriptor.type) * dt);
-            float multiplier3 = multiplier2 / tower.descriptor.expCoefficient;
-            tower.experience += multiplier3 * multiplier4;
+            float damageTarget = unit.GetDamage(tower.descriptor.bulletPower * burningDPS * tower.descriptor.GetHitCoefficient(unit.descriptor.type) * dt);
+            float experience = damageTarget / tower.descriptor.expCoefficient;
+            tower.experience += experience * percentCorrection;
         }
     }
 }
