@@ -188,8 +188,8 @@ public class EnemyUnit : BaseBehaviour
             float curCoef = 1.0f;
 			for (int i = defenseCoefs.Count - 1; i >= 0; i--)
 			{
-                DefenseDescriptor slow = defenseCoefs[i];
-                curCoef *= slow.defenseCoef;
+                DefenseDescriptor defense = defenseCoefs[i];
+                curCoef *= defense.defenseCoef;
 			}
 			return curCoef;
         }
