@@ -271,8 +271,7 @@ public class EnemyUnit : BaseBehaviour
 
 		// One pivot offset per 45-degree sector, so 135 uses index 3. Sectors without an entry use
 		// no offset.
-		int tmpDir = _animation._dirrectiton;
-		int index = tmpDir / 45;
+		int index = _animation._dirrectiton / 45;
 		if (index < pivotOffsets.Count)
 		{
 			offset = pivotOffsets[index];
