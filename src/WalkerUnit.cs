@@ -26,13 +26,13 @@ internal class WalkerUnit : EnemyUnit
 		protected override void ExplodeEffect()
 		{
 				EffectManager effectManager = GameService.instance.effectManager;
-				GameObject gameObject1 = effectManager.PlayEffect("parts_soldier");
-				if ((Object) gameObject1 != (Object) null)
-						gameObject1.transform.position = this.cachedTransform.position + this._effectOffset;
-				GameObject gameObject2 = effectManager.PlayEffect("exploding_soldier");
-				if (!((Object) gameObject2 != (Object) null))
+				GameObject partsEffect = effectManager.PlayEffect("parts_soldier");
+				if ((Object) partsEffect != (Object) null)
+						partsEffect.transform.position = this.cachedTransform.position + this._effectOffset;
+				GameObject explosionEffect = effectManager.PlayEffect("exploding_soldier");
+				if (!((Object) explosionEffect != (Object) null))
 						return;
-				gameObject2.transform.position = this.cachedTransform.position + this._effectOffset;
+				explosionEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 		}
 
 		protected override void PlayEngineSound()
@@ -42,9 +42,9 @@ internal class WalkerUnit : EnemyUnit
 
 		protected override void HitEffect()
 		{
-				GameObject gameObject = GameService.instance.effectManager.PlayEffect("hit_soldier");
-				if (!((Object) gameObject != (Object) null))
+				GameObject hitEffect = GameService.instance.effectManager.PlayEffect("hit_soldier");
+				if (!((Object) hitEffect != (Object) null))
 						return;
-				gameObject.transform.position = this.cachedTransform.position + this._effectOffset;
+				hitEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 		}
 }
