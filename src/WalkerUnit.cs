@@ -27,10 +27,10 @@ internal class WalkerUnit : EnemyUnit
 		{
 				EffectManager effectManager = GameService.instance.effectManager;
 				GameObject partsEffect = effectManager.PlayEffect("parts_soldier");
-				if ((Object) partsEffect != (Object) null)
+				if (partsEffect != null)
 						partsEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 				GameObject explosionEffect = effectManager.PlayEffect("exploding_soldier");
-				if (!((Object) explosionEffect != (Object) null))
+				if (!(explosionEffect != null))
 						return;
 				explosionEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 		}
@@ -43,7 +43,7 @@ internal class WalkerUnit : EnemyUnit
 		protected override void HitEffect()
 		{
 				GameObject hitEffect = GameService.instance.effectManager.PlayEffect("hit_soldier");
-				if (!((Object) hitEffect != (Object) null))
+				if (!(hitEffect != null))
 						return;
 				hitEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 		}
