@@ -22,13 +22,13 @@ namespace Assets.Scripts.Units
 				{
 						// The old root is destroyed before rebuilding, so no orphaned root is left
 						// behind.
-						if ((Object) _poolRoot != (Object) null) {
+						if (_poolRoot != null) {
 								Object.Destroy(_poolRoot);
 						}
 						_poolRoot = new GameObject("EnemyDeathBonusPool");
 						_pool = new Pool<GameObject>(16, () => {
 								var newObj = Object.Instantiate(Resources.Load("EnemyDeathBonus")) as GameObject;
-								if ((Object) newObj != (Object) null) {
+								if (newObj != null) {
 										newObj.SetActive(false);
 										newObj.transform.parent = _poolRoot.transform;
 								}
@@ -56,9 +56,9 @@ namespace Assets.Scripts.Units
 						// A pooled object that compares equal to null has been destroyed, as
 						// happens on a scene load. The pool is cleaned, rebuilt if its root is
 						// gone too, and asked once more.
-						if ((Object) obj == (Object) null) {
+						if (obj == null) {
 								_pool.Clean();
-								if ((Object) _poolRoot == (Object) null) {
+								if (_poolRoot == null) {
 										InitPool();
 								}
 								obj = _pool.Get();
