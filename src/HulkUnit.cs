@@ -64,11 +64,11 @@ class HulkUnit : EnemyUnit
 					Vector3 toPosition = tower.cachedTransform.position;
 					// Casting to Vector2 drops z, so the shot distance is measured on the ground
 					// plane only.
-					Vector2 vectorNormalized = (Vector2)(tower.cachedTransform.position - cannon.cachedTransform.position);
+					Vector2 displacement = (Vector2)(tower.cachedTransform.position - cannon.cachedTransform.position);
 
 					// Each cannon may pick a different tower, and a cannon with none in range does
 					// not fire.
-					cannon.Shoot(tower, vectorNormalized.magnitude, subwave.factorHitPower);
+					cannon.Shoot(tower, displacement.magnitude, subwave.factorHitPower);
 					// Timer resets only after a shot, so idle cannons keep their current
 					// countdown.
 					cannon.ResetTimer();
