@@ -188,8 +188,8 @@ public class EnemyUnit : BaseBehaviour
             float curCoef = 1.0f;
 			for (int i = defenseCoefs.Count - 1; i >= 0; i--)
 			{
-                DefenseDescriptor slow = defenseCoefs[i];
-                curCoef *= slow.defenseCoef;
+                DefenseDescriptor defense = defenseCoefs[i];
+                curCoef *= defense.defenseCoef;
 			}
 			return curCoef;
         }
@@ -271,8 +271,7 @@ public class EnemyUnit : BaseBehaviour
 
 		// One pivot offset per 45-degree sector, so 135 uses index 3. Sectors without an entry use
 		// no offset.
-		int tmpDir = _animation._dirrectiton;
-		int index = tmpDir / 45;
+		int index = _animation._dirrectiton / 45;
 		if (index < pivotOffsets.Count)
 		{
 			offset = pivotOffsets[index];
@@ -1182,7 +1181,7 @@ public class BurningDescriptor
 		}
         else
         {
-            float multiplier4 = 1;
+            float percentCorrection = 1;
 			
 			RAction currentAction = Common.SingletonMonoBehaviour<RemoteActionsReceiver>.Instance.ActiveAction;
 			
@@ -1193,16 +1192,16 @@ public class BurningDescriptor
 				Parameter prop = currentAction.parameters.Find(p => p.Param == "percent");
 				if (prop!=null)
 				{
-                	multiplier4 = 1f+Assets.Scripts.Common.NumbersParser.ParseFloat(prop.Value)*0.01f;				
+                	percentCorrection = 1f+Assets.Scripts.Common.NumbersParser.ParseFloat(prop.Value)*0.01f;				
 				}
 			}
 
             // The damage actually dealt, capped at remaining health by GetDamage, drives
             // experience, so overkill earns nothing extra. Example: 10 dealt, expCoefficient 5 and
             // percent 20 give 10 / 5 * 1.2 = 2.4 experience.
-            float multiplier2 = unit.GetDamage(tower.descriptor.bulletPower * burningDPS * tower.descriptor.GetHitCoefficient(unit.descriptor.type) * dt);
-            float multiplier3 = multiplier2 / tower.descriptor.expCoefficient;
-            tower.experience += multiplier3 * multiplier4;
+            float damageTarget = unit.GetDamage(tower.descriptor.bulletPower * burningDPS * tower.descriptor.GetHitCoefficient(unit.descriptor.type) * dt);
+            float experience = damageTarget / tower.descriptor.expCoefficient;
+            tower.experience += experience * percentCorrection;
         }
     }
 }
