@@ -72,10 +72,10 @@ internal class ScreenBonusIcon : BaseBehaviour
 		this.bonusClickedEffect.transform.position = base.transform.position;
 		this.bonusClickedEffect.SetActive(false);
 		this.bonusClickedEffect.GetComponent<ParticleSystem>().Stop(true);
-		EffectsController component = this.bonusClickedEffect.GetComponent<EffectsController>();
-		if (component != null)
+		EffectsController effectsController = this.bonusClickedEffect.GetComponent<EffectsController>();
+		if (effectsController != null)
 		{
-			component.SetDeepAndLayer(base.renderer.sortingLayerName, base.renderer.sortingOrder + 1);
+			effectsController.SetDeepAndLayer(base.renderer.sortingLayerName, base.renderer.sortingOrder + 1);
 		}
 	}
 
@@ -115,16 +115,16 @@ internal class ScreenBonusIcon : BaseBehaviour
 		bool result = true;
 		if (this.bonusItem.bonusType == BonusTypes.Repair)
 		{
-			bool flag = false;
+			bool anyTowerDamaged = false;
 			foreach (BaseTower baseTower in GameService.instance.levelManager.towers)
 			{
 				if (baseTower.health < baseTower.MaxHealth && baseTower.state != TowerStates.Died)
 				{
-					flag = true;
+					anyTowerDamaged = true;
 					break;
 				}
 			}
-			result = flag;
+			result = anyTowerDamaged;
 		}
 		return result;
 	}
@@ -149,27 +149,27 @@ internal class ScreenBonusIcon : BaseBehaviour
 
 		// The overlay also covers an unlocked bonus that cannot be used right now, such as Repair
 		// when no tower is damaged.
-		bool flag = this.IsCoolDownActive() || (!this.locked && !this.IsCanBeUsedInThisMoment());
-		if (this.cooldownBack.activeSelf != flag)
+		bool showCooldownBack = this.IsCoolDownActive() || (!this.locked && !this.IsCanBeUsedInThisMoment());
+		if (this.cooldownBack.activeSelf != showCooldownBack)
 		{
-			this.cooldownBack.SetActive(flag);
+			this.cooldownBack.SetActive(showCooldownBack);
 		}
 
-		float num2 = 1f;
+		float fill = 1f;
 		if (this.IsCoolDownActive())
 		{
-			num2 = this.cooldownTimer / this.cooldownDuration;
+			fill = this.cooldownTimer / this.cooldownDuration;
 		}
 		else if (!this.locked && !this.IsCanBeUsedInThisMoment())
 		{
-			num2 = 0f;
+			fill = 0f;
 		}
 		else
 		{
-			num2 = 1f;
+			fill = 1f;
 		}
 		// The clip height shows the fill: 1.5 s into a 3 s cooldown shows half of the icon.
-		this.clippedSprite.ClipRect = new Rect(0f, 0f, 1f, num2);
+		this.clippedSprite.ClipRect = new Rect(0f, 0f, 1f, fill);
 	}
 
 	public void StartCooldown()
@@ -216,31 +216,31 @@ internal class ScreenBonusIcon : BaseBehaviour
 		{
 			Debug.Log("123");
 		}
-		bool flag = true;
+		bool unlocked = true;
 		CurrentLevelData currentLevelData = ProfileService.instance.currentLevelData;
 		if (currentLevelData != null)
 		{
 			int minLevels = GameService.instance.shopDescriptorCollection.GetBonusDescriptor(this.bonusType).minLevels;
-			bool flag2 = false;
+			bool playingEarlyMission = false;
 			// Only mission_01 to mission_09 are matched. Playing one of them within minLevels
 			// raises the unlock requirement by one level.
 			for (int i = 1; i <= Mathf.Min(9, minLevels); i++)
 			{
-				string text = "mission_0" + i.ToString();
-				if (currentLevelData.MissionName == text)
+				string missionName = "mission_0" + i.ToString();
+				if (currentLevelData.MissionName == missionName)
 				{
-					flag2 = true;
+					playingEarlyMission = true;
 					break;
 				}
 			}
-			int num = (!flag2) ? 0 : 1;
-			flag = (this.bonusItem.bought || ProfileService.instance.commonData.completedLevels >= GameService.instance.shopDescriptorCollection.GetBonusDescriptor(this.bonusType).minLevels + num);
+			int extraLevel = (!playingEarlyMission) ? 0 : 1;
+			unlocked = (this.bonusItem.bought || ProfileService.instance.commonData.completedLevels >= GameService.instance.shopDescriptorCollection.GetBonusDescriptor(this.bonusType).minLevels + extraLevel);
 		}
 		else
 		{
-			flag = (ProfileService.instance.commonData.completedLevels >= GameService.instance.shopDescriptorCollection.GetBonusDescriptor(this.bonusType).minLevels || this.bonusItem.bought);
+			unlocked = (ProfileService.instance.commonData.completedLevels >= GameService.instance.shopDescriptorCollection.GetBonusDescriptor(this.bonusType).minLevels || this.bonusItem.bought);
 		}
-		if (flag)
+		if (unlocked)
 		{
 			this.lockObject.SetActive(false);
 			this.locked = false;
