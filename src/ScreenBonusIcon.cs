@@ -135,8 +135,7 @@ internal class ScreenBonusIcon : BaseBehaviour
 		// real time.
 		if (this.cooldownTimer > 0f)
 		{
-			float lastDeltaTime = GameService.instance.timeManager.LastDeltaTime;
-			this.cooldownTimer += lastDeltaTime;
+			this.cooldownTimer += GameService.instance.timeManager.LastDeltaTime;
 			if (this.cooldownTimer > this.cooldownDuration)
 			{
                 if (this.bonusItem.bonusType == BonusTypes.Freeze)
