@@ -39,16 +39,16 @@ internal class ScreenLivesIcon : BaseBehaviour
 		MissionDescriptor missionDescriptor = levelManager.missionDescriptor;
 		// 15 of 20 lives gives 0.75, which is then compared against the mission's gold and silver
 		// thresholds.
-		float num = (float)currentLevelData.lives / (float)missionDescriptor.livesCount;
-		if (num >= missionDescriptor.goldMedalLivesCoefThresholt)
+		float livesShare = (float)currentLevelData.lives / (float)missionDescriptor.livesCount;
+		if (livesShare >= missionDescriptor.goldMedalLivesCoefThresholt)
 		{
 			result = LevelResult.Gold;
 		}
-		else if (num >= missionDescriptor.silverMedalLivesCoefThresholt)
+		else if (livesShare >= missionDescriptor.silverMedalLivesCoefThresholt)
 		{
 			result = LevelResult.Silver;
 		}
-		else if (num > 0.001f)
+		else if (livesShare > 0.001f)
 		{
 			result = LevelResult.Bronze;
 		}
@@ -58,20 +58,20 @@ internal class ScreenLivesIcon : BaseBehaviour
 	private void UpdateStarsCount()
 	{
 		LevelResult currentMedal = this.GetCurrentMedal();
-		bool flag = currentMedal == LevelResult.Gold;
-		bool flag2 = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver;
-		bool flag3 = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver || currentMedal == LevelResult.Bronze;
-		if (this.thirdStar.activeSelf != flag)
+		bool showThirdStar = currentMedal == LevelResult.Gold;
+		bool showSecondStar = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver;
+		bool showFirstStar = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver || currentMedal == LevelResult.Bronze;
+		if (this.thirdStar.activeSelf != showThirdStar)
 		{
-			this.thirdStar.SetActive(flag);
+			this.thirdStar.SetActive(showThirdStar);
 		}
-		if (this.secondStar.activeSelf != flag2)
+		if (this.secondStar.activeSelf != showSecondStar)
 		{
-			this.secondStar.SetActive(flag2);
+			this.secondStar.SetActive(showSecondStar);
 		}
-		if (this.firstStar.activeSelf != flag3)
+		if (this.firstStar.activeSelf != showFirstStar)
 		{
-			this.firstStar.SetActive(flag3);
+			this.firstStar.SetActive(showFirstStar);
 		}
 	}
 
