@@ -87,20 +87,18 @@ internal class ScreenLivesIcon : BaseBehaviour
 	public void Emersion()
 	{
 		base.gameObject.layer = LayerMask.NameToLayer("BaseHeartsOwnCamera");
-		foreach (object obj in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			Transform transform = (Transform)obj;
-			transform.gameObject.layer = LayerMask.NameToLayer("BaseHeartsOwnCamera");
+			child.gameObject.layer = LayerMask.NameToLayer("BaseHeartsOwnCamera");
 		}
 	}
 
 	public void Immersion()
 	{
 		base.gameObject.layer = LayerMask.NameToLayer("GUI");
-		foreach (object obj in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			Transform transform = (Transform)obj;
-			transform.gameObject.layer = LayerMask.NameToLayer("GUI");
+			child.gameObject.layer = LayerMask.NameToLayer("GUI");
 		}
 	}
 }
