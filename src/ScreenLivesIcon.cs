@@ -34,9 +34,7 @@ internal class ScreenLivesIcon : BaseBehaviour
 			// With no level data, the icon shows full stars.
 			return LevelResult.Gold;
 		}
-		GameService instance = GameService.instance;
-		NewLevelManager levelManager = instance.levelManager;
-		MissionDescriptor missionDescriptor = levelManager.missionDescriptor;
+		MissionDescriptor missionDescriptor = GameService.instance.levelManager.missionDescriptor;
 		// 15 of 20 lives gives 0.75, which is then compared against the mission's gold and silver
 		// thresholds.
 		float livesShare = (float)currentLevelData.lives / (float)missionDescriptor.livesCount;
