@@ -473,19 +473,19 @@ internal class BonusController : BaseBehaviour
         Debug.Log("Slow started");
         ProfileService.instance.currentLevelData._isSlowOn = true;
         FreezeMagicDescriptor rmd = GameService.instance.shopDescriptorCollection.GetMagicDescriptor(BonusTypes.Freeze) as FreezeMagicDescriptor;
-        int proj = ProfileService.instance.purchasesData.GetBonusItem(BonusTypes.Freeze)._level;
+        int bonusLevel = ProfileService.instance.purchasesData.GetBonusItem(BonusTypes.Freeze)._level;
 
         // Uses the same duration for the visual effect, the slow countdown and each attacker's
         // slow.
-        PlayFireWorksEffect(rmd.time[proj]);
-        StartCoroutine(slowCountDown(rmd.time[proj]));
+        PlayFireWorksEffect(rmd.time[bonusLevel]);
+        StartCoroutine(slowCountDown(rmd.time[bonusLevel]));
 
         int attackerCount = GameService.instance.levelManager.waveManager.attackers.Count;
         // Only attackers present now are slowed; ones that spawn later are not.
         for(int i = attackerCount - 1; i >= 0; i--)
         {
             EnemyUnit eu = GameService.instance.levelManager.waveManager.attackers[i];
-            eu.Slow(null, rmd.slow_coefficient[proj], rmd.time[proj]);
+            eu.Slow(null, rmd.slow_coefficient[bonusLevel], rmd.time[bonusLevel]);
             eu.SetColor(eu.slowedColor);
         }
 
@@ -633,7 +633,7 @@ internal class BonusController : BaseBehaviour
         }
 
         ProfileService profileService = ProfileService.instance;
-        int proj = profileService.purchasesData.GetBonusItem(BonusTypes.Meteor)._level;
+        int bonusLevel = profileService.purchasesData.GetBonusItem(BonusTypes.Meteor)._level;
 
         NewLevelManager levelManager = services.levelManager;
         NewWaveManager waveManager = levelManager.waveManager;
@@ -645,21 +645,21 @@ internal class BonusController : BaseBehaviour
             // The hit area is the descriptor's radius, shaped by IsInElips with factor 0.7. Damage
             // is a fraction of max health, random between the two values when explosion_damage_max
             // is above 0.01.
-            if (Utils.IsInElips(vectorToEnemy, rmd.radius[proj], 0.7f))
+            if (Utils.IsInElips(vectorToEnemy, rmd.radius[bonusLevel], 0.7f))
             {
-                if (rmd.explosion_damage_max[proj] > 0.01f)
+                if (rmd.explosion_damage_max[bonusLevel] > 0.01f)
                 {
-                    enemy.GetDamage(enemy.MaxHealth * UnityEngine.Random.Range(rmd.explosion_damage[proj], rmd.explosion_damage_max[proj]));
+                    enemy.GetDamage(enemy.MaxHealth * UnityEngine.Random.Range(rmd.explosion_damage[bonusLevel], rmd.explosion_damage_max[bonusLevel]));
                 }
                 else
                 {
-                    enemy.GetDamage(enemy.MaxHealth * rmd.explosion_damage[proj]);
+                    enemy.GetDamage(enemy.MaxHealth * rmd.explosion_damage[bonusLevel]);
                 }
             }
         }
-        if (rmd.burning_area_damage[proj] > 0)
+        if (rmd.burning_area_damage[bonusLevel] > 0)
         {
-            StartCoroutine(BurningArea(worldPos, rmd.burning_area_damage[proj], rmd.burning_area_time[proj], rmd.radius[proj]));
+            StartCoroutine(BurningArea(worldPos, rmd.burning_area_damage[bonusLevel], rmd.burning_area_time[bonusLevel], rmd.radius[bonusLevel]));
         }
     }
 
