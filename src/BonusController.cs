@@ -705,7 +705,7 @@ internal class BonusController : BaseBehaviour
         Vector3 worldPos = services.screenUIController.uiCamera.ScreenToWorldPoint(position) + new Vector3(0, -2000, 0);
         worldPos.z = 0;
         BaseTower t = null;
-        float distance1 = float.MaxValue;
+        float nearestDistance = float.MaxValue;
         ZoomForCamera zfc = Camera.main.GetComponent<ZoomMechanicsSwitcher>().activeZoomMechanics;
         foreach (BaseTower tower in services.levelManager.towers)
         {
@@ -718,9 +718,9 @@ internal class BonusController : BaseBehaviour
                 // times the zoom factor; the nearest such tower wins.
                 float effectDiameter = tower.GetComponent<BoxCollider>().size.x * (float)Math.Sqrt(2f);
                 float dpiCoefficient = zfc.GetZoomCoef();
-                if (distance < effectDiameter * dpiCoefficient && distance < distance1)
+                if (distance < effectDiameter * dpiCoefficient && distance < nearestDistance)
                 {
-                    distance1 = distance;
+                    nearestDistance = distance;
                     t = tower;
                 }
             }
