@@ -119,14 +119,14 @@ internal class NewLevelManager : MonoBehaviour
                 Destroy(editablePath.gameObject);
             }
 
-            var ep2 = mapFromObjects.GetComponentsInChildren<TowerTargetPlace>();
-            foreach (var editablePath in ep2)
+            var places = mapFromObjects.GetComponentsInChildren<TowerTargetPlace>();
+            foreach (var place in places)
             {
                 // Places are moved under towerTargetsParent before Init runs.
-                editablePath.gameObject.transform.parent = towerTargetsParent;
-                editablePath.Init();
+                place.gameObject.transform.parent = towerTargetsParent;
+                place.Init();
 
-                towerPlaces.Add(editablePath);
+                towerPlaces.Add(place);
             }
 
             // A map prefab replaces both background sprites.
