@@ -107,8 +107,8 @@ internal class NewLevelManager : MonoBehaviour
 
         if (!string.IsNullOrEmpty(missionDescriptor.mapPrefabName))
         {
-            var ge = Resources.Load(missionDescriptor.mapPrefabName);
-            mapFromObjects = Instantiate(ge) as GameObject;
+            var mapPrefab = Resources.Load(missionDescriptor.mapPrefabName);
+            mapFromObjects = Instantiate(mapPrefab) as GameObject;
 
             // Paths from the map prefab are added to the mission's path list and their editor
             // objects removed.
