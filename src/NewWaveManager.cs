@@ -405,8 +405,8 @@ internal class NewWaveManager : MonoBehaviour
                             if(Vector3.Distance(pos, spline.pts[i]) < Vector3.Distance(conPos, spline.pts[i]))
                             conPos = pos;
                         }
-                        float gg = (spline.pts[i + 1].y - spline.pts[i].y) / (spline.pts[i + 1].x - spline.pts[i].x);
-                        angle = (float)(Math.Atan(gg) * 180 / Math.PI);
+                        float slope = (spline.pts[i + 1].y - spline.pts[i].y) / (spline.pts[i + 1].x - spline.pts[i].x);
+                        angle = (float)(Math.Atan(slope) * 180 / Math.PI);
                         if (spline.pts[i + 1].x > spline.pts[i].x)
                         {
                             angle += 180;
