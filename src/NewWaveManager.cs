@@ -335,7 +335,7 @@ internal class NewWaveManager : MonoBehaviour
     public List<PosAngle> GetCurrentAttackersPositions()
 
     {
-        List < PosAngle > types = new List<PosAngle>();
+        List < PosAngle > positions = new List<PosAngle>();
 
         Vector3 pos;
         pos = new Vector3();
@@ -421,24 +421,24 @@ internal class NewWaveManager : MonoBehaviour
             ret = new PosAngle();
             ret.pos = conPos;
             ret.angle = angle;
-            types.Add(ret);
+            positions.Add(ret);
         }
 
-		return types;
+		return positions;
     }
 
     public List<float> GetCurrentAttackersTimes()
 
     {
         
-        List < float > types = new List<float>();
-        types.Clear();
+        List < float > times = new List<float>();
+        times.Clear();
         foreach (SubWave sw in waves[currentWave].subWaves)
         {
-            types.Add(sw.startTime);
+            times.Add(sw.startTime);
         }
 
-        return types;
+        return times;
     }
 
     public void UpdateSorting()
