@@ -129,7 +129,7 @@ internal class AttackMarker : BaseBehaviour
                 // segment never gets here because it cannot strictly cross the bottom or top piece
                 // of the border.
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 // Atan only covers -90..90, which loses the direction of travel. Adding 180 for
                 // left-to-right and vertical segments makes the arrow tell the two directions apart.
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
@@ -146,7 +146,7 @@ internal class AttackMarker : BaseBehaviour
                 p = SegmentsIntersectionPoint(spline.pts[i], spline.pts[i + 1], tl_x, tl_);
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
@@ -161,7 +161,7 @@ internal class AttackMarker : BaseBehaviour
                 p = SegmentsIntersectionPoint(spline.pts[i], spline.pts[i + 1], tl_, tr_);
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
@@ -176,7 +176,7 @@ internal class AttackMarker : BaseBehaviour
                 p = SegmentsIntersectionPoint(spline.pts[i], spline.pts[i + 1], tr_, tr);
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
@@ -191,7 +191,7 @@ internal class AttackMarker : BaseBehaviour
                 p = SegmentsIntersectionPoint(spline.pts[i], spline.pts[i + 1], tr, tr_x);
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
@@ -206,7 +206,7 @@ internal class AttackMarker : BaseBehaviour
                 p = SegmentsIntersectionPoint(spline.pts[i], spline.pts[i + 1], bl, br);
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
@@ -221,7 +221,7 @@ internal class AttackMarker : BaseBehaviour
                 p = SegmentsIntersectionPoint(spline.pts[i], spline.pts[i + 1], tl, bl);
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
@@ -236,7 +236,7 @@ internal class AttackMarker : BaseBehaviour
                 p = SegmentsIntersectionPoint(spline.pts[i], spline.pts[i + 1], tr_x, br);
                 p.y += 2000;
                 float curve = (spline.pts[i + 1].y - spline.pts[i].y)/(spline.pts[i + 1].x - spline.pts[i].x);
-                float a = (float)Math.Atan(curve) * 180.0f / 3.1415927f;
+                float a = (float)Math.Atan(curve) * 180.0f / Mathf.PI;
                 if(spline.pts[i + 1].x >= spline.pts[i].x)
                     a += 180;
                     
