@@ -107,8 +107,8 @@ internal class NewLevelManager : MonoBehaviour
 
         if (!string.IsNullOrEmpty(missionDescriptor.mapPrefabName))
         {
-            var ge = Resources.Load(missionDescriptor.mapPrefabName);
-            mapFromObjects = Instantiate(ge) as GameObject;
+            var mapPrefab = Resources.Load(missionDescriptor.mapPrefabName);
+            mapFromObjects = Instantiate(mapPrefab) as GameObject;
 
             // Paths from the map prefab are added to the mission's path list and their editor
             // objects removed.
@@ -119,14 +119,14 @@ internal class NewLevelManager : MonoBehaviour
                 Destroy(editablePath.gameObject);
             }
 
-            var ep2 = mapFromObjects.GetComponentsInChildren<TowerTargetPlace>();
-            foreach (var editablePath in ep2)
+            var places = mapFromObjects.GetComponentsInChildren<TowerTargetPlace>();
+            foreach (var place in places)
             {
                 // Places are moved under towerTargetsParent before Init runs.
-                editablePath.gameObject.transform.parent = towerTargetsParent;
-                editablePath.Init();
+                place.gameObject.transform.parent = towerTargetsParent;
+                place.Init();
 
-                towerPlaces.Add(editablePath);
+                towerPlaces.Add(place);
             }
 
             // A map prefab replaces both background sprites.

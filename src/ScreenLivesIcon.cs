@@ -34,21 +34,19 @@ internal class ScreenLivesIcon : BaseBehaviour
 			// With no level data, the icon shows full stars.
 			return LevelResult.Gold;
 		}
-		GameService instance = GameService.instance;
-		NewLevelManager levelManager = instance.levelManager;
-		MissionDescriptor missionDescriptor = levelManager.missionDescriptor;
+		MissionDescriptor missionDescriptor = GameService.instance.levelManager.missionDescriptor;
 		// 15 of 20 lives gives 0.75, which is then compared against the mission's gold and silver
 		// thresholds.
-		float num = (float)currentLevelData.lives / (float)missionDescriptor.livesCount;
-		if (num >= missionDescriptor.goldMedalLivesCoefThresholt)
+		float livesShare = (float)currentLevelData.lives / (float)missionDescriptor.livesCount;
+		if (livesShare >= missionDescriptor.goldMedalLivesCoefThresholt)
 		{
 			result = LevelResult.Gold;
 		}
-		else if (num >= missionDescriptor.silverMedalLivesCoefThresholt)
+		else if (livesShare >= missionDescriptor.silverMedalLivesCoefThresholt)
 		{
 			result = LevelResult.Silver;
 		}
-		else if (num > 0.001f)
+		else if (livesShare > 0.001f)
 		{
 			result = LevelResult.Bronze;
 		}
@@ -58,20 +56,20 @@ internal class ScreenLivesIcon : BaseBehaviour
 	private void UpdateStarsCount()
 	{
 		LevelResult currentMedal = this.GetCurrentMedal();
-		bool flag = currentMedal == LevelResult.Gold;
-		bool flag2 = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver;
-		bool flag3 = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver || currentMedal == LevelResult.Bronze;
-		if (this.thirdStar.activeSelf != flag)
+		bool showThirdStar = currentMedal == LevelResult.Gold;
+		bool showSecondStar = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver;
+		bool showFirstStar = currentMedal == LevelResult.Gold || currentMedal == LevelResult.Silver || currentMedal == LevelResult.Bronze;
+		if (this.thirdStar.activeSelf != showThirdStar)
 		{
-			this.thirdStar.SetActive(flag);
+			this.thirdStar.SetActive(showThirdStar);
 		}
-		if (this.secondStar.activeSelf != flag2)
+		if (this.secondStar.activeSelf != showSecondStar)
 		{
-			this.secondStar.SetActive(flag2);
+			this.secondStar.SetActive(showSecondStar);
 		}
-		if (this.firstStar.activeSelf != flag3)
+		if (this.firstStar.activeSelf != showFirstStar)
 		{
-			this.firstStar.SetActive(flag3);
+			this.firstStar.SetActive(showFirstStar);
 		}
 	}
 
@@ -87,20 +85,18 @@ internal class ScreenLivesIcon : BaseBehaviour
 	public void Emersion()
 	{
 		base.gameObject.layer = LayerMask.NameToLayer("BaseHeartsOwnCamera");
-		foreach (object obj in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			Transform transform = (Transform)obj;
-			transform.gameObject.layer = LayerMask.NameToLayer("BaseHeartsOwnCamera");
+			child.gameObject.layer = LayerMask.NameToLayer("BaseHeartsOwnCamera");
 		}
 	}
 
 	public void Immersion()
 	{
 		base.gameObject.layer = LayerMask.NameToLayer("GUI");
-		foreach (object obj in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			Transform transform = (Transform)obj;
-			transform.gameObject.layer = LayerMask.NameToLayer("GUI");
+			child.gameObject.layer = LayerMask.NameToLayer("GUI");
 		}
 	}
 }
