@@ -104,7 +104,7 @@ internal class EnemyUnitsParser
 																		// Only cannon elements count, each adding one
 																		// descriptor in file order. A unit with no cannons
 																		// keeps an empty list.
-																		if (cannonNode.NodeType != XmlNodeType.Comment && !(cannonNode.Name != "cannon")) {
+																		if (cannonNode.NodeType != XmlNodeType.Comment && cannonNode.Name == "cannon") {
 																				EnemyCannonDescriptor enemyCannonDescriptor = new EnemyCannonDescriptor();
 																				foreach (XmlAttribute attribute in cannonNode.Attributes) {
 																						string attributeName = attribute.Name;

@@ -30,7 +30,7 @@ internal class WalkerUnit : EnemyUnit
 				if (partsEffect != null)
 						partsEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 				GameObject explosionEffect = effectManager.PlayEffect("exploding_soldier");
-				if (!(explosionEffect != null))
+				if (explosionEffect == null)
 						return;
 				explosionEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 		}
@@ -43,7 +43,7 @@ internal class WalkerUnit : EnemyUnit
 		protected override void HitEffect()
 		{
 				GameObject hitEffect = GameService.instance.effectManager.PlayEffect("hit_soldier");
-				if (!(hitEffect != null))
+				if (hitEffect == null)
 						return;
 				hitEffect.transform.position = this.cachedTransform.position + this._effectOffset;
 		}
