@@ -12,7 +12,7 @@ using System.Runtime.Serialization;
 public class AppearWingsTutorial : BaseTutorial 
 {
 	/// <summary>
-	/// 0 waits for the ninth enemy, 1 is the intro tooltip, and 2 points at the chosen place. When
+	/// 0 waits for a wings enemy, 1 is the intro tooltip, and 2 points at the chosen place. When
 	/// that place already holds a tower, the tower-menu step (3) comes first, so each later check
 	/// expects one step more. 100500 after completion matches no check.
 	/// </summary>
@@ -195,11 +195,11 @@ public class AppearWingsTutorial : BaseTutorial
 
 	private void NewEnemyAppearHandler(object _object)
 	{
-		// The payload must be a boxed int; any other type throws InvalidCastException here.
-		int enemyNumber = (int)_object;
+		// The payload must be a boxed EnemyType; any other type throws InvalidCastException here.
+		EnemyType enemyType = (EnemyType)_object;
 		
-		// The step 0 check makes only the first ninth enemy start the tutorial.
-		if (step == 0 && enemyNumber == 9)
+		// The step 0 check makes only the first wings enemy start the tutorial.
+		if (step == 0 && enemyType == EnemyType.wings)
 		{
 			is7thLevel = ProfileService.instance.currentLevelData.MissionName == "mission_07";
 			
