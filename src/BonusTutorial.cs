@@ -61,10 +61,10 @@ public class BonusTutorial : BaseTutorial
 	{
 		base.StartTutorial();
 
-		GameObject tooltip = GameObject.Instantiate(Resources.Load("ui.tooltip")) as GameObject;
-		tooltip.GetComponent<Tooltip>().Open(360f, Tooltip.ArrowPos.Right, Tooltip.TextType.BonusesText, new Vector3(250f, 2050f));
+		GameObject bonusTooltip = GameObject.Instantiate(Resources.Load("ui.tooltip")) as GameObject;
+		bonusTooltip.GetComponent<Tooltip>().Open(360f, Tooltip.ArrowPos.Right, Tooltip.TextType.BonusesText, new Vector3(250f, 2050f));
 		// The tooltip reaches this tutorial only through this field.
-		tooltip.GetComponent<Tooltip>().tutorial = this;
+		bonusTooltip.GetComponent<Tooltip>().tutorial = this;
 
 		border = GameObject.Instantiate(Resources.Load("ui.bonus.border")) as GameObject;
 		border.transform.position = GameService.instance.screenUIController.bonusController.cachedTransform.position;
