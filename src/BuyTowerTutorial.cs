@@ -49,14 +49,14 @@ public class BuyTowerTutorial : BaseTutorial
 
     public void Step1(object param)
     {
-        Vector3 position1 = GameService.instance.screenUIController.purchasePanel.riflemanButton.transform.position;
+        Vector3 position = GameService.instance.screenUIController.purchasePanel.riflemanButton.transform.position;
         // Input stays blocked except around the rifleman button (scale 1.3, offset -13, -9) until
         // Step3 lifts the block.
         BlockGameExcepting(GameService.instance.screenUIController.purchasePanel.riflemanButton.transform, 1.3f, new Vector3(-13, -9, 0));
 
         Debug.Log("Step1");
         tooltip = Instantiate(Resources.Load("ui.tooltip")) as GameObject;
-        tooltip.GetComponent<Tooltip>().Open(360, Tooltip.ArrowPos.Right, Tooltip.TextType.BuyTower1, position1, this);
+        tooltip.GetComponent<Tooltip>().Open(360, Tooltip.ArrowPos.Right, Tooltip.TextType.BuyTower1, position, this);
         // Parented to the button so the tooltip follows it. The local offset (-360, -40) keeps it
         // beside the button, with its arrow pointing right.
         tooltip.transform.parent = GameService.instance.screenUIController.purchasePanel.riflemanButton.transform;
@@ -67,8 +67,8 @@ public class BuyTowerTutorial : BaseTutorial
     {
         Debug.Log("Step2");
         tooltip = Instantiate(Resources.Load("ui.tooltip")) as GameObject;
-        Vector3 position1 = GameService.instance.screenUIController.purchasePanel.riflemanButton.transform.position;
-        tooltip.GetComponent<Tooltip>().Open(360, Tooltip.ArrowPos.Right, Tooltip.TextType.BuyTower2, position1, this);
+        Vector3 position = GameService.instance.screenUIController.purchasePanel.riflemanButton.transform.position;
+        tooltip.GetComponent<Tooltip>().Open(360, Tooltip.ArrowPos.Right, Tooltip.TextType.BuyTower2, position, this);
         tooltip.transform.parent = GameService.instance.screenUIController.purchasePanel.riflemanButton.transform;
         tooltip.transform.localPosition = new Vector3(-360, -40);
     }
@@ -80,8 +80,8 @@ public class BuyTowerTutorial : BaseTutorial
 
         Debug.Log("Step3");
         tooltip = Instantiate(Resources.Load("ui.tooltip")) as GameObject;
-        Vector3 position1 = GameService.instance.screenUIController.transform.position;
-        tooltip.GetComponent<Tooltip>().Open(360, Tooltip.ArrowPos.None, Tooltip.TextType.BuyTower3, position1, this);
+        Vector3 position = GameService.instance.screenUIController.transform.position;
+        tooltip.GetComponent<Tooltip>().Open(360, Tooltip.ArrowPos.None, Tooltip.TextType.BuyTower3, position, this);
         tooltipIndex = 4;
     }
 
@@ -97,14 +97,14 @@ public class BuyTowerTutorial : BaseTutorial
     protected override void StartTutorial()
     {
         base.StartTutorial();
-        Vector3 position1 = new Vector3(272, -40, 0);
+        Vector3 position = new Vector3(272, -40, 0);
         // Blocks everything except the spot at (272, 1962). The tooltip tracks the map through
         // ZoomUIAdapter.mapPosition.
         BlockGameExcepting(new Vector3(272, 1962, 0), 1f, true);
         tooltip = Instantiate(Resources.Load("ui.new_tooltip")) as GameObject;
         tooltip.GetComponent<NewTooltip>().arrowOffset = NewTooltip.TOWER_OFFSET;
-        tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.BottomRight, Tooltip.TextType.BuyTower, position1, this);
-        tooltip.GetComponent<ZoomUIAdapter>().mapPosition = position1;
+        tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.BottomRight, Tooltip.TextType.BuyTower, position, this);
+        tooltip.GetComponent<ZoomUIAdapter>().mapPosition = position;
 
     }
 
