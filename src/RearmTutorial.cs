@@ -78,10 +78,10 @@ public class RearmTutorial : BaseTutorial
         {
             tower.Light();
             tooltip = Instantiate(Resources.Load("ui.new_tooltip")) as GameObject;
-            Vector3 position1 = tower.cachedTransform.position;
+            Vector3 position = tower.cachedTransform.position;
             tooltip.GetComponent<NewTooltip>().arrowOffset = NewTooltip.BUTTON_OFFSET * 1.3f;
-            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.TopRight, Tooltip.TextType.Rearm1, position1, this);
-            tooltip.GetComponent<ZoomUIAdapter>().mapPosition = position1;
+            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.TopRight, Tooltip.TextType.Rearm1, position, this);
+            tooltip.GetComponent<ZoomUIAdapter>().mapPosition = position;
             step = 1;
         }
        
@@ -99,8 +99,8 @@ public class RearmTutorial : BaseTutorial
             (towerWindow.mainWindowScript as TowerMenu).LightRepair();
             tooltip = Instantiate(Resources.Load("ui.new_tooltip")) as GameObject;
             tooltip.GetComponent<NewTooltip>().arrowOffset = NewTooltip.BUTTON_OFFSET * 1.6f;
-            Vector3 position1 = (towerWindow.mainWindowScript as TowerMenu).sellButton.transform.position;
-            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.Right, Tooltip.TextType.Rearm2, position1);
+            Vector3 position = (towerWindow.mainWindowScript as TowerMenu).sellButton.transform.position;
+            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.Right, Tooltip.TextType.Rearm2, position);
             tooltip.GetComponent<ZoomUIAdapter>().targetTransform = (towerWindow.mainWindowScript as TowerMenu).sellButton.transform;
             tooltip.GetComponent<ZoomUIAdapter>().offset = new Vector3(-15, 0);
             step = 2;
@@ -117,8 +117,8 @@ public class RearmTutorial : BaseTutorial
             Debug.Log("Step1");
             tooltip = Instantiate(Resources.Load("ui.new_tooltip")) as GameObject;
             tooltip.GetComponent<NewTooltip>().arrowOffset = NewTooltip.BUTTON_OFFSET * 1.6f;
-            Vector3 position1 = GameService.instance.screenUIController.purchasePanel.flamethrowerButton.transform.position;
-            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.Right, Tooltip.TextType.Rearm3, position1);
+            Vector3 position = GameService.instance.screenUIController.purchasePanel.flamethrowerButton.transform.position;
+            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.Right, Tooltip.TextType.Rearm3, position);
 
             tooltip.GetComponent<ZoomUIAdapter>().targetTransform = GameService.instance.screenUIController.purchasePanel.flamethrowerButton.transform;
             tooltip.GetComponent<ZoomUIAdapter>().offset = new Vector3(-15, -10);
@@ -136,9 +136,9 @@ public class RearmTutorial : BaseTutorial
             Debug.Log("Step2");
             tooltip = Instantiate(Resources.Load("ui.new_tooltip")) as GameObject;
             tooltip.GetComponent<NewTooltip>().arrowOffset = NewTooltip.BUTTON_OFFSET * 1.6f;
-            Vector3 position1 = GameService.instance.screenUIController.purchasePanel.flamethrowerButton.transform.position;
+            Vector3 position = GameService.instance.screenUIController.purchasePanel.flamethrowerButton.transform.position;
             // Reuses the BuyTower2 text at the flamethrower button.
-            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.Right, Tooltip.TextType.BuyTower2, position1);
+            tooltip.GetComponent<NewTooltip>().Open(Tooltip.ArrowPos.Right, Tooltip.TextType.BuyTower2, position);
             tooltip.GetComponent<ZoomUIAdapter>().targetTransform = GameService.instance.screenUIController.purchasePanel.flamethrowerButton.transform;
             tooltip.GetComponent<ZoomUIAdapter>().offset = new Vector3(-15, 0);
             step = 4;
