@@ -36,7 +36,7 @@ public class MassHealTutorial : BaseTutorial
         foreach(var place in GameService.instance.levelManager.towerPlaces){
             // Compared as floats. With MaxHealth 100 the threshold is 75, so health 74 counts and
             // 75 does not.
-            if(place.Tower!= null && (float)place.Tower.health< ((float)place.Tower.MaxHealth * 0.75f)){
+            if(place.Tower!= null && place.Tower.health< (place.Tower.MaxHealth * 0.75f)){
                 towersWithLowHealth++;
             }
         }
