@@ -19,11 +19,11 @@ public class ButtonSound : MonoBehaviour
         if (auSource != null)
             auSource.enabled = false;
 
-        tk2dButton ttd2btn = gameObject.GetComponent<tk2dButton>();
-        if (ttd2btn)
+        tk2dButton button = gameObject.GetComponent<tk2dButton>();
+        if (button)
         {
-            ttd2btn.ButtonDownEvent += ButtonDown;
-            ttd2btn.ButtonUpEvent += ButtonUp;
+            button.ButtonDownEvent += ButtonDown;
+            button.ButtonUpEvent += ButtonUp;
         }
     }
 
