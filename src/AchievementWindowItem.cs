@@ -21,8 +21,8 @@ public class AchievementWindowItem : MonoBehaviour
         bool completed = achievement.Completed;
 
         // The icon is copied from the tk2dSprite on the achievement itself.
-        tk2dSprite sprite1 = achievement.GetComponentInChildren<tk2dSprite>();
-        sprite.SetSprite(sprite1.Collection, sprite1.spriteId);
+        tk2dSprite achievementSprite = achievement.GetComponentInChildren<tk2dSprite>();
+        sprite.SetSprite(achievementSprite.Collection, achievementSprite.spriteId);
         // Grey until the achievement is completed.
         Utils.SetGrayscale(sprite.renderer, !completed, true, "tk2d/BlendVertexColor");
         title.text = achievement.Title;
