@@ -11,7 +11,7 @@ class BankController : MainWindowScript
 {
     public List<BankButton> buttons;
 
-    private bool coroutinesAdded = false;
+    private bool handlersAdded = false;
 
     public CounterLabel goldLabel;
 
@@ -110,23 +110,23 @@ class BankController : MainWindowScript
         // The flag keeps the handlers from being added twice on repeated open events and removed
         // when never added.
         if (isOpened 
-            && !this.coroutinesAdded)
+            && !this.handlersAdded)
         {
             Debug.Log("+ event");
             CommonEvents.StarsMoneyChanged += OnCurrency;
             CommonEvents.GoldMoneyChanged += OnCurrency;
             CommonEvents.GameMoneyChanged += OnCurrency;
-            this.coroutinesAdded = true;
+            this.handlersAdded = true;
         }
 
         if (!isOpened
-            && this.coroutinesAdded)
+            && this.handlersAdded)
         {
             Debug.Log("- event");
             CommonEvents.StarsMoneyChanged -= OnCurrency;
             CommonEvents.GoldMoneyChanged -= OnCurrency;
             CommonEvents.GameMoneyChanged -= OnCurrency;
-            this.coroutinesAdded = false;
+            this.handlersAdded = false;
         }
     }
 
