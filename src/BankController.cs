@@ -134,7 +134,7 @@ class BankController : MainWindowScript
     /// One handler serves all three currency events; the value passed in is ignored and every label
     /// is refreshed.
     /// </summary>
-    private void OnCurrency(int currentStars)
+    private void OnCurrency(int amount)
     {
         this.UpdateLabels();
     }
