@@ -32,7 +32,7 @@ internal class ShopCastleElement : ShopBuyElement
         CastleItem nextCastleItem = ProfileService.instance.purchasesData.GetNextCastleItem(this.upgradeType);
         CastleDescriptor descriptor = nextCastleItem.GetDescriptor();
         tk2dSprite component = this.GetComponent<tk2dSprite>();
-        if ((UnityEngine.Object)this.level != (UnityEngine.Object)null)
+        if (this.level != null)
         {
             if (nextCastleItem.bought)
             {
