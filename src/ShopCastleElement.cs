@@ -31,20 +31,20 @@ internal class ShopCastleElement : ShopBuyElement
             this.InitSpriteNames();
         CastleItem nextCastleItem = ProfileService.instance.purchasesData.GetNextCastleItem(this.upgradeType);
         CastleDescriptor descriptor = nextCastleItem.GetDescriptor();
-        tk2dSprite component = this.GetComponent<tk2dSprite>();
+        tk2dSprite backSprite = this.GetComponent<tk2dSprite>();
         if (this.level != null)
         {
             if (nextCastleItem.bought)
             {
                 this.level.text = "5/5";
-                component.SetSprite(this.backName[3]);
+                backSprite.SetSprite(this.backName[3]);
             }
             else
             {
                 // Shows levels already owned: a next item at level 3 reads "2/5" and uses
                 // backName[2].
                 this.level.text = ((int)descriptor.level - 1).ToString() + "/5";
-                component.SetSprite(this.backName[(int)descriptor.level - 1]);
+                backSprite.SetSprite(this.backName[(int)descriptor.level - 1]);
             }
         }
         if (this.EnableThis())
