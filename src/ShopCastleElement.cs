@@ -61,7 +61,7 @@ internal class ShopCastleElement : ShopBuyElement
             element.Init();
         // Reselects this entry after every entry in the tab is refreshed.
         this.Click();
-        UnityEngine.GameObject gameObject = GameService.instance.effectManager.PlayEffect("shop_stars_effect");
+        GameObject particle = GameService.instance.effectManager.PlayEffect("shop_stars_effect");
         
     }
 
