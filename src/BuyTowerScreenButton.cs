@@ -254,14 +254,14 @@ internal class BuyTowerScreenButton : BaseBehaviour
 				return;
 			}
 			TowerDescriptionPanel.SetActive(false);
-			BaseTower component = go.GetComponent<BaseTower>();
-			component.radius.gameObject.SetActive(false);
+			BaseTower tower = go.GetComponent<BaseTower>();
+			tower.radius.gameObject.SetActive(false);
 			this.SetLayer(go.GetComponent<BaseTower>().transform, 0);
-			component.cachedTransform.position = place.cachedTransform.position;
-			Vector3 center = (component.cachedCollider as BoxCollider).center;
+			tower.cachedTransform.position = place.cachedTransform.position;
+			Vector3 center = (tower.cachedCollider as BoxCollider).center;
 			center.y = 15f;
-			(component.cachedCollider as BoxCollider).center = center;
-			(component.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
+			(tower.cachedCollider as BoxCollider).center = center;
+			(tower.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
 			// Only a live tower counts as a rebuild; a dead one only reduces the destroyedTowers
 			// count.
 			bool isRebuild = place.Tower != null && place.Tower.state == TowerStates.Live;
@@ -279,8 +279,8 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			}
 			// The old tower is destroyed and place.Tower cleared before Set, so that Set sees an
 			// empty place.
-			component.Set(place, false);
-			component.reachedExperience = num2;
+			tower.Set(place, false);
+			tower.reachedExperience = num2;
 			sprite.SetSprite(enableName);
 			if (SingletonMonoBehaviour<BuildVersions>.Instance.IsDebug)
 			{
@@ -295,11 +295,11 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			EventDispatcher.instance.FireEvent(EventTypes.BuyTowerButtonConfirmPressed, towerType);
 			MouseDispatcher.instance.onMouseDown -= MissclickHandler;
 			place.CloseMenu();
-			CommonEvents.TowerBuy.Invoke(component, isRebuild);
+			CommonEvents.TowerBuy.Invoke(tower, isRebuild);
 			// A tower built during pause starts with its animation paused.
 			if (GameService.instance.mode == GameModes.Pause)
 			{
-				component.animation.GetComponent<tk2dSpriteAnimator>().Paused = true;
+				tower.animation.GetComponent<tk2dSpriteAnimator>().Paused = true;
 			}
 		}
 	}
@@ -340,14 +340,14 @@ internal class BuyTowerScreenButton : BaseBehaviour
 	private void PlaceTower()
 	{
 		TowerDescriptionPanel.SetActive(false);
-		BaseTower component = go.GetComponent<BaseTower>();
-		component.radius.gameObject.SetActive(false);
+		BaseTower tower = go.GetComponent<BaseTower>();
+		tower.radius.gameObject.SetActive(false);
 		this.SetLayer(go.GetComponent<BaseTower>().transform, 0);
-		component.cachedTransform.position = place.cachedTransform.position;
-		Vector3 center = (component.cachedCollider as BoxCollider).center;
+		tower.cachedTransform.position = place.cachedTransform.position;
+		Vector3 center = (tower.cachedCollider as BoxCollider).center;
 		center.y = 15f;
-		(component.cachedCollider as BoxCollider).center = center;
-		(component.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
+		(tower.cachedCollider as BoxCollider).center = center;
+		(tower.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
 		bool isRebuild = place.Tower != null && place.Tower.state == TowerStates.Live;
 		if (place.Tower != null && place.Tower.state == TowerStates.Died)
 		{
@@ -360,13 +360,13 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			UnityEngine.Object.Destroy(place.Tower.gameObject);
 			place.Tower = null;
 		}
-		component.Set(place, false);
-		component.reachedExperience = num;
+		tower.Set(place, false);
+		tower.reachedExperience = num;
 		sprite.SetSprite(enableName);
 		EventDispatcher.instance.FireEvent(EventTypes.BuyTowerButtonConfirmPressed, towerType);
 		MouseDispatcher.instance.onMouseDown -= MissclickHandler;
 		place.CloseMenu();
-		CommonEvents.TowerBuy.Invoke(component, isRebuild);
+		CommonEvents.TowerBuy.Invoke(tower, isRebuild);
 	}
 
 	/// <summary>
