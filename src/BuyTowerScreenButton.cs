@@ -269,18 +269,18 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			{
 				ProfileService.instance.currentLevelData.destroyedTowers--;
 			}
-			float num2 = 0f;
+			float inheritedExperience = 0f;
 			if (isRebuild)
 			{
 				// The new tower inherits the larger experience of the tower it replaces.
-				num2 = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
+				inheritedExperience = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
 				UnityEngine.Object.Destroy(place.Tower.gameObject);
 				place.Tower = null;
 			}
 			// The old tower is destroyed and place.Tower cleared before Set, so that Set sees an
 			// empty place.
 			tower.Set(place, false);
-			tower.reachedExperience = num2;
+			tower.reachedExperience = inheritedExperience;
 			sprite.SetSprite(enableName);
 			if (SingletonMonoBehaviour<BuildVersions>.Instance.IsDebug)
 			{
@@ -353,15 +353,15 @@ internal class BuyTowerScreenButton : BaseBehaviour
 		{
 			ProfileService.instance.currentLevelData.destroyedTowers--;
 		}
-		float num = 0f;
+		float inheritedExperience = 0f;
 		if (isRebuild)
 		{
-			num = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
+			inheritedExperience = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
 			UnityEngine.Object.Destroy(place.Tower.gameObject);
 			place.Tower = null;
 		}
 		tower.Set(place, false);
-		tower.reachedExperience = num;
+		tower.reachedExperience = inheritedExperience;
 		sprite.SetSprite(enableName);
 		EventDispatcher.instance.FireEvent(EventTypes.BuyTowerButtonConfirmPressed, towerType);
 		MouseDispatcher.instance.onMouseDown -= MissclickHandler;
