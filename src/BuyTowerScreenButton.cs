@@ -254,14 +254,14 @@ internal class BuyTowerScreenButton : BaseBehaviour
 				return;
 			}
 			TowerDescriptionPanel.SetActive(false);
-			BaseTower component = go.GetComponent<BaseTower>();
-			component.radius.gameObject.SetActive(false);
+			BaseTower tower = go.GetComponent<BaseTower>();
+			tower.radius.gameObject.SetActive(false);
 			this.SetLayer(go.GetComponent<BaseTower>().transform, 0);
-			component.cachedTransform.position = place.cachedTransform.position;
-			Vector3 center = (component.cachedCollider as BoxCollider).center;
+			tower.cachedTransform.position = place.cachedTransform.position;
+			Vector3 center = (tower.cachedCollider as BoxCollider).center;
 			center.y = 15f;
-			(component.cachedCollider as BoxCollider).center = center;
-			(component.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
+			(tower.cachedCollider as BoxCollider).center = center;
+			(tower.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
 			// Only a live tower counts as a rebuild; a dead one only reduces the destroyedTowers
 			// count.
 			bool isRebuild = place.Tower != null && place.Tower.state == TowerStates.Live;
@@ -269,18 +269,18 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			{
 				ProfileService.instance.currentLevelData.destroyedTowers--;
 			}
-			float num2 = 0f;
+			float inheritedExperience = 0f;
 			if (isRebuild)
 			{
 				// The new tower inherits the larger experience of the tower it replaces.
-				num2 = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
+				inheritedExperience = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
 				UnityEngine.Object.Destroy(place.Tower.gameObject);
 				place.Tower = null;
 			}
 			// The old tower is destroyed and place.Tower cleared before Set, so that Set sees an
 			// empty place.
-			component.Set(place, false);
-			component.reachedExperience = num2;
+			tower.Set(place, false);
+			tower.reachedExperience = inheritedExperience;
 			sprite.SetSprite(enableName);
 			if (SingletonMonoBehaviour<BuildVersions>.Instance.IsDebug)
 			{
@@ -295,11 +295,11 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			EventDispatcher.instance.FireEvent(EventTypes.BuyTowerButtonConfirmPressed, towerType);
 			MouseDispatcher.instance.onMouseDown -= MissclickHandler;
 			place.CloseMenu();
-			CommonEvents.TowerBuy.Invoke(component, isRebuild);
+			CommonEvents.TowerBuy.Invoke(tower, isRebuild);
 			// A tower built during pause starts with its animation paused.
 			if (GameService.instance.mode == GameModes.Pause)
 			{
-				component.animation.GetComponent<tk2dSpriteAnimator>().Paused = true;
+				tower.animation.GetComponent<tk2dSpriteAnimator>().Paused = true;
 			}
 		}
 	}
@@ -340,33 +340,33 @@ internal class BuyTowerScreenButton : BaseBehaviour
 	private void PlaceTower()
 	{
 		TowerDescriptionPanel.SetActive(false);
-		BaseTower component = go.GetComponent<BaseTower>();
-		component.radius.gameObject.SetActive(false);
+		BaseTower tower = go.GetComponent<BaseTower>();
+		tower.radius.gameObject.SetActive(false);
 		this.SetLayer(go.GetComponent<BaseTower>().transform, 0);
-		component.cachedTransform.position = place.cachedTransform.position;
-		Vector3 center = (component.cachedCollider as BoxCollider).center;
+		tower.cachedTransform.position = place.cachedTransform.position;
+		Vector3 center = (tower.cachedCollider as BoxCollider).center;
 		center.y = 15f;
-		(component.cachedCollider as BoxCollider).center = center;
-		(component.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
+		(tower.cachedCollider as BoxCollider).center = center;
+		(tower.cachedCollider as BoxCollider).size = new Vector3(80f, 80f, 1f);
 		bool isRebuild = place.Tower != null && place.Tower.state == TowerStates.Live;
 		if (place.Tower != null && place.Tower.state == TowerStates.Died)
 		{
 			ProfileService.instance.currentLevelData.destroyedTowers--;
 		}
-		float num = 0f;
+		float inheritedExperience = 0f;
 		if (isRebuild)
 		{
-			num = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
+			inheritedExperience = Mathf.Max(place.Tower.reachedExperience, place.Tower.experience);
 			UnityEngine.Object.Destroy(place.Tower.gameObject);
 			place.Tower = null;
 		}
-		component.Set(place, false);
-		component.reachedExperience = num;
+		tower.Set(place, false);
+		tower.reachedExperience = inheritedExperience;
 		sprite.SetSprite(enableName);
 		EventDispatcher.instance.FireEvent(EventTypes.BuyTowerButtonConfirmPressed, towerType);
 		MouseDispatcher.instance.onMouseDown -= MissclickHandler;
 		place.CloseMenu();
-		CommonEvents.TowerBuy.Invoke(component, isRebuild);
+		CommonEvents.TowerBuy.Invoke(tower, isRebuild);
 	}
 
 	/// <summary>
