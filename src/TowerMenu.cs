@@ -160,11 +160,11 @@ class TowerMenu : MainWindowScript
 		}
 		// The missing share of health times the full price, rounded up. The sell price below is
 		// rounded down.
-		float value = (Tower.MaxHealth - Tower.health) / Tower.MaxHealth * Tower.descriptor.fullGamePrice * UpgradeDescriptor.repairCoef;
-		_repairPriceInt = (int)Math.Ceiling((double)value);
+		float exactRepairPrice = (Tower.MaxHealth - Tower.health) / Tower.MaxHealth * Tower.descriptor.fullGamePrice * UpgradeDescriptor.repairCoef;
+		_repairPriceInt = (int)Math.Ceiling((double)exactRepairPrice);
 		repairPrice.text = _repairPriceInt.ToString();
-		float value2 = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.MaxHealth;
-		_sellPriceInt = (int)Math.Floor((double)value2);
+		float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.MaxHealth;
+		_sellPriceInt = (int)Math.Floor((double)exactSellPrice);
 		sellPrice.text = _sellPriceInt.ToString();
 		updateButtons[0].Hide();
 		updateButtons[1].Hide();
@@ -172,7 +172,7 @@ class TowerMenu : MainWindowScript
 		// button, filled in order.
 		if (Tower.experience >= (float)Tower.descriptor.experience && Tower.descriptor.next != null && Tower.descriptor.next.Count != 0)
 		{
-			int num = 0;
+			int shownButtons = 0;
 			for (int i = 0; i < Tower.descriptor.next.Count; i++)
 			{
 				UpgradeDescriptor upgradeDescriptor = Tower.descriptor.next[i];
@@ -181,10 +181,10 @@ class TowerMenu : MainWindowScript
 				{
                     // The label includes the current repair price. With gamePrice 150, coef 1.2
                     // and repair 10, it shows 125 + 10 = 135.
-                    updateButtons[num++].Init(upgradeDescriptor, string.Empty + upgradeDescriptor.ingameSpriteIndex, ((int)((float)upgradeDescriptor.gamePrice / coef) + _repairPriceInt).ToString());
+                    updateButtons[shownButtons++].Init(upgradeDescriptor, string.Empty + upgradeDescriptor.ingameSpriteIndex, ((int)((float)upgradeDescriptor.gamePrice / coef) + _repairPriceInt).ToString());
 				}
 			}
-            updateButtons[0].cachedTransform.localPosition = num == 2 ? twoUpButtonPos : oneUpButtonPos;
+            updateButtons[0].cachedTransform.localPosition = shownButtons == 2 ? twoUpButtonPos : oneUpButtonPos;
 		}
 	}
 
@@ -250,8 +250,8 @@ class TowerMenu : MainWindowScript
     public void SellButtonClick()
     {
         MouseDispatcher.instance.StartWaitForInputRelease();
-        float value = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.descriptor.health;
-        int num = (int)Math.Floor((double)value);
+        float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.descriptor.health;
+        int roundedSellPrice = (int)Math.Floor((double)exactSellPrice);
         Debug.Log("Sell button click");
         Tower.thisPlace.OpenBuyTowerMenu();
         Tower.CloseMenu();
