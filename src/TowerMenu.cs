@@ -225,14 +225,14 @@ class TowerMenu : MainWindowScript
 
     void UpdateMoneyHandler(int current)
     {
-        bool flag = current > 0 && Tower.health < Tower.MaxHealth;
+        bool canRepair = current > 0 && Tower.health < Tower.MaxHealth;
         if (repairSprite != null)
         {
-            repairSprite.SetSprite(flag ? EnableRepairSprite : DisableRepairSprite);
+            repairSprite.SetSprite(canRepair ? EnableRepairSprite : DisableRepairSprite);
         }
         if (repairSprite != null && repairSprite.collider != null)
         {
-            repairSprite.collider.enabled = flag;
+            repairSprite.collider.enabled = canRepair;
         }
     }
 
@@ -275,19 +275,19 @@ class TowerMenu : MainWindowScript
         CurrentLevelData currentLevelData = ProfileService.instance.currentLevelData;
         UpgradeDescriptor descriptor = Tower.descriptor;
         // Inverts the repair-price formula to get the HP bought by the rounded-up price.
-        float num = (float)Tower.MaxHealth * (float)_repairPriceInt / ((float)descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
+        float repairHp = (float)Tower.MaxHealth * (float)_repairPriceInt / ((float)descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
         // Strictly greater, so money equal to the price takes the partial branch. That branch
         // repairs fully at ratio 1, sets money to 0 and keeps the menu open.
         if (currentLevelData.money > _repairPriceInt) {
             currentLevelData.money -= _repairPriceInt;
-            Tower.Repair(num);
+            Tower.Repair(repairHp);
             GameService.instance.soundManager.PlaySound("repair_tower");
             Tower.CloseMenu();
         } else if (currentLevelData.money > 0) {
             // A partial repair scales with the money available. For example, 30 money against a
             // price of 60 restores half the HP.
-            float coef = (float)currentLevelData.money / (float)_repairPriceInt;
-            float hp = num * coef;
+            float moneyRatio = (float)currentLevelData.money / (float)_repairPriceInt;
+            float hp = repairHp * moneyRatio;
             Tower.Repair(hp);
             currentLevelData.money = 0;
             GameService.instance.soundManager.PlaySound("repair_tower");
