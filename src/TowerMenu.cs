@@ -309,9 +309,9 @@ class TowerMenu : MainWindowScript
 	{
 		MouseDispatcher.instance.StartWaitForInputRelease();
         // Same price as shown on the button label.
-        int num = (int)((float)updateButtons[button].descriptor.gamePrice / coef) + _repairPriceInt;
-        if (ProfileService.instance.currentLevelData.money >= num){
-            ProfileService.instance.currentLevelData.money -= num;
+        int price = (int)((float)updateButtons[button].descriptor.gamePrice / coef) + _repairPriceInt;
+        if (ProfileService.instance.currentLevelData.money >= price){
+            ProfileService.instance.currentLevelData.money -= price;
             // Instantiated objects carry a "(Clone)" suffix. A different sprite name means the
             // upgrade is another prefab, so the tower object is replaced.
             if (Tower.name.Replace("(Clone)", string.Empty) != updateButtons[button].descriptor.spriteName) {
@@ -328,23 +328,23 @@ class TowerMenu : MainWindowScript
 		} else {
 		    // The shortfall is converted at 50 coins per gold, rounded up. A shortfall of 120
 		    // costs 3 gold.
-		    int num2 = (int)Math.Ceiling((num - ProfileService.instance.currentLevelData.money) / 50f);
-            string text = ProfileService.instance.commonData.gold.ToString();
+		    int goldPrice = (int)Math.Ceiling((price - ProfileService.instance.currentLevelData.money) / 50f);
+            string goldText = ProfileService.instance.commonData.gold.ToString();
 		    WindowPanelController windowPanelController = WindowManager.instance.OpenWindow(WindowTypes.Dialog);
 		    Dialog dialog = windowPanelController.mainWindowScript as Dialog;
 		    if (button == 0)
 		    {
 		        dialog.Init(CompleteUpdate, null, DialogTextTypes.UpgradeWithGoldAndCoins, new string[2]
 		        {
-		            text,
-		            num2.ToString()
+		            goldText,
+		            goldPrice.ToString()
 		        });
 		        return;
 		    }
 		    dialog.Init(CompleteUpdate1, null, DialogTextTypes.UpgradeWithGoldAndCoins, new string[2]
 		    {
-		        text,
-		        num2.ToString()
+		        goldText,
+		        goldPrice.ToString()
 		    });
 		}
 	}
@@ -390,19 +390,19 @@ class TowerMenu : MainWindowScript
 		Tower.experience = Tower.descriptor.experience;
 	}
 
-	void UpdateTowerWithCombinedPrice(int type)
+	void UpdateTowerWithCombinedPrice(int button)
 	{
 		// When short, all level money is spent and the rest is paid in gold. For example, price
 		// 200 with 80 money costs 80 money plus 3 gold.
-		int num = (int)((float)updateButtons[type].descriptor.gamePrice / coef) + _repairPriceInt;
-		int num2 = 0;
-		if (ProfileService.instance.currentLevelData.money < num)
+		int moneyPrice = (int)((float)updateButtons[button].descriptor.gamePrice / coef) + _repairPriceInt;
+		int goldPrice = 0;
+		if (ProfileService.instance.currentLevelData.money < moneyPrice)
 		{
-			num2 = (int)Math.Ceiling((num - ProfileService.instance.currentLevelData.money) / 50f);
-			num = ProfileService.instance.currentLevelData.money;
+			goldPrice = (int)Math.Ceiling((moneyPrice - ProfileService.instance.currentLevelData.money) / 50f);
+			moneyPrice = ProfileService.instance.currentLevelData.money;
 		}
 		// Not enough gold opens the bank, and nothing is spent.
-		if (ProfileService.instance.commonData.gold < num2)
+		if (ProfileService.instance.commonData.gold < goldPrice)
 		{
 			WindowPanelController windowPanelController = WindowManager.instance.OpenWindow(WindowTypes.BankMap);
 			BankController bankController = windowPanelController.mainWindowScript as BankController;
@@ -410,12 +410,12 @@ class TowerMenu : MainWindowScript
 		}
 		else
 		{
-			ProfileService.instance.commonData.gold -= num2;
-			ProfileService.instance.currentLevelData.money -= num;
-            if (Tower.name.Replace("(Clone)", string.Empty) != updateButtons[type].descriptor.spriteName) {
-				ChangeTower(type);
+			ProfileService.instance.commonData.gold -= goldPrice;
+			ProfileService.instance.currentLevelData.money -= moneyPrice;
+            if (Tower.name.Replace("(Clone)", string.Empty) != updateButtons[button].descriptor.spriteName) {
+				ChangeTower(button);
 			} else {
-				Tower.Upgrade(updateButtons[type].descriptor, false);
+				Tower.Upgrade(updateButtons[button].descriptor, false);
 			}
 			if (Tower.descriptor.next == null || Tower.descriptor.next.Count == 0 || Tower.descriptor.experience > Tower.experience)
 			{
