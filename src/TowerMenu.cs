@@ -364,23 +364,23 @@ class TowerMenu : MainWindowScript
 	/// </summary>
 	void ChangeTower(int button)
 	{
-		bool flag = false;
+		bool wasMenuOpened = false;
         GameObject original = Resources.Load(updateButtons[button].descriptor.spriteName) as GameObject;
-		GameObject gameObject = Instantiate(original) as GameObject;
-		SetLayer(gameObject.GetComponent<BaseTower>().transform, 0);
-		BaseTower component = gameObject.GetComponent<BaseTower>();
-        component.cachedTransform.position = Tower.thisPlace.cachedTransform.position;
-		(component.cachedCollider as BoxCollider).size = new Vector3(70f, 70f, 1f);
+		GameObject towerObject = Instantiate(original) as GameObject;
+		SetLayer(towerObject.GetComponent<BaseTower>().transform, 0);
+		BaseTower newTower = towerObject.GetComponent<BaseTower>();
+        newTower.cachedTransform.position = Tower.thisPlace.cachedTransform.position;
+		(newTower.cachedCollider as BoxCollider).size = new Vector3(70f, 70f, 1f);
 		Tower.thisPlace.Tower = null;
-		component.experience = Tower.experience;
-		component.reachedExperience = Tower.reachedExperience;
-        component.Set(Tower.thisPlace, false);
-		flag = Tower.isOpenedMenu;
+		newTower.experience = Tower.experience;
+		newTower.reachedExperience = Tower.reachedExperience;
+        newTower.Set(Tower.thisPlace, false);
+		wasMenuOpened = Tower.isOpenedMenu;
         Destroy(Tower.gameObject);
-        component.Upgrade(updateButtons[button].descriptor, false);
-        if (flag)
+        newTower.Upgrade(updateButtons[button].descriptor, false);
+        if (wasMenuOpened)
 		{
-			component.OpenMenu2();
+			newTower.OpenMenu2();
 		}
 	}
 
