@@ -161,16 +161,16 @@ class TowerMenu : MainWindowScript
 		// The missing share of health times the full price, rounded up. The sell price below is
 		// rounded down.
 		float exactRepairPrice = (Tower.MaxHealth - Tower.health) / Tower.MaxHealth * Tower.descriptor.fullGamePrice * UpgradeDescriptor.repairCoef;
-		_repairPriceInt = (int)Math.Ceiling((double)exactRepairPrice);
+		_repairPriceInt = (int)Math.Ceiling(exactRepairPrice);
 		repairPrice.text = _repairPriceInt.ToString();
-		float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.MaxHealth;
-		_sellPriceInt = (int)Math.Floor((double)exactSellPrice);
+		float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / Tower.MaxHealth;
+		_sellPriceInt = (int)Math.Floor(exactSellPrice);
 		sellPrice.text = _sellPriceInt.ToString();
 		updateButtons[0].Hide();
 		updateButtons[1].Hide();
 		// Upgrades appear only once experience reaches the threshold. Only bought upgrades get a
 		// button, filled in order.
-		if (Tower.experience >= (float)Tower.descriptor.experience && Tower.descriptor.next != null && Tower.descriptor.next.Count != 0)
+		if (Tower.experience >= Tower.descriptor.experience && Tower.descriptor.next != null && Tower.descriptor.next.Count != 0)
 		{
 			int shownButtons = 0;
 			for (int i = 0; i < Tower.descriptor.next.Count; i++)
@@ -250,8 +250,8 @@ class TowerMenu : MainWindowScript
     public void SellButtonClick()
     {
         MouseDispatcher.instance.StartWaitForInputRelease();
-        float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.descriptor.health;
-        int roundedSellPrice = (int)Math.Floor((double)exactSellPrice);
+        float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / Tower.descriptor.health;
+        int roundedSellPrice = (int)Math.Floor(exactSellPrice);
         Debug.Log("Sell button click");
         Tower.thisPlace.OpenBuyTowerMenu();
         Tower.CloseMenu();
@@ -275,7 +275,7 @@ class TowerMenu : MainWindowScript
         CurrentLevelData currentLevelData = ProfileService.instance.currentLevelData;
         UpgradeDescriptor descriptor = Tower.descriptor;
         // Inverts the repair-price formula to get the HP bought by the rounded-up price.
-        float repairHp = (float)Tower.MaxHealth * (float)_repairPriceInt / ((float)descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
+        float repairHp = Tower.MaxHealth * (float)_repairPriceInt / (descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
         // Strictly greater, so money equal to the price takes the partial branch. That branch
         // repairs fully at ratio 1, sets money to 0 and keeps the menu open.
         if (currentLevelData.money > _repairPriceInt) {
