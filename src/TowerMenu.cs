@@ -138,10 +138,9 @@ class TowerMenu : MainWindowScript
 		}
 		sellButton.SetActive(false);
 		repairSprite.gameObject.SetActive(false);
-		TowerMenuUpdateButton[] array = updateButtons;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < updateButtons.Length; i++)
 		{
-			array[i].gameObject.SetActive(false);
+			updateButtons[i].gameObject.SetActive(false);
 		}
 	}
 
@@ -273,9 +272,8 @@ class TowerMenu : MainWindowScript
 	{
 		MouseDispatcher.instance.StartWaitForInputRelease();
         CurrentLevelData currentLevelData = ProfileService.instance.currentLevelData;
-        UpgradeDescriptor descriptor = Tower.descriptor;
         // Inverts the repair-price formula to get the HP bought by the rounded-up price.
-        float repairHp = Tower.MaxHealth * (float)_repairPriceInt / (descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
+        float repairHp = Tower.MaxHealth * (float)_repairPriceInt / (Tower.descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
         // Strictly greater, so money equal to the price takes the partial branch. That branch
         // repairs fully at ratio 1, sets money to 0 and keeps the menu open.
         if (currentLevelData.money > _repairPriceInt) {
