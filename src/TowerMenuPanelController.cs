@@ -22,11 +22,11 @@ class TowerMenuPanelController : WindowPanelController
         // The panel sits 2000 units above the tower. The clamp bounds below add the same 2000, so
         // they compare in that shifted space.
         cachedTransform.position = tower.cachedTransform.position + new Vector3(0, 2000, -2);
-        // num * Screen.height is twice orthographicSize, so size 384 gives a height of 768.
+        // unitsPerPixel * Screen.height is twice orthographicSize, so size 384 gives a height of 768.
         // borderDelta is ordered left, right, bottom, top.
-        float num = Camera.main.orthographicSize * 2f / Screen.height;
-        var realHeight = num * Screen.height;
-        var realWidth = num * Screen.width;
+        float unitsPerPixel = Camera.main.orthographicSize * 2f / Screen.height;
+        var realHeight = unitsPerPixel * Screen.height;
+        var realWidth = unitsPerPixel * Screen.width;
         Vector3 pos = cachedTransform.position;
         pos.x = Math.Max(pos.x, -realWidth / 2 + borderDelta[0]);
         pos.x = Math.Min(pos.x, realWidth / 2 - borderDelta[1]);
