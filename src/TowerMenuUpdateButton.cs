@@ -18,8 +18,7 @@ class TowerMenuUpdateButton : BaseBehaviour
 		descriptor = _descr;
 		sprite.SetSprite(spriteName);
         label.text = labelText;
-        int num = (int)_descr.upgradeLevel;
-		backColorSprite.SetSprite(backName[num]);
+		backColorSprite.SetSprite(backName[(int)_descr.upgradeLevel]);
 	}
 
 	public void Hide() {
