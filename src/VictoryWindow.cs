@@ -227,12 +227,12 @@ internal class VictoryWindow : MainWindowScript
 		// This is the share of lives kept, for example 15 of 20 = 0.75. It is checked against the
 		// gold threshold first, then silver, and bronze is the fallback. If both counts are 0 the
 		// result is NaN, which fails both checks and gives bronze.
-		var killsLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
-		if (killsLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
+		var livesLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
+		if (livesLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
 		{
 			medalIndex = 0;
 		}
-		else if (killsLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
+		else if (livesLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
 		{
 			medalIndex = 1;
 		}
@@ -584,12 +584,12 @@ internal class VictoryWindow : MainWindowScript
 		var levelManager = gameService.levelManager;
 		var missionDescriptor = levelManager.missionDescriptor;
 		
-		var killsLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
-		if (killsLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
+		var livesLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
+		if (livesLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
 		{
 			medalIndex = 0;
 		}
-		else if (killsLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
+		else if (livesLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
 		{
 			medalIndex = 1;
 		}
