@@ -444,8 +444,8 @@ internal class VictoryWindow : MainWindowScript
 		if (_buttonsPresentingTimer > 0f)
 		{
 			_buttonsPresentingTimer += Time.deltaTime;
-			var localStarsPresentingDelay = _fastPresent ? 0f : buttonsPresentingDelay;
-			if (_buttonsPresentingTimer > localStarsPresentingDelay)
+			var localButtonsPresentingDelay = _fastPresent ? 0f : buttonsPresentingDelay;
+			if (_buttonsPresentingTimer > localButtonsPresentingDelay)
 			{
 				_buttonsPresentingTimer = -1f;
 				buttonsBlock.SetActive(true);
