@@ -375,10 +375,10 @@ internal class VictoryWindow : MainWindowScript
 
 		// Only missions that already have an entry in MissionsData get opened. Unknown ids are
 		// skipped.
-		var kb = MissionMetods.GetMissionDescriptor(missionId).openedLevels;
-		for (var i = 0; i < kb.Length; i++)
+		var openedLevels = MissionMetods.GetMissionDescriptor(missionId).openedLevels;
+		for (var i = 0; i < openedLevels.Length; i++)
 		{
-			var locationId = kb[i];
+			var locationId = openedLevels[i];
 			LevelData data = null;
 			if (missionsData.TryGetValue(locationId, out data) && data != null)
 			{
