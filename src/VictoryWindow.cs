@@ -415,14 +415,14 @@ internal class VictoryWindow : MainWindowScript
 	/// Taps in the first 0.5 s after Init are ignored. Only the first later tap has an effect: it
 	/// zeroes every delay, completes each counter and resumes the level music.
 	/// </summary>
-	private void MouseDownHandler(int i, Vector3 mPos, MouseEventReceiver mouseEventReceiver)
+	private void MouseDownHandler(int button, Vector3 mPos, MouseEventReceiver mouseEventReceiver)
 	{
 		if ((!_fastPresent) && (mouseHanlerActivityTimer > mouseHanlerActivityDelay))
 		{
 			_fastPresent = true;
-			for (var i2 = 0; i2 < _coherentlyPresentingObjects.Count(); i2++)
+			for (var i = 0; i < _coherentlyPresentingObjects.Count(); i++)
 			{
-				var go = _coherentlyPresentingObjects[i2];
+				var go = _coherentlyPresentingObjects[i];
 				if (go != null)
 				{
 					var sk = go.GetComponentInChildren<SmoothScore>();
