@@ -692,7 +692,7 @@ internal class VictoryWindow : MainWindowScript
 		                      currentLevelData.fireworksAward > 0 || currentLevelData.airstrikeAward > 0;
 
 		var position = consumablesCenter.transform.position;
-		var tmpV = position - new Vector3((consumablesDelta*(toShowConsumablesCounts.Count) - 1)*0.5f, 0f, 0f);
+		var rowStart = position - new Vector3((consumablesDelta*(toShowConsumablesCounts.Count) - 1)*0.5f, 0f, 0f);
 		var numberOfVisible = 0;
 		for (var i = 0; i < _consumablesObjects.Count; i++)
 		{
@@ -705,7 +705,7 @@ internal class VictoryWindow : MainWindowScript
 				_coherentlyPresentingObjects.Add(_consumablesObjects[i]);
 				// Visible items are laid out left to right in enum order, consumablesDelta apart.
 				var shift = new Vector3(numberOfVisible*consumablesDelta + consumablesDelta*0.5f, 0f, 0f);
-				_consumablesObjects[i].transform.position = tmpV + shift;
+				_consumablesObjects[i].transform.position = rowStart + shift;
 				numberOfVisible++;
 			}
 		}
