@@ -534,8 +534,7 @@ internal class VictoryWindow : MainWindowScript
 							var sk = go.GetComponentInChildren<SmoothScore>();
 							if (sk != null)
 							{
-                                var gameService = GameService.instance;
-                                gameService.soundManager.PlaySoundImmediately(CoinsAvardSoundName);
+                                GameService.instance.soundManager.PlaySoundImmediately(CoinsAvardSoundName);
 							}
 							_coherenceIndex++;
 							_coherenceIntervalTimer = 0.01f;
@@ -558,8 +557,7 @@ internal class VictoryWindow : MainWindowScript
 	/// </summary>
 	private void ShowStar(int order)
 	{
-        var gameService = GameService.instance;
-        gameService.soundManager.PlaySoundImmediately(StarAppearingSoundName);
+        GameService.instance.soundManager.PlaySoundImmediately(StarAppearingSoundName);
 		_starsAppearsEffects[order].Play();
 		stars[order].gameObject.SetActive(true);
 		stars[order].gameObject.renderer.enabled = false;
@@ -605,9 +603,7 @@ internal class VictoryWindow : MainWindowScript
 		}
 
 		//check for new bonuses
-		var pd = profileService.purchasesData;
-		var consData = pd.bonuses;
-		foreach (var data in consData)
+		foreach (var data in profileService.purchasesData.bonuses)
 		{
 			if (!data.bought)
 			{
@@ -691,8 +687,7 @@ internal class VictoryWindow : MainWindowScript
 		var giveConsumables = currentLevelData.medkitsAward > 0 || currentLevelData.resurrectionAward > 0 ||
 		                      currentLevelData.fireworksAward > 0 || currentLevelData.airstrikeAward > 0;
 
-		var position = consumablesCenter.transform.position;
-		var rowStart = position - new Vector3((consumablesDelta*(toShowConsumablesCounts.Count) - 1)*0.5f, 0f, 0f);
+		var rowStart = consumablesCenter.transform.position - new Vector3((consumablesDelta*(toShowConsumablesCounts.Count) - 1)*0.5f, 0f, 0f);
 		var numberOfVisible = 0;
 		for (var i = 0; i < _consumablesObjects.Count; i++)
 		{
@@ -720,14 +715,12 @@ internal class VictoryWindow : MainWindowScript
 
 	public void MainMenuButtonClick()
 	{
-        var gameService = GameService.instance;
-        gameService.mainWorkflow.FromLevelToMainMenu();
+        GameService.instance.mainWorkflow.FromLevelToMainMenu();
 	}
 
 	public void LevelMapButtonClick()
 	{
-        var gameService = GameService.instance;
-        gameService.mainWorkflow.FromLevelToMap();
+        GameService.instance.mainWorkflow.FromLevelToMap();
 	}
 
     public void TwitterButtonClick()
@@ -839,7 +832,6 @@ internal class VictoryWindow : MainWindowScript
 	
 	public void Restart()
 	{
-        var gameService = GameService.instance;
-        gameService.mainWorkflow.RestartLevel();
+        GameService.instance.mainWorkflow.RestartLevel();
 	}
 }
