@@ -192,7 +192,7 @@ class ScrollPanel : BaseBehaviour
 		holding = false;
 		float minDistance = float.MaxValue;
 		Transform closestElement = null;
-		int tmpIndex = 0;
+		int closestIndex = 0;
 		if (elements.Count > 0)
 		{
 			// Dragged past either end, the panel snaps to that end element; otherwise the nearest
@@ -200,12 +200,12 @@ class ScrollPanel : BaseBehaviour
 			if (elements[elements.Count - 1].localPosition.x < -cachedTransform.localPosition.x)
 			{
 				closestElement = elements[elements.Count - 1];
-				tmpIndex = elements.Count - 1;
+				closestIndex = elements.Count - 1;
 			}
 			if (elements[0].localPosition.x > -cachedTransform.localPosition.x)
 			{
 				closestElement = elements[0];
-				tmpIndex = 0;
+				closestIndex = 0;
 			}
 		}
 
@@ -225,7 +225,7 @@ class ScrollPanel : BaseBehaviour
 				if (distanceToElement < minDistance)
 				{
 					closestElement = element;
-					tmpIndex = i;
+					closestIndex = i;
 					minDistance = distanceToElement;
 				}
 			}
@@ -234,7 +234,7 @@ class ScrollPanel : BaseBehaviour
 		if (closestElement != null)
 		{
 			StartCoroutine(MoveTo(-closestElement.localPosition.x));
-			UpdatePoints(tmpIndex);
+			UpdatePoints(closestIndex);
 		}
 	}
 
