@@ -273,15 +273,15 @@ class ScrollPanel : BaseBehaviour
 		float min = float.MaxValue;
 		Transform currentElement = null;
 		int index = 0;
-		var count = elements.Count - 1;
-		if (count < 0)
+		var lastElementIndex = elements.Count - 1;
+		if (lastElementIndex < 0)
 		{
 			return;
 		}
-		if (elements[count].localPosition.x < -cachedTransform.localPosition.x)
+		if (elements[lastElementIndex].localPosition.x < -cachedTransform.localPosition.x)
 		{
-			currentElement = elements[count];
-			index = count;
+			currentElement = elements[lastElementIndex];
+			index = lastElementIndex;
 		}
 		if (elements[0].localPosition.x > -cachedTransform.localPosition.x)
 		{
@@ -291,12 +291,12 @@ class ScrollPanel : BaseBehaviour
 		for (int i = 0; i < elements.Count; i++)
 		{
 			var element = elements[i];
-			float value = Math.Abs(element.localPosition.x + cachedTransform.localPosition.x);
-			if (value < min)
+			float distanceToElement = Math.Abs(element.localPosition.x + cachedTransform.localPosition.x);
+			if (distanceToElement < min)
 			{
 				currentElement = element;
 				index = i;
-				min = value;
+				min = distanceToElement;
 			}
 		}
 		// A dot changes only near an element: with distance 100 and percentToMove 0.3, within 30
