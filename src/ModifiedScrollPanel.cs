@@ -25,10 +25,10 @@ class ModifiedScrollPanel : ScrollPanel
 				pos = new Vector3(elements.Count / rows * distance, distanceY * (elements.Count % rows), 0f);
 				if (pointsParent != null)
 				{
-					var tr = UnityEngine.Object.Instantiate(Resources.Load(pointPrefabName)) as GameObject;
-					tr.transform.parent = pointsParent;
-					points.Add(tr.transform);
-					mapPoints.Add(tr.GetComponent<MapPoint>());
+					var pointObject = UnityEngine.Object.Instantiate(Resources.Load(pointPrefabName)) as GameObject;
+					pointObject.transform.parent = pointsParent;
+					points.Add(pointObject.transform);
+					mapPoints.Add(pointObject.GetComponent<MapPoint>());
 					for (int i = 0; i < points.Count; i++)
 					{
 						var point = points[i];

@@ -98,10 +98,10 @@ class ScrollPanel : BaseBehaviour
 				(collider as BoxCollider).center = new Vector3(pos.x / 2, 0f, 0f);
 				if (pointsParent != null)
 				{
-					var tr = UnityEngine.Object.Instantiate(Resources.Load(pointPrefabName)) as GameObject;
-					tr.transform.parent = pointsParent;
-					points.Add(tr.transform);
-					mapPoints.Add(tr.GetComponent<MapPoint>());
+					var pointObject = UnityEngine.Object.Instantiate(Resources.Load(pointPrefabName)) as GameObject;
+					pointObject.transform.parent = pointsParent;
+					points.Add(pointObject.transform);
+					mapPoints.Add(pointObject.GetComponent<MapPoint>());
 					for (int i = 0; i < points.Count; i++)
 					{
 						var point = points[i];
