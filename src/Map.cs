@@ -109,9 +109,7 @@ class Map : BaseBehaviour
     public void ShopButtonClick()
     {
         // Shop opens only when no other window is on top, so repeated clicks never stack shops.
-        WindowPanelController tmpW = WindowManager.instance.TopWindow;
-
-        if (tmpW == null)
+        if (WindowManager.instance.TopWindow == null)
         {
             WindowPanelController windowPanel = WindowManager.instance.OpenWindow(WindowTypes.UpgradesShop);
             (windowPanel.mainWindowScript as Shop).Init();
@@ -143,9 +141,7 @@ class Map : BaseBehaviour
     /// </summary>
     public void MagicButtonClick()
     {
-        WindowPanelController tmpW = WindowManager.instance.TopWindow;
-
-        if (tmpW == null)
+        if (WindowManager.instance.TopWindow == null)
         {
             WindowPanelController windowPanel = WindowManager.instance.OpenWindow(WindowTypes.MagicShop);
             (windowPanel.mainWindowScript as Shop).Init();
