@@ -29,14 +29,14 @@ class Map : BaseBehaviour
         //init levels
         levelPanel.Clear();
 
-        foreach(WorldTypes value in MissionMetods.ActiveWorlds)
+        foreach(WorldTypes worldType in MissionMetods.ActiveWorlds)
         {
             // Prefab names are one-based, so world enum value 0 loads "ui.map.world1"; a failed
             // load yields null and that world is skipped.
-            GameObject go = Instantiate(Resources.Load(worldMapPrefab + ((int)value + 1))) as GameObject;
+            GameObject go = Instantiate(Resources.Load(worldMapPrefab + ((int)worldType + 1))) as GameObject;
             if(go != null)
             {
-                go.GetComponent<WorldMapScript>().Init(value, levelsCamera);
+                go.GetComponent<WorldMapScript>().Init(worldType, levelsCamera);
                 levelPanel.AddElement(go.transform);
             }
         }
