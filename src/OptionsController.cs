@@ -98,9 +98,9 @@ internal class OptionsController : MainWindowScript {
 			map.FromLevelsToWorlds();
 		}
 
-		var battleM = Camera.main.GetComponent<ZoomMechanicsSwitcher>().activeZoomMechanics;
-		battleM.Active = false;
-		battleM.Minimize();
+		var zoomMechanics = Camera.main.GetComponent<ZoomMechanicsSwitcher>().activeZoomMechanics;
+		zoomMechanics.Active = false;
+		zoomMechanics.Minimize();
 
 	}
 
