@@ -98,10 +98,10 @@ class ScrollPanel : BaseBehaviour
 				(collider as BoxCollider).center = new Vector3(pos.x / 2, 0f, 0f);
 				if (pointsParent != null)
 				{
-					var tr = UnityEngine.Object.Instantiate(Resources.Load(pointPrefabName)) as GameObject;
-					tr.transform.parent = pointsParent;
-					points.Add(tr.transform);
-					mapPoints.Add(tr.GetComponent<MapPoint>());
+					var pointObject = UnityEngine.Object.Instantiate(Resources.Load(pointPrefabName)) as GameObject;
+					pointObject.transform.parent = pointsParent;
+					points.Add(pointObject.transform);
+					mapPoints.Add(pointObject.GetComponent<MapPoint>());
 					for (int i = 0; i < points.Count; i++)
 					{
 						var point = points[i];
@@ -192,7 +192,7 @@ class ScrollPanel : BaseBehaviour
 		holding = false;
 		float minDistance = float.MaxValue;
 		Transform closestElement = null;
-		int tmpIndex = 0;
+		int closestIndex = 0;
 		if (elements.Count > 0)
 		{
 			// Dragged past either end, the panel snaps to that end element; otherwise the nearest
@@ -200,12 +200,12 @@ class ScrollPanel : BaseBehaviour
 			if (elements[elements.Count - 1].localPosition.x < -cachedTransform.localPosition.x)
 			{
 				closestElement = elements[elements.Count - 1];
-				tmpIndex = elements.Count - 1;
+				closestIndex = elements.Count - 1;
 			}
 			if (elements[0].localPosition.x > -cachedTransform.localPosition.x)
 			{
 				closestElement = elements[0];
-				tmpIndex = 0;
+				closestIndex = 0;
 			}
 		}
 
@@ -225,7 +225,7 @@ class ScrollPanel : BaseBehaviour
 				if (distanceToElement < minDistance)
 				{
 					closestElement = element;
-					tmpIndex = i;
+					closestIndex = i;
 					minDistance = distanceToElement;
 				}
 			}
@@ -234,7 +234,7 @@ class ScrollPanel : BaseBehaviour
 		if (closestElement != null)
 		{
 			StartCoroutine(MoveTo(-closestElement.localPosition.x));
-			UpdatePoints(tmpIndex);
+			UpdatePoints(closestIndex);
 		}
 	}
 
@@ -273,15 +273,15 @@ class ScrollPanel : BaseBehaviour
 		float min = float.MaxValue;
 		Transform currentElement = null;
 		int index = 0;
-		var count = elements.Count - 1;
-		if (count < 0)
+		var lastElementIndex = elements.Count - 1;
+		if (lastElementIndex < 0)
 		{
 			return;
 		}
-		if (elements[count].localPosition.x < -cachedTransform.localPosition.x)
+		if (elements[lastElementIndex].localPosition.x < -cachedTransform.localPosition.x)
 		{
-			currentElement = elements[count];
-			index = count;
+			currentElement = elements[lastElementIndex];
+			index = lastElementIndex;
 		}
 		if (elements[0].localPosition.x > -cachedTransform.localPosition.x)
 		{
@@ -291,12 +291,12 @@ class ScrollPanel : BaseBehaviour
 		for (int i = 0; i < elements.Count; i++)
 		{
 			var element = elements[i];
-			float value = Math.Abs(element.localPosition.x + cachedTransform.localPosition.x);
-			if (value < min)
+			float distanceToElement = Math.Abs(element.localPosition.x + cachedTransform.localPosition.x);
+			if (distanceToElement < min)
 			{
 				currentElement = element;
 				index = i;
-				min = value;
+				min = distanceToElement;
 			}
 		}
 		// A dot changes only near an element: with distance 100 and percentToMove 0.3, within 30

@@ -138,10 +138,9 @@ class TowerMenu : MainWindowScript
 		}
 		sellButton.SetActive(false);
 		repairSprite.gameObject.SetActive(false);
-		TowerMenuUpdateButton[] array = updateButtons;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < updateButtons.Length; i++)
 		{
-			array[i].gameObject.SetActive(false);
+			updateButtons[i].gameObject.SetActive(false);
 		}
 	}
 
@@ -160,19 +159,19 @@ class TowerMenu : MainWindowScript
 		}
 		// The missing share of health times the full price, rounded up. The sell price below is
 		// rounded down.
-		float value = (Tower.MaxHealth - Tower.health) / Tower.MaxHealth * Tower.descriptor.fullGamePrice * UpgradeDescriptor.repairCoef;
-		_repairPriceInt = (int)Math.Ceiling((double)value);
+		float exactRepairPrice = (Tower.MaxHealth - Tower.health) / Tower.MaxHealth * Tower.descriptor.fullGamePrice * UpgradeDescriptor.repairCoef;
+		_repairPriceInt = (int)Math.Ceiling(exactRepairPrice);
 		repairPrice.text = _repairPriceInt.ToString();
-		float value2 = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.MaxHealth;
-		_sellPriceInt = (int)Math.Floor((double)value2);
+		float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / Tower.MaxHealth;
+		_sellPriceInt = (int)Math.Floor(exactSellPrice);
 		sellPrice.text = _sellPriceInt.ToString();
 		updateButtons[0].Hide();
 		updateButtons[1].Hide();
 		// Upgrades appear only once experience reaches the threshold. Only bought upgrades get a
 		// button, filled in order.
-		if (Tower.experience >= (float)Tower.descriptor.experience && Tower.descriptor.next != null && Tower.descriptor.next.Count != 0)
+		if (Tower.experience >= Tower.descriptor.experience && Tower.descriptor.next != null && Tower.descriptor.next.Count != 0)
 		{
-			int num = 0;
+			int shownButtons = 0;
 			for (int i = 0; i < Tower.descriptor.next.Count; i++)
 			{
 				UpgradeDescriptor upgradeDescriptor = Tower.descriptor.next[i];
@@ -181,10 +180,10 @@ class TowerMenu : MainWindowScript
 				{
                     // The label includes the current repair price. With gamePrice 150, coef 1.2
                     // and repair 10, it shows 125 + 10 = 135.
-                    updateButtons[num++].Init(upgradeDescriptor, string.Empty + upgradeDescriptor.ingameSpriteIndex, ((int)((float)upgradeDescriptor.gamePrice / coef) + _repairPriceInt).ToString());
+                    updateButtons[shownButtons++].Init(upgradeDescriptor, string.Empty + upgradeDescriptor.ingameSpriteIndex, ((int)((float)upgradeDescriptor.gamePrice / coef) + _repairPriceInt).ToString());
 				}
 			}
-            updateButtons[0].cachedTransform.localPosition = num == 2 ? twoUpButtonPos : oneUpButtonPos;
+            updateButtons[0].cachedTransform.localPosition = shownButtons == 2 ? twoUpButtonPos : oneUpButtonPos;
 		}
 	}
 
@@ -225,14 +224,14 @@ class TowerMenu : MainWindowScript
 
     void UpdateMoneyHandler(int current)
     {
-        bool flag = current > 0 && Tower.health < Tower.MaxHealth;
+        bool canRepair = current > 0 && Tower.health < Tower.MaxHealth;
         if (repairSprite != null)
         {
-            repairSprite.SetSprite(flag ? EnableRepairSprite : DisableRepairSprite);
+            repairSprite.SetSprite(canRepair ? EnableRepairSprite : DisableRepairSprite);
         }
         if (repairSprite != null && repairSprite.collider != null)
         {
-            repairSprite.collider.enabled = flag;
+            repairSprite.collider.enabled = canRepair;
         }
     }
 
@@ -250,8 +249,8 @@ class TowerMenu : MainWindowScript
     public void SellButtonClick()
     {
         MouseDispatcher.instance.StartWaitForInputRelease();
-        float value = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / (float)Tower.descriptor.health;
-        int num = (int)Math.Floor((double)value);
+        float exactSellPrice = Tower.descriptor.fullGamePrice * UpgradeDescriptor.sellCoef * Tower.health / Tower.descriptor.health;
+        int roundedSellPrice = (int)Math.Floor(exactSellPrice);
         Debug.Log("Sell button click");
         Tower.thisPlace.OpenBuyTowerMenu();
         Tower.CloseMenu();
@@ -273,21 +272,20 @@ class TowerMenu : MainWindowScript
 	{
 		MouseDispatcher.instance.StartWaitForInputRelease();
         CurrentLevelData currentLevelData = ProfileService.instance.currentLevelData;
-        UpgradeDescriptor descriptor = Tower.descriptor;
         // Inverts the repair-price formula to get the HP bought by the rounded-up price.
-        float num = (float)Tower.MaxHealth * (float)_repairPriceInt / ((float)descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
+        float repairHp = Tower.MaxHealth * (float)_repairPriceInt / (Tower.descriptor.fullGamePrice * UpgradeDescriptor.repairCoef);
         // Strictly greater, so money equal to the price takes the partial branch. That branch
         // repairs fully at ratio 1, sets money to 0 and keeps the menu open.
         if (currentLevelData.money > _repairPriceInt) {
             currentLevelData.money -= _repairPriceInt;
-            Tower.Repair(num);
+            Tower.Repair(repairHp);
             GameService.instance.soundManager.PlaySound("repair_tower");
             Tower.CloseMenu();
         } else if (currentLevelData.money > 0) {
             // A partial repair scales with the money available. For example, 30 money against a
             // price of 60 restores half the HP.
-            float coef = (float)currentLevelData.money / (float)_repairPriceInt;
-            float hp = num * coef;
+            float moneyRatio = (float)currentLevelData.money / (float)_repairPriceInt;
+            float hp = repairHp * moneyRatio;
             Tower.Repair(hp);
             currentLevelData.money = 0;
             GameService.instance.soundManager.PlaySound("repair_tower");
@@ -309,9 +307,9 @@ class TowerMenu : MainWindowScript
 	{
 		MouseDispatcher.instance.StartWaitForInputRelease();
         // Same price as shown on the button label.
-        int num = (int)((float)updateButtons[button].descriptor.gamePrice / coef) + _repairPriceInt;
-        if (ProfileService.instance.currentLevelData.money >= num){
-            ProfileService.instance.currentLevelData.money -= num;
+        int price = (int)((float)updateButtons[button].descriptor.gamePrice / coef) + _repairPriceInt;
+        if (ProfileService.instance.currentLevelData.money >= price){
+            ProfileService.instance.currentLevelData.money -= price;
             // Instantiated objects carry a "(Clone)" suffix. A different sprite name means the
             // upgrade is another prefab, so the tower object is replaced.
             if (Tower.name.Replace("(Clone)", string.Empty) != updateButtons[button].descriptor.spriteName) {
@@ -328,23 +326,23 @@ class TowerMenu : MainWindowScript
 		} else {
 		    // The shortfall is converted at 50 coins per gold, rounded up. A shortfall of 120
 		    // costs 3 gold.
-		    int num2 = (int)Math.Ceiling((num - ProfileService.instance.currentLevelData.money) / 50f);
-            string text = ProfileService.instance.commonData.gold.ToString();
+		    int goldPrice = (int)Math.Ceiling((price - ProfileService.instance.currentLevelData.money) / 50f);
+            string goldText = ProfileService.instance.commonData.gold.ToString();
 		    WindowPanelController windowPanelController = WindowManager.instance.OpenWindow(WindowTypes.Dialog);
 		    Dialog dialog = windowPanelController.mainWindowScript as Dialog;
 		    if (button == 0)
 		    {
 		        dialog.Init(CompleteUpdate, null, DialogTextTypes.UpgradeWithGoldAndCoins, new string[2]
 		        {
-		            text,
-		            num2.ToString()
+		            goldText,
+		            goldPrice.ToString()
 		        });
 		        return;
 		    }
 		    dialog.Init(CompleteUpdate1, null, DialogTextTypes.UpgradeWithGoldAndCoins, new string[2]
 		    {
-		        text,
-		        num2.ToString()
+		        goldText,
+		        goldPrice.ToString()
 		    });
 		}
 	}
@@ -364,23 +362,23 @@ class TowerMenu : MainWindowScript
 	/// </summary>
 	void ChangeTower(int button)
 	{
-		bool flag = false;
+		bool wasMenuOpened = false;
         GameObject original = Resources.Load(updateButtons[button].descriptor.spriteName) as GameObject;
-		GameObject gameObject = Instantiate(original) as GameObject;
-		SetLayer(gameObject.GetComponent<BaseTower>().transform, 0);
-		BaseTower component = gameObject.GetComponent<BaseTower>();
-        component.cachedTransform.position = Tower.thisPlace.cachedTransform.position;
-		(component.cachedCollider as BoxCollider).size = new Vector3(70f, 70f, 1f);
+		GameObject towerObject = Instantiate(original) as GameObject;
+		SetLayer(towerObject.GetComponent<BaseTower>().transform, 0);
+		BaseTower newTower = towerObject.GetComponent<BaseTower>();
+        newTower.cachedTransform.position = Tower.thisPlace.cachedTransform.position;
+		(newTower.cachedCollider as BoxCollider).size = new Vector3(70f, 70f, 1f);
 		Tower.thisPlace.Tower = null;
-		component.experience = Tower.experience;
-		component.reachedExperience = Tower.reachedExperience;
-        component.Set(Tower.thisPlace, false);
-		flag = Tower.isOpenedMenu;
+		newTower.experience = Tower.experience;
+		newTower.reachedExperience = Tower.reachedExperience;
+        newTower.Set(Tower.thisPlace, false);
+		wasMenuOpened = Tower.isOpenedMenu;
         Destroy(Tower.gameObject);
-        component.Upgrade(updateButtons[button].descriptor, false);
-        if (flag)
+        newTower.Upgrade(updateButtons[button].descriptor, false);
+        if (wasMenuOpened)
 		{
-			component.OpenMenu2();
+			newTower.OpenMenu2();
 		}
 	}
 
@@ -390,19 +388,19 @@ class TowerMenu : MainWindowScript
 		Tower.experience = Tower.descriptor.experience;
 	}
 
-	void UpdateTowerWithCombinedPrice(int type)
+	void UpdateTowerWithCombinedPrice(int button)
 	{
 		// When short, all level money is spent and the rest is paid in gold. For example, price
 		// 200 with 80 money costs 80 money plus 3 gold.
-		int num = (int)((float)updateButtons[type].descriptor.gamePrice / coef) + _repairPriceInt;
-		int num2 = 0;
-		if (ProfileService.instance.currentLevelData.money < num)
+		int moneyPrice = (int)((float)updateButtons[button].descriptor.gamePrice / coef) + _repairPriceInt;
+		int goldPrice = 0;
+		if (ProfileService.instance.currentLevelData.money < moneyPrice)
 		{
-			num2 = (int)Math.Ceiling((num - ProfileService.instance.currentLevelData.money) / 50f);
-			num = ProfileService.instance.currentLevelData.money;
+			goldPrice = (int)Math.Ceiling((moneyPrice - ProfileService.instance.currentLevelData.money) / 50f);
+			moneyPrice = ProfileService.instance.currentLevelData.money;
 		}
 		// Not enough gold opens the bank, and nothing is spent.
-		if (ProfileService.instance.commonData.gold < num2)
+		if (ProfileService.instance.commonData.gold < goldPrice)
 		{
 			WindowPanelController windowPanelController = WindowManager.instance.OpenWindow(WindowTypes.BankMap);
 			BankController bankController = windowPanelController.mainWindowScript as BankController;
@@ -410,12 +408,12 @@ class TowerMenu : MainWindowScript
 		}
 		else
 		{
-			ProfileService.instance.commonData.gold -= num2;
-			ProfileService.instance.currentLevelData.money -= num;
-            if (Tower.name.Replace("(Clone)", string.Empty) != updateButtons[type].descriptor.spriteName) {
-				ChangeTower(type);
+			ProfileService.instance.commonData.gold -= goldPrice;
+			ProfileService.instance.currentLevelData.money -= moneyPrice;
+            if (Tower.name.Replace("(Clone)", string.Empty) != updateButtons[button].descriptor.spriteName) {
+				ChangeTower(button);
 			} else {
-				Tower.Upgrade(updateButtons[type].descriptor, false);
+				Tower.Upgrade(updateButtons[button].descriptor, false);
 			}
 			if (Tower.descriptor.next == null || Tower.descriptor.next.Count == 0 || Tower.descriptor.experience > Tower.experience)
 			{

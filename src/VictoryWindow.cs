@@ -227,12 +227,12 @@ internal class VictoryWindow : MainWindowScript
 		// This is the share of lives kept, for example 15 of 20 = 0.75. It is checked against the
 		// gold threshold first, then silver, and bronze is the fallback. If both counts are 0 the
 		// result is NaN, which fails both checks and gives bronze.
-		var killsLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
-		if (killsLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
+		var livesLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
+		if (livesLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
 		{
 			medalIndex = 0;
 		}
-		else if (killsLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
+		else if (livesLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
 		{
 			medalIndex = 1;
 		}
@@ -375,10 +375,10 @@ internal class VictoryWindow : MainWindowScript
 
 		// Only missions that already have an entry in MissionsData get opened. Unknown ids are
 		// skipped.
-		var kb = MissionMetods.GetMissionDescriptor(missionId).openedLevels;
-		for (var i = 0; i < kb.Length; i++)
+		var openedLevels = MissionMetods.GetMissionDescriptor(missionId).openedLevels;
+		for (var i = 0; i < openedLevels.Length; i++)
 		{
-			var locationId = kb[i];
+			var locationId = openedLevels[i];
 			LevelData data = null;
 			if (missionsData.TryGetValue(locationId, out data) && data != null)
 			{
@@ -415,14 +415,14 @@ internal class VictoryWindow : MainWindowScript
 	/// Taps in the first 0.5 s after Init are ignored. Only the first later tap has an effect: it
 	/// zeroes every delay, completes each counter and resumes the level music.
 	/// </summary>
-	private void MouseDownHandler(int i, Vector3 mPos, MouseEventReceiver mouseEventReceiver)
+	private void MouseDownHandler(int button, Vector3 mPos, MouseEventReceiver mouseEventReceiver)
 	{
 		if ((!_fastPresent) && (mouseHanlerActivityTimer > mouseHanlerActivityDelay))
 		{
 			_fastPresent = true;
-			for (var i2 = 0; i2 < _coherentlyPresentingObjects.Count(); i2++)
+			for (var i = 0; i < _coherentlyPresentingObjects.Count(); i++)
 			{
-				var go = _coherentlyPresentingObjects[i2];
+				var go = _coherentlyPresentingObjects[i];
 				if (go != null)
 				{
 					var sk = go.GetComponentInChildren<SmoothScore>();
@@ -444,8 +444,8 @@ internal class VictoryWindow : MainWindowScript
 		if (_buttonsPresentingTimer > 0f)
 		{
 			_buttonsPresentingTimer += Time.deltaTime;
-			var localStarsPresentingDelay = _fastPresent ? 0f : buttonsPresentingDelay;
-			if (_buttonsPresentingTimer > localStarsPresentingDelay)
+			var localButtonsPresentingDelay = _fastPresent ? 0f : buttonsPresentingDelay;
+			if (_buttonsPresentingTimer > localButtonsPresentingDelay)
 			{
 				_buttonsPresentingTimer = -1f;
 				buttonsBlock.SetActive(true);
@@ -534,8 +534,7 @@ internal class VictoryWindow : MainWindowScript
 							var sk = go.GetComponentInChildren<SmoothScore>();
 							if (sk != null)
 							{
-                                var gameService = GameService.instance;
-                                gameService.soundManager.PlaySoundImmediately(CoinsAvardSoundName);
+                                GameService.instance.soundManager.PlaySoundImmediately(CoinsAvardSoundName);
 							}
 							_coherenceIndex++;
 							_coherenceIntervalTimer = 0.01f;
@@ -558,8 +557,7 @@ internal class VictoryWindow : MainWindowScript
 	/// </summary>
 	private void ShowStar(int order)
 	{
-        var gameService = GameService.instance;
-        gameService.soundManager.PlaySoundImmediately(StarAppearingSoundName);
+        GameService.instance.soundManager.PlaySoundImmediately(StarAppearingSoundName);
 		_starsAppearsEffects[order].Play();
 		stars[order].gameObject.SetActive(true);
 		stars[order].gameObject.renderer.enabled = false;
@@ -584,12 +582,12 @@ internal class VictoryWindow : MainWindowScript
 		var levelManager = gameService.levelManager;
 		var missionDescriptor = levelManager.missionDescriptor;
 		
-		var killsLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
-		if (killsLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
+		var livesLeftCoefficient = currentLevelData.lives/(float) missionDescriptor.livesCount;
+		if (livesLeftCoefficient >= missionDescriptor.goldMedalLivesCoefThresholt)
 		{
 			medalIndex = 0;
 		}
-		else if (killsLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
+		else if (livesLeftCoefficient >= missionDescriptor.silverMedalLivesCoefThresholt)
 		{
 			medalIndex = 1;
 		}
@@ -605,9 +603,7 @@ internal class VictoryWindow : MainWindowScript
 		}
 
 		//check for new bonuses
-		var pd = profileService.purchasesData;
-		var consData = pd.bonuses;
-		foreach (var data in consData)
+		foreach (var data in profileService.purchasesData.bonuses)
 		{
 			if (!data.bought)
 			{
@@ -691,8 +687,7 @@ internal class VictoryWindow : MainWindowScript
 		var giveConsumables = currentLevelData.medkitsAward > 0 || currentLevelData.resurrectionAward > 0 ||
 		                      currentLevelData.fireworksAward > 0 || currentLevelData.airstrikeAward > 0;
 
-		var position = consumablesCenter.transform.position;
-		var tmpV = position - new Vector3((consumablesDelta*(toShowConsumablesCounts.Count) - 1)*0.5f, 0f, 0f);
+		var rowStart = consumablesCenter.transform.position - new Vector3((consumablesDelta*(toShowConsumablesCounts.Count) - 1)*0.5f, 0f, 0f);
 		var numberOfVisible = 0;
 		for (var i = 0; i < _consumablesObjects.Count; i++)
 		{
@@ -705,7 +700,7 @@ internal class VictoryWindow : MainWindowScript
 				_coherentlyPresentingObjects.Add(_consumablesObjects[i]);
 				// Visible items are laid out left to right in enum order, consumablesDelta apart.
 				var shift = new Vector3(numberOfVisible*consumablesDelta + consumablesDelta*0.5f, 0f, 0f);
-				_consumablesObjects[i].transform.position = tmpV + shift;
+				_consumablesObjects[i].transform.position = rowStart + shift;
 				numberOfVisible++;
 			}
 		}
@@ -720,14 +715,12 @@ internal class VictoryWindow : MainWindowScript
 
 	public void MainMenuButtonClick()
 	{
-        var gameService = GameService.instance;
-        gameService.mainWorkflow.FromLevelToMainMenu();
+        GameService.instance.mainWorkflow.FromLevelToMainMenu();
 	}
 
 	public void LevelMapButtonClick()
 	{
-        var gameService = GameService.instance;
-        gameService.mainWorkflow.FromLevelToMap();
+        GameService.instance.mainWorkflow.FromLevelToMap();
 	}
 
     public void TwitterButtonClick()
@@ -839,7 +832,6 @@ internal class VictoryWindow : MainWindowScript
 	
 	public void Restart()
 	{
-        var gameService = GameService.instance;
-        gameService.mainWorkflow.RestartLevel();
+        GameService.instance.mainWorkflow.RestartLevel();
 	}
 }
