@@ -242,14 +242,14 @@ internal class BuyTowerScreenButton : BaseBehaviour
 			if (ProfileService.instance.currentLevelData.money < this.price)
 			{
 				// One gold per 50 missing coins, rounded up: a 120-coin shortfall needs 3 gold.
-				int num = (int)Math.Ceiling((double)((float)(this.price - ProfileService.instance.currentLevelData.money) / 50f));
+				int goldPrice = (int)Math.Ceiling((this.price - ProfileService.instance.currentLevelData.money) / 50f);
 				string goldAmount = ProfileService.instance.commonData.gold.ToString();
 				WindowPanelController windowPanelController = WindowManager.instance.OpenWindow(WindowTypes.Dialog);
 				Dialog dialog = windowPanelController.mainWindowScript as Dialog;
 				dialog.Init(new Dialog.Handler(CompleteUpdate), null, DialogTextTypes.UpgradeWithGoldAndCoins, new string[]
 				{
 					goldAmount,
-					num.ToString()
+					goldPrice.ToString()
 				});
 				return;
 			}
@@ -312,14 +312,14 @@ internal class BuyTowerScreenButton : BaseBehaviour
 	{
 		// Price and shortfall are read again here, because the money may have changed while the
 		// dialog was open.
-		int num = this.price;
-		int num2 = 0;
-		if (ProfileService.instance.currentLevelData.money < num)
+		int moneyPrice = this.price;
+		int goldPrice = 0;
+		if (ProfileService.instance.currentLevelData.money < moneyPrice)
 		{
-			num2 = (int)Math.Ceiling((double)((float)(this.price - ProfileService.instance.currentLevelData.money) / 50f));
-			num = ProfileService.instance.currentLevelData.money;
+			goldPrice = (int)Math.Ceiling((this.price - ProfileService.instance.currentLevelData.money) / 50f);
+			moneyPrice = ProfileService.instance.currentLevelData.money;
 		}
-		if (ProfileService.instance.commonData.gold < num2)
+		if (ProfileService.instance.commonData.gold < goldPrice)
 		{
 			WindowPanelController windowPanelController = WindowManager.instance.OpenWindow(WindowTypes.BankMap);
 			BankController bankController = windowPanelController.mainWindowScript as BankController;
@@ -327,8 +327,8 @@ internal class BuyTowerScreenButton : BaseBehaviour
 		}
 		else
 		{
-			ProfileService.instance.commonData.gold -= num2;
-			ProfileService.instance.currentLevelData.money -= num;
+			ProfileService.instance.commonData.gold -= goldPrice;
+			ProfileService.instance.currentLevelData.money -= moneyPrice;
 			this.PlaceTower();
 		}
 	}
