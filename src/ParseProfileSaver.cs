@@ -90,8 +90,7 @@ public class ParseProfileSaver : SingletonMonoBehaviour<ParseProfileSaver>
             _profileObject["upgrades"] = pd.SerializeUpgrades();
             _profileObject["castleUpgrades"] = pd.SerializeCastleItems();
 
-            var c2 = p.StatData.GetCommonStatistic();
-            _profileObject["commonStatistic"] = c2;
+            _profileObject["commonStatistic"] = p.StatData.GetCommonStatistic();
             _profileObject["purchases"] = p.StatData.Purchases;
 
             var buildVersions = SingletonMonoBehaviour<BuildVersions>.Instance;
