@@ -34,8 +34,8 @@ public class PurchaseXMLReader
         // skipped so they do not become towers.
         foreach (XmlNode node in root[0].ChildNodes)
         {
-            XmlComment commtn = node as XmlComment;
-            if (commtn == null) { ReadElement(result, node, null, 0); }
+            XmlComment comment = node as XmlComment;
+            if (comment == null) { ReadElement(result, node, null, 0); }
         }
 
         return result;
