@@ -50,7 +50,6 @@ class SpecialOfferLogic : Common.SingletonMonoBehaviour<SpecialOfferLogic>
 		
 		if(SOC.IsLastOfferPassedMoreThanDayAgo())
 		{
-			bool put = putAsideBeginnersPack;
 			bool mission02Opened = PS.MissionsData["mission2_01"].opened;
 			bool mission03Opened = PS.MissionsData["mission3_01"].opened;
 			
@@ -60,7 +59,7 @@ class SpecialOfferLogic : Common.SingletonMonoBehaviour<SpecialOfferLogic>
 			// The branches are exclusive: the survivors pack is considered only when the beginners
 			// pack condition fails.
 			if(PS.MissionsData["mission_03"].opened && 
-				!put &&
+				!putAsideBeginnersPack &&
 				!beginnersOfferAlreadyPassed)
 			{
 				if(PS.MissionsData["mission_03"].levelResult == LevelResult.Silver ||
