@@ -40,7 +40,7 @@ public class VideoForChiters : MonoBehaviour
         CommonEvents.WaveStarted -= TryShowVideo;
     }
 
-    private void TryShowVideo(int obj)
+    private void TryShowVideo(int wave)
     {
         TryShowVideo();
     }
