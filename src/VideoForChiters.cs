@@ -61,7 +61,7 @@ public class VideoForChiters : MonoBehaviour
         {
             return;
         }
-        if (Mopub.Instance.MopubUnits["Cheat"].TryToShow())
+        if (Mopub.Instance.MopubUnits[Mopub.CheatId].TryToShow())
         {
             // The cooldown restarts only when the ad actually showed, so a failed show is retried
             // at the next event.
