@@ -66,8 +66,8 @@ namespace Common.Social.Facebook
 
         private void ReauthWithPublishPermissions()
         {
-            var readPermissions = new[] { "publish_actions", "publish_stream" };
-            FacebookCombo.reauthorizeWithPublishPermissions(readPermissions, FacebookSessionDefaultAudience.Friends);
+            var publishPermissions = new[] { "publish_actions", "publish_stream" };
+            FacebookCombo.reauthorizeWithPublishPermissions(publishPermissions, FacebookSessionDefaultAudience.Friends);
         }
 
         /// <summary>
