@@ -27,7 +27,7 @@ public class CurrencyPurchase
 				Parameter priceCoefParam = ac.parameters.Find(p => (p.Param == "percent"));
 				if (priceCoefParam != null)
 				{
-					actionCoef = 1 + float.Parse (priceCoefParam.Value) * (float)0.01; 
+					actionCoef = 1 + float.Parse (priceCoefParam.Value) * 0.01f; 
 				}
 			} 
 			
