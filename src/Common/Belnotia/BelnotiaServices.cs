@@ -60,9 +60,9 @@ namespace Common.Belnotia
 				}
 				if (_readyState != State.Ready)
 				{
-					bool flag = SettingsGotten && !string.IsNullOrEmpty(SessionId);
-					bool flag2 = Application.internetReachability != NetworkReachability.NotReachable;
-					if (flag && flag2)
+					bool signedIn = SettingsGotten && !string.IsNullOrEmpty(SessionId);
+					bool online = Application.internetReachability != NetworkReachability.NotReachable;
+					if (signedIn && online)
 					{
 						_readyState = State.Ready;
 					}
