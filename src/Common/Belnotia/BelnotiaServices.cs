@@ -103,13 +103,13 @@ namespace Common.Belnotia
 			base.Awake();
 			if ((bool)JsomConfig)
 			{
-				OnePF.JSON jSON = new OnePF.JSON(JsomConfig.text);
-				Configure(jSON);
-				OnePF.JSON jSON2 = jSON.ToJSON("platformSpecific");
+				OnePF.JSON json = new OnePF.JSON(JsomConfig.text);
+				Configure(json);
+				OnePF.JSON platformSpecific = json.ToJSON("platformSpecific");
 				string key = SingletonMonoBehaviour<BuildVersions>.Instance.CurrentType.ToString();
-				if (jSON2.fields.ContainsKey(key))
+				if (platformSpecific.fields.ContainsKey(key))
 				{
-					Configure(jSON2.ToJSON(key));
+					Configure(platformSpecific.ToJSON(key));
 				}
 			}
 		}
