@@ -101,7 +101,7 @@ namespace Common.Belnotia
 		{
 			Settings = new Dictionary<string, string>();
 			base.Awake();
-			if ((bool)JsomConfig)
+			if (JsomConfig)
 			{
 				OnePF.JSON json = new OnePF.JSON(JsomConfig.text);
 				Configure(json);
