@@ -167,8 +167,8 @@ namespace Common.Belnotia
 		private WWW SignOrLogInRequest()
 		{
 			Debug.Log("belnotia SignOrLogIn request");
-			string text = Settings["loginService"] + Settings["applicationSlug"];
-			Dictionary<string, string> @params = new Dictionary<string, string>
+			string url = Settings["loginService"] + Settings["applicationSlug"];
+			Dictionary<string, string> requestParams = new Dictionary<string, string>
 			{
 				{
 					"device_id",
@@ -182,14 +182,14 @@ namespace Common.Belnotia
 			string belnotiaUserId = ProfileService.instance.commonData.belnotiaUserId;
 			if (!string.IsNullOrEmpty(belnotiaUserId))
 			{
-				text += "/login/simple";
-				@params["user_id"] = belnotiaUserId;
+				url += "/login/simple";
+				requestParams["user_id"] = belnotiaUserId;
 			}
 			else
 			{
-				text += "/register/simple";
+				url += "/register/simple";
 			}
-			return new WWW(text, PrepareParams(@params));
+			return new WWW(url, PrepareParams(requestParams));
 		}
 
 		private IEnumerator GetSessionId()
