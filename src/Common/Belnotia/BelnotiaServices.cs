@@ -223,26 +223,26 @@ namespace Common.Belnotia
 			OnePF.JSON json = new OnePF.JSON(sessionRequest.text);
 			if (string.IsNullOrEmpty(ProfileService.instance.commonData.belnotiaUserId))
 			{
-				string text = json.ToString("user_id");
-				if (string.IsNullOrEmpty(text))
+				string userId = json.ToString("user_id");
+				if (string.IsNullOrEmpty(userId))
 				{
 					Debug.LogError("can't get user id from belnotia");
 					ReadyState = State.NeverReady;
 					yield break;
 				}
-				Debug.Log("belnotia user id gotten. " + text);
-				ProfileService.instance.commonData.belnotiaUserId = text;
+				Debug.Log("belnotia user id gotten. " + userId);
+				ProfileService.instance.commonData.belnotiaUserId = userId;
 				SaveLoader.Save(true);
 			}
-			string text2 = json.ToString("session_key");
-			if (string.IsNullOrEmpty(text2))
+			string sessionKey = json.ToString("session_key");
+			if (string.IsNullOrEmpty(sessionKey))
 			{
 				Debug.LogError("can't get session_key from belnotia");
 				ReadyState = State.NeverReady;
 				yield break;
 			}
 			Debug.Log("belnotia session id gotten.");
-			SessionId = text2;
+			SessionId = sessionKey;
 			ReadyState = State.Ready;
 		}
 
