@@ -374,13 +374,13 @@ namespace Common.Belnotia
 		public void GetGifts()
 		{
 			Debug.Log("belnotia GetGifts");
-			bool flag = false;
-			string url = (!flag) ? (Settings["giftsUrl"] + "/get_messages") : (Settings["giftsDebugUrl"] + "/get_messages");
-			WWWForm wWWForm = new WWWForm();
-			wWWForm.AddField("device_id", SystemInfo.deviceUniqueIdentifier);
-			wWWForm.AddField("app_id", SingletonMonoBehaviour<BuildVersions>.Instance.GetSetting("bundleId"));
-			wWWForm.AddField("locale", LanguageParser.CurrentLocale());
-			StartCoroutine(GetGiftCourutine(url, wWWForm));
+			bool isDebugServer = false;
+			string url = (!isDebugServer) ? (Settings["giftsUrl"] + "/get_messages") : (Settings["giftsDebugUrl"] + "/get_messages");
+			WWWForm form = new WWWForm();
+			form.AddField("device_id", SystemInfo.deviceUniqueIdentifier);
+			form.AddField("app_id", SingletonMonoBehaviour<BuildVersions>.Instance.GetSetting("bundleId"));
+			form.AddField("locale", LanguageParser.CurrentLocale());
+			StartCoroutine(GetGiftCourutine(url, form));
 		}
 
 		private IEnumerator GetGiftCourutine(string url, WWWForm form)
