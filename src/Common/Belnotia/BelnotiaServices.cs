@@ -405,11 +405,11 @@ namespace Common.Belnotia
 					yield break;
 				}
 				OnePF.JSON json = new OnePF.JSON(giftRequest.text);
-				string value = json.ToString("errorCode");
-				string value2 = json.ToString("errorMessage");
-				if (!string.IsNullOrEmpty(value))
+				string errorCode = json.ToString("errorCode");
+				string errorMessage = json.ToString("errorMessage");
+				if (!string.IsNullOrEmpty(errorCode))
 				{
-					Debug.LogError($"mng GetGifts server send error {value} {value2}");
+					Debug.LogError($"mng GetGifts server send error {errorCode} {errorMessage}");
 					yield break;
 				}
 				Debug.Log("belnotia gift response " + giftRequest.text);
