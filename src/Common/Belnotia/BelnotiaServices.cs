@@ -393,8 +393,7 @@ namespace Common.Belnotia
 			}
 			catch (Exception ex)
 			{
-				Exception ex2 = ex;
-				Debug.LogError($"Exception: {ex2.Message}\n{ex2.StackTrace}");
+				Debug.LogError($"Exception: {ex.Message}\n{ex.StackTrace}");
 			}
 			yield return giftRequest;
 			try
@@ -417,8 +416,7 @@ namespace Common.Belnotia
 			}
 			catch (Exception ex)
 			{
-				Exception ex2 = ex;
-				Debug.LogError($"Exception: {ex2.Message}\n{ex2.StackTrace}");
+				Debug.LogError($"Exception: {ex.Message}\n{ex.StackTrace}");
 			}
 		}
 	}
