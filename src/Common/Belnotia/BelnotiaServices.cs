@@ -251,11 +251,11 @@ namespace Common.Belnotia
 			if (ReadyState == State.NotReady)
 			{
 				Debug.Log("waiting for belnotia ready");
-				yield return new WaitForSeconds(5f);
+				yield return new WaitForSeconds(ShortRequestRepeatTimer);
 			}
 			while (ReadyState == State.NotReady)
 			{
-				yield return new WaitForSeconds(30f);
+				yield return new WaitForSeconds(RequestRepeatTimer);
 			}
 		}
 
@@ -267,7 +267,7 @@ namespace Common.Belnotia
 			}
 			while (Application.internetReachability == NetworkReachability.NotReachable)
 			{
-				yield return new WaitForSeconds(30f);
+				yield return new WaitForSeconds(RequestRepeatTimer);
 			}
 		}
 
