@@ -40,7 +40,7 @@ public class VideoForChiters : MonoBehaviour
         CommonEvents.WaveStarted -= TryShowVideo;
     }
 
-    private void TryShowVideo(int obj)
+    private void TryShowVideo(int wave)
     {
         TryShowVideo();
     }
@@ -61,7 +61,7 @@ public class VideoForChiters : MonoBehaviour
         {
             return;
         }
-        if (Mopub.Instance.MopubUnits["Cheat"].TryToShow())
+        if (Mopub.Instance.MopubUnits[Mopub.CheatId].TryToShow())
         {
             // The cooldown restarts only when the ad actually showed, so a failed show is retried
             // at the next event.

@@ -60,9 +60,9 @@ namespace Common.Belnotia
 				}
 				if (_readyState != State.Ready)
 				{
-					bool flag = SettingsGotten && !string.IsNullOrEmpty(SessionId);
-					bool flag2 = Application.internetReachability != NetworkReachability.NotReachable;
-					if (flag && flag2)
+					bool signedIn = SettingsGotten && !string.IsNullOrEmpty(SessionId);
+					bool online = Application.internetReachability != NetworkReachability.NotReachable;
+					if (signedIn && online)
 					{
 						_readyState = State.Ready;
 					}
@@ -101,15 +101,15 @@ namespace Common.Belnotia
 		{
 			Settings = new Dictionary<string, string>();
 			base.Awake();
-			if ((bool)JsomConfig)
+			if (JsomConfig)
 			{
-				OnePF.JSON jSON = new OnePF.JSON(JsomConfig.text);
-				Configure(jSON);
-				OnePF.JSON jSON2 = jSON.ToJSON("platformSpecific");
+				OnePF.JSON json = new OnePF.JSON(JsomConfig.text);
+				Configure(json);
+				OnePF.JSON platformSpecific = json.ToJSON("platformSpecific");
 				string key = SingletonMonoBehaviour<BuildVersions>.Instance.CurrentType.ToString();
-				if (jSON2.fields.ContainsKey(key))
+				if (platformSpecific.fields.ContainsKey(key))
 				{
-					Configure(jSON2.ToJSON(key));
+					Configure(platformSpecific.ToJSON(key));
 				}
 			}
 		}
@@ -167,8 +167,8 @@ namespace Common.Belnotia
 		private WWW SignOrLogInRequest()
 		{
 			Debug.Log("belnotia SignOrLogIn request");
-			string text = Settings["loginService"] + Settings["applicationSlug"];
-			Dictionary<string, string> @params = new Dictionary<string, string>
+			string url = Settings["loginService"] + Settings["applicationSlug"];
+			Dictionary<string, string> requestParams = new Dictionary<string, string>
 			{
 				{
 					"device_id",
@@ -182,14 +182,14 @@ namespace Common.Belnotia
 			string belnotiaUserId = ProfileService.instance.commonData.belnotiaUserId;
 			if (!string.IsNullOrEmpty(belnotiaUserId))
 			{
-				text += "/login/simple";
-				@params["user_id"] = belnotiaUserId;
+				url += "/login/simple";
+				requestParams["user_id"] = belnotiaUserId;
 			}
 			else
 			{
-				text += "/register/simple";
+				url += "/register/simple";
 			}
-			return new WWW(text, PrepareParams(@params));
+			return new WWW(url, PrepareParams(requestParams));
 		}
 
 		private IEnumerator GetSessionId()
@@ -223,26 +223,26 @@ namespace Common.Belnotia
 			OnePF.JSON json = new OnePF.JSON(sessionRequest.text);
 			if (string.IsNullOrEmpty(ProfileService.instance.commonData.belnotiaUserId))
 			{
-				string text = json.ToString("user_id");
-				if (string.IsNullOrEmpty(text))
+				string userId = json.ToString("user_id");
+				if (string.IsNullOrEmpty(userId))
 				{
 					Debug.LogError("can't get user id from belnotia");
 					ReadyState = State.NeverReady;
 					yield break;
 				}
-				Debug.Log("belnotia user id gotten. " + text);
-				ProfileService.instance.commonData.belnotiaUserId = text;
+				Debug.Log("belnotia user id gotten. " + userId);
+				ProfileService.instance.commonData.belnotiaUserId = userId;
 				SaveLoader.Save(true);
 			}
-			string text2 = json.ToString("session_key");
-			if (string.IsNullOrEmpty(text2))
+			string sessionKey = json.ToString("session_key");
+			if (string.IsNullOrEmpty(sessionKey))
 			{
 				Debug.LogError("can't get session_key from belnotia");
 				ReadyState = State.NeverReady;
 				yield break;
 			}
 			Debug.Log("belnotia session id gotten.");
-			SessionId = text2;
+			SessionId = sessionKey;
 			ReadyState = State.Ready;
 		}
 
@@ -251,11 +251,11 @@ namespace Common.Belnotia
 			if (ReadyState == State.NotReady)
 			{
 				Debug.Log("waiting for belnotia ready");
-				yield return new WaitForSeconds(5f);
+				yield return new WaitForSeconds(ShortRequestRepeatTimer);
 			}
 			while (ReadyState == State.NotReady)
 			{
-				yield return new WaitForSeconds(30f);
+				yield return new WaitForSeconds(RequestRepeatTimer);
 			}
 		}
 
@@ -267,7 +267,7 @@ namespace Common.Belnotia
 			}
 			while (Application.internetReachability == NetworkReachability.NotReachable)
 			{
-				yield return new WaitForSeconds(30f);
+				yield return new WaitForSeconds(RequestRepeatTimer);
 			}
 		}
 
@@ -374,13 +374,13 @@ namespace Common.Belnotia
 		public void GetGifts()
 		{
 			Debug.Log("belnotia GetGifts");
-			bool flag = false;
-			string url = (!flag) ? (Settings["giftsUrl"] + "/get_messages") : (Settings["giftsDebugUrl"] + "/get_messages");
-			WWWForm wWWForm = new WWWForm();
-			wWWForm.AddField("device_id", SystemInfo.deviceUniqueIdentifier);
-			wWWForm.AddField("app_id", SingletonMonoBehaviour<BuildVersions>.Instance.GetSetting("bundleId"));
-			wWWForm.AddField("locale", LanguageParser.CurrentLocale());
-			StartCoroutine(GetGiftCourutine(url, wWWForm));
+			bool isDebugServer = false;
+			string url = (!isDebugServer) ? (Settings["giftsUrl"] + "/get_messages") : (Settings["giftsDebugUrl"] + "/get_messages");
+			WWWForm form = new WWWForm();
+			form.AddField("device_id", SystemInfo.deviceUniqueIdentifier);
+			form.AddField("app_id", SingletonMonoBehaviour<BuildVersions>.Instance.GetSetting("bundleId"));
+			form.AddField("locale", LanguageParser.CurrentLocale());
+			StartCoroutine(GetGiftCourutine(url, form));
 		}
 
 		private IEnumerator GetGiftCourutine(string url, WWWForm form)
@@ -393,8 +393,7 @@ namespace Common.Belnotia
 			}
 			catch (Exception ex)
 			{
-				Exception ex2 = ex;
-				Debug.LogError($"Exception: {ex2.Message}\n{ex2.StackTrace}");
+				Debug.LogError($"Exception: {ex.Message}\n{ex.StackTrace}");
 			}
 			yield return giftRequest;
 			try
@@ -405,11 +404,11 @@ namespace Common.Belnotia
 					yield break;
 				}
 				OnePF.JSON json = new OnePF.JSON(giftRequest.text);
-				string value = json.ToString("errorCode");
-				string value2 = json.ToString("errorMessage");
-				if (!string.IsNullOrEmpty(value))
+				string errorCode = json.ToString("errorCode");
+				string errorMessage = json.ToString("errorMessage");
+				if (!string.IsNullOrEmpty(errorCode))
 				{
-					Debug.LogError($"mng GetGifts server send error {value} {value2}");
+					Debug.LogError($"mng GetGifts server send error {errorCode} {errorMessage}");
 					yield break;
 				}
 				Debug.Log("belnotia gift response " + giftRequest.text);
@@ -417,8 +416,7 @@ namespace Common.Belnotia
 			}
 			catch (Exception ex)
 			{
-				Exception ex2 = ex;
-				Debug.LogError($"Exception: {ex2.Message}\n{ex2.StackTrace}");
+				Debug.LogError($"Exception: {ex.Message}\n{ex.StackTrace}");
 			}
 		}
 	}
