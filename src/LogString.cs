@@ -10,7 +10,7 @@ public class LogString : MonoBehaviour {
 	
 		_lastTime = Time.realtimeSinceStartup;
 		_frames = 0;
-		_tk2DTextMesh = gameObject.GetComponent<tk2dTextMesh>() as tk2dTextMesh;
+		_tk2DTextMesh = gameObject.GetComponent<tk2dTextMesh>();
 		
 	}
 	
