@@ -84,11 +84,11 @@ class SaveLoader
         {
             // Compares only the first three characters as a number, e.g. "1.25" becomes 1.2. Both
             // strings need at least three characters or Substring throws.
-            string buildVer = savedVersion.Substring(0, 3);
+            string savedVer = savedVersion.Substring(0, 3);
             string buildVerSett = buildVersionSetting.Substring(0, 3);
-            float buildVerFloat = NumbersParser.ParseFloat(buildVer);
+            float savedVerFloat = NumbersParser.ParseFloat(savedVer);
             float buildVerSettFloat = NumbersParser.ParseFloat(buildVerSett);
-            if (buildVerFloat < buildVerSettFloat) result = true;
+            if (savedVerFloat < buildVerSettFloat) result = true;
         }
         return result;
     }
