@@ -96,8 +96,7 @@ class SaveLoader
 	public static bool isSaveFileExists()
 	{
         string fileNameInit = FileNameInit(fileName);
-		bool result = File.Exists(fileNameInit);
-		return result;
+		return File.Exists(fileNameInit);
 	}
 
 	static string FileNameInit(string fileName)
