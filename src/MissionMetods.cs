@@ -30,11 +30,11 @@ static class MissionMetods
                 // enums exactly.
                 WorldTypes w = (WorldTypes) System.Enum.Parse(typeof(WorldTypes), node.Name);
                 _oldLevelNamesToNew[w] = new Dictionary<LevelTypes, string>();
-                foreach (XmlNode n1 in node)
+                foreach (XmlNode levelNode in node)
                 {
-                    LevelTypes l = (LevelTypes)System.Enum.Parse(typeof(LevelTypes), n1.Attributes["enumName"].Value);
+                    LevelTypes l = (LevelTypes)System.Enum.Parse(typeof(LevelTypes), levelNode.Attributes["enumName"].Value);
                     // A duplicate enumName within one world silently overwrites the earlier entry.
-                    _oldLevelNamesToNew[w][l] = n1.Attributes["newName"].Value;
+                    _oldLevelNamesToNew[w][l] = levelNode.Attributes["newName"].Value;
                 }
             }
             Resources.UnloadAsset(textAsset);
