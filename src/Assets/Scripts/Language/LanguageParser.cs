@@ -86,8 +86,8 @@ namespace Assets.Scripts.Language
         public static SystemLanguage CurrentTranslition()
         {
             // A build-set language overrides the device; Unknown means use the device language.
-            var systemLanguage = BuildVersions.Instance.CurrentLanguage;
-            var requestedLanguage = systemLanguage == SystemLanguage.Unknown ? Application.systemLanguage : systemLanguage;
+            var buildLanguage = BuildVersions.Instance.CurrentLanguage;
+            var requestedLanguage = buildLanguage == SystemLanguage.Unknown ? Application.systemLanguage : buildLanguage;
             switch (requestedLanguage)
             {
                 case SystemLanguage.German:
