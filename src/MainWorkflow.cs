@@ -470,7 +470,7 @@ class MainWorkflow : MonoBehaviour
         yield return null;
     }
 
-    void OnApplicationFocus(bool val)
+    void OnApplicationFocus(bool hasFocus)
     {
         // Losing or gaining focus during play pauses the game; the profile is saved whenever focus
         // is lost.
@@ -478,7 +478,7 @@ class MainWorkflow : MonoBehaviour
         {
             GameService.instance.Pause();
         }	
-        if (!val)
+        if (!hasFocus)
         {
             SaveLoader.Save(false);
         }
