@@ -226,14 +226,14 @@ class MainWorkflow : MonoBehaviour
                     var window = (DailyPresents)resultWindow.mainWindowScript;
                     window.Init();
                 }
-                else if (!SingletonMonoBehaviour<Mopub>.Instance.MopubUnits["Payer"].TryToShow() && SingletonMonoBehaviour<BuildVersions>.Instance.IsFree)
+                else if (!SingletonMonoBehaviour<Mopub>.Instance.MopubUnits[Mopub.PayerId].TryToShow() && SingletonMonoBehaviour<BuildVersions>.Instance.IsFree)
                 {
-                    SingletonMonoBehaviour<Mopub>.Instance.MopubUnits["Cbfree"].TryToShow();
+                    SingletonMonoBehaviour<Mopub>.Instance.MopubUnits[Mopub.CbfreeId].TryToShow();
                 }
             } 
-            else if (!SingletonMonoBehaviour<Mopub>.Instance.MopubUnits["Payer"].TryToShow() && SingletonMonoBehaviour<BuildVersions>.Instance.IsFree)
+            else if (!SingletonMonoBehaviour<Mopub>.Instance.MopubUnits[Mopub.PayerId].TryToShow() && SingletonMonoBehaviour<BuildVersions>.Instance.IsFree)
             {
-                SingletonMonoBehaviour<Mopub>.Instance.MopubUnits["Cbfree"].TryToShow();
+                SingletonMonoBehaviour<Mopub>.Instance.MopubUnits[Mopub.CbfreeId].TryToShow();
             }
         }
 
@@ -263,9 +263,9 @@ class MainWorkflow : MonoBehaviour
         ProfileService.instance.currentLevelData = null;
         EventDispatcher.instance.ClearAll();
 		Application.LoadLevel ("StartScene");
-        if (!SingletonMonoBehaviour<Mopub>.Instance.MopubUnits["Payer"].TryToShow() && SingletonMonoBehaviour<BuildVersions>.Instance.IsFree)
+        if (!SingletonMonoBehaviour<Mopub>.Instance.MopubUnits[Mopub.PayerId].TryToShow() && SingletonMonoBehaviour<BuildVersions>.Instance.IsFree)
         {
-            SingletonMonoBehaviour<Mopub>.Instance.MopubUnits["Cbfree"].TryToShow();
+            SingletonMonoBehaviour<Mopub>.Instance.MopubUnits[Mopub.CbfreeId].TryToShow();
         }
     }
 

@@ -27,7 +27,7 @@ internal class OptionsController : MainWindowScript {
 		// The free-build ad unit is tried only when the fake banner did not show.
 		if (!FakeBanner.TryShow()) {
 		    if (BuildVersions.Instance.IsFree) {
-		        Mopub.Instance.MopubUnits["Cbfree"].TryToShow();
+		        Mopub.Instance.MopubUnits[Mopub.CbfreeId].TryToShow();
 		    }		    
 		}
 		
