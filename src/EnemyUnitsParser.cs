@@ -180,6 +180,6 @@ internal class EnemyUnitsParser
 		{
 				// Path relative to a Resources folder and without extension, as Resources.Load
 				// expects.
-				return "XML/Missions/" + "units_world_01";
+				return "XML/Missions/units_world_01";
 		}
 }
